@@ -1,0 +1,44 @@
+using System;
+using System.Diagnostics;
+using System.Threading;
+
+namespace AppLimit.CloudComputing.SharpBox
+{
+    class BrowserAuthCallback : oAuth2Callback
+    {
+        Process proc = new Process();
+        AutoResetEvent authEvent = new AutoResetEvent(false);
+
+        public bool BeginAuthCallback(Uri uri)
+        {
+            proc.EnableRaisingEvents = false;
+            // With shell execute, a URL as the file name opens in the default browser.
+            proc.StartInfo.FileName = uri.ToString();
+            proc.Start();
+            return true;
+        }
+
+        public bool EndAuthCallabck()
+        {
+            // Waits in whole seconds: the default 60000 ms gives 60 seconds, and any part below
+            // 1000 ms is dropped. OnAuthSuccess or OnAuthFailed ends the wait early.
+            authEvent.WaitOne(new TimeSpan(0, 0, Global.Configuration.BrowserAuthTimeOut / 1000));
+            return true;
+        }
+
+        public void OnAuthing()
+        {
+
+        }
+
+        public void OnAuthFailed()
+        {
+            authEvent.Set();
+        }
+
+        public void OnAuthSuccess()
+        {
+            authEvent.Set();
+        }
+    }
+}
