@@ -162,6 +162,16 @@ namespace AppLimit.CloudComputing.SharpBox
 
         }
 
+        public static void Log(string msg, LogLevel level)
+        {
+            Log(msg, 2);
+        }
+
+        public static void Log(string msg, LogVerbosity verbosity)
+        {
+            Log(msg, 2);
+        }
+
         public static void Log(HttpListenerRequest request)
         {
             Log("HttpListenerRequest:"+Environment.NewLine+
