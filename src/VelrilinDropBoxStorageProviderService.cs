@@ -175,31 +175,26 @@ namespace AppLimit.CloudComputing.SharpBox
         }
 
         
-        public override bool RenameResource(IStorageProviderSession session, ICloudFileSystemEntry fsentry, string newName)
+        public override void RenameResource(IStorageProviderSession session, ICloudFileSystemEntry fsentry, string newName)
         {
             // The second argument is passed as a destination path, so newName must be a full
             // remote path rather than a bare file name.
             var coreResponse = _client.Move(GenericHelper.GetResourcePath(fsentry), newName);
-            return (coreResponse != null);
         }
 
         
-        public override bool DeleteResource(IStorageProviderSession session, ICloudFileSystemEntry entry)
+        public override void DeleteResource(IStorageProviderSession session, ICloudFileSystemEntry entry)
         {
-            // Returns true whenever Delete returns without throwing; failures surface only as
-            // exceptions from the client.
+            // Failures surface only as exceptions from the client.
             _client.Delete(GenericHelper.GetResourcePath(entry));
-            return true;
         }
 
         
-        public override bool MoveResource(IStorageProviderSession session, ICloudFileSystemEntry fsentry, ICloudDirectoryEntry newParent)
+        public override void MoveResource(IStorageProviderSession session, ICloudFileSystemEntry fsentry, ICloudDirectoryEntry newParent)
         {
             // The destination is the new parent's own path, with no file name appended.
             var coreResponse = _client.Move(GenericHelper.GetResourcePath(fsentry),
                                             GenericHelper.GetResourcePath(newParent));
-
-            return (coreResponse != null);
         }
 
         
@@ -218,10 +213,10 @@ namespace AppLimit.CloudComputing.SharpBox
         }
 
         /// <summary>
-        /// Not an override. The length and progressCallback are unused, and the client is asked to
+        /// The length and progressCallback are unused, and the client is asked to
         /// overwrite an existing file of the same name.
         /// </summary>
-        public void UploadFile(FileOperationProgressChanged progressCallback, IStorageProviderSession session,ICloudFileSystemEntry  fileSystemEntry,Stream targetDataStream, long length)
+        public override void UploadFile(FileOperationProgressChanged progressCallback, IStorageProviderSession session,ICloudFileSystemEntry  fileSystemEntry,Stream targetDataStream, long length)
         {
             this._client.UploadFile(GenericHelper.GetResourcePath(fileSystemEntry.Parent), fileSystemEntry.Name, targetDataStream, true, null);
         }

@@ -107,7 +107,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.FTP.Logic
             }                           
         }        
 
-        public override bool DeleteResource(IStorageProviderSession session, 
+        public override void DeleteResource(IStorageProviderSession session, 
                                            ICloudFileSystemEntry entry)
         {
             if (entry is ICloudDirectoryEntry)
@@ -120,8 +120,6 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.FTP.Logic
             {
                 _ftpClient.DeleteFile(GenericHelper.GetResourcePath(entry));
             }
-
-            return true;
         }
 
         /// <summary>
@@ -130,8 +128,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.FTP.Logic
         /// <param name="session">the session under which the move should happen</param>
         /// <param name="fsentry">the resource</param>
         /// <param name="newParent">the new parent folder for the resource</param>
-        /// <returns>true if the move was successful, false if not</returns>
-        public override bool MoveResource(IStorageProviderSession session, 
+        public override void MoveResource(IStorageProviderSession session, 
                                           ICloudFileSystemEntry fsentry,
                                           ICloudDirectoryEntry newParent) {
 
@@ -142,7 +139,6 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.FTP.Logic
             // update the parent relation
             (fsentry.Parent as BaseDirectoryEntry).RemoveChild(fsentry as BaseFileEntry);
             (newParent as BaseDirectoryEntry).AddChild(fsentry as BaseFileEntry);
-            return true;            
                                          
         }
 
@@ -168,7 +164,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.FTP.Logic
              return result;
         }
 
-        public void UploadFile(FileOperationProgressChanged progressCallback, IStorageProviderSession session,ICloudFileSystemEntry  fileSystemEntry,Stream targetDataStream, long uploadSize)
+        public override void UploadFile(FileOperationProgressChanged progressCallback, IStorageProviderSession session,ICloudFileSystemEntry  fileSystemEntry,Stream targetDataStream, long uploadSize)
         {
        
                 try
@@ -226,13 +222,12 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.FTP.Logic
             return res;
         }
 
-        public override bool RenameResource(IStorageProviderSession session, ICloudFileSystemEntry fsentry, string newName)
+        public override void RenameResource(IStorageProviderSession session, ICloudFileSystemEntry fsentry, string newName)
         {
             
             // Both names are bare, so the rename applies in the server's current working
             // directory.
             _ftpClient.Rename(fsentry.Name, newName);
-            return true;
         }
 
         private void RefreshChildsOfDirectory(IStorageProviderSession session,ICloudDirectoryEntry dir)

@@ -1,0 +1,110 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using AppLimit.CloudComputing.SharpBox.Exceptions;
+using AppLimit.CloudComputing.SharpBox.StorageProvider.API;
+using AppLimit.CloudComputing.SharpBox.StorageProvider.FTP;
+using Xunit;
+
+namespace AppLimit.CloudComputing.SharpBox.Tests
+{
+    public class FtpStorageTests : IClassFixture<FtpServer>
+    {
+        private readonly FtpServer _server;
+
+        public FtpStorageTests(FtpServer server)
+        {
+            _server = server;
+        }
+
+        // Opened the way AuthenticationBroker.DirectLogin opens FTP.
+        private static CloudStorage Open(string password)
+        {
+            var storage = new CloudStorage();
+            storage.Open(new FtpConfiguration(new UriBuilder("ftp://127.0.0.1").Uri),
+                         new GenericNetworkCredentials { UserName = FtpServer.User, Password = password });
+            return storage;
+        }
+
+        private static string[] Names(ICloudDirectoryEntry folder)
+        {
+            return folder.Select(e => e.Name).OrderBy(n => n).ToArray();
+        }
+
+        [Fact]
+        public void BrowseAndChangeTheServer()
+        {
+            var storage = Open(FtpServer.Password);
+            var root = storage.GetRoot();
+            Assert.Empty(root);
+
+            var docs = storage.CreateFolder("docs", root);
+            var content = Encoding.UTF8.GetBytes("first file");
+            FileOperationProgressChanged progress = (sender, e) => { };
+            storage.UploadFile(new MemoryStream(content), "a.txt", root, progress);
+            storage.UploadFile(new MemoryStream(Encoding.UTF8.GetBytes("second")), "b.txt", root, progress);
+
+            root = storage.GetRoot();
+            Assert.Equal(new[] { "a.txt", "b.txt", "docs" }, Names(root));
+            Assert.Equal(content.Length, root.GetChild("a.txt", true).Length);
+
+            var downloaded = new MemoryStream();
+            storage.DownloadFile(root.GetChild("a.txt", true), downloaded);
+            Assert.Equal(content, downloaded.ToArray());
+
+            storage.RenameFileSystemEntry(root.GetChild("b.txt", true), "c.txt");
+            storage.MoveFileSystemEntry(root.GetChild("a.txt", true), root.GetChild("docs", true) as ICloudDirectoryEntry);
+            storage.DeleteFileSystemEntry(storage.GetFileSystemObject("c.txt", storage.GetRoot()));
+
+            Assert.Equal(new[] { "docs" }, Names(storage.GetRoot()));
+            Assert.Equal(new[] { "a.txt" }, Names(storage.GetFolder("/docs")));
+            Assert.Equal(content, File.ReadAllBytes(Path.Combine(_server.Root, "docs", "a.txt")));
+
+            storage.DeleteFileSystemEntry(storage.GetFileSystemObject("a.txt", storage.GetFolder("/docs")));
+            storage.DeleteFileSystemEntry(storage.GetFileSystemObject("docs", storage.GetRoot()));
+            Assert.Empty(Directory.GetFileSystemEntries(_server.Root));
+            storage.Close();
+        }
+
+        [Fact]
+        public void WrongPasswordFailsToOpen()
+        {
+            Assert.ThrowsAny<Exception>(() => Open("wrong"));
+        }
+
+        [Fact]
+        public void FolderChildrenLoadWhenFirstAsked()
+        {
+            Directory.CreateDirectory(Path.Combine(_server.Root, "lazy"));
+            try
+            {
+                var storage = Open(FtpServer.Password);
+                var lazy = storage.GetRoot().GetChild("lazy", true) as ICloudDirectoryEntry;
+
+                // Written after the root was listed: the folder reads its children on first use.
+                File.WriteAllText(Path.Combine(_server.Root, "lazy", "late.txt"), "x");
+                Assert.Equal(new[] { "late.txt" }, Names(lazy));
+                Assert.Null(lazy.GetChild("missing", false));
+                Assert.Throws<SharpBoxException>(() => lazy.GetChild("missing", true));
+            }
+            finally
+            {
+                Directory.Delete(Path.Combine(_server.Root, "lazy"), true);
+            }
+        }
+
+        [Fact]
+        public void StoredTokenNamesItsType()
+        {
+            var storage = Open(FtpServer.Password);
+            var credentials = new GenericNetworkCredentials { UserName = "u", Password = "p" };
+
+            var data = storage.StoreToken(credentials);
+
+            Assert.Equal(typeof(GenericNetworkCredentials).ToString(), data["TokenCredType"]);
+            var e = Assert.Throws<SharpBoxException>(() => storage.LoadToken(data));
+            Assert.Equal(SharpBoxErrorCodes.ErrorNoValidProvider, e.ErrorCode);
+        }
+    }
+}
