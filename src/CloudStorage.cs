@@ -7,6 +7,7 @@ using AppLimit.CloudComputing.SharpBox.StorageProvider;
 using AppLimit.CloudComputing.SharpBox.StorageProvider.API;
 using AppLimit.CloudComputing.SharpBox.StorageProvider.FTP;
 using AppLimit.CloudComputing.SharpBox.StorageProvider.FTP.Logic;
+using AppLimit.CloudComputing.SharpBox.StorageProvider.GoogleDrive;
 
 namespace AppLimit.CloudComputing.SharpBox
 {
@@ -36,7 +37,16 @@ namespace AppLimit.CloudComputing.SharpBox
                 {
                     return;
                 }
-                Providers.Add(typeof(FtpConfiguration), () => new GenericStorageProvider(new VelrilinFtpStorageProviderService()));
+                Register(() => new GenericStorageProvider(new VelrilinFtpStorageProviderService()), typeof(FtpConfiguration));
+                Register(() => new GoogleDriveStorageProvider(), typeof(GoogleDriveConfiguration), typeof(GoogleDriveToken));
+            }
+        }
+
+        private static void Register(Func<GenericStorageProvider> create, params Type[] keys)
+        {
+            foreach (var key in keys)
+            {
+                Providers.Add(key, create);
             }
         }
 
@@ -47,6 +57,8 @@ namespace AppLimit.CloudComputing.SharpBox
         {
             switch (configtype)
             {
+                case nSupportedCloudConfigurations.GoogleDrive:
+                    return GoogleDriveConfiguration.GetStandardConfiguration();
                 default:
                     throw new SharpBoxException(SharpBoxErrorCodes.ErrorNoValidProvider);
             }

@@ -256,6 +256,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.GoogleDrive
                     file.Name = contentItem.Name;
                     file.ID = contentItem.Id;
                     file.SetPropertyValue(GoogleDriveContentProp.PropType, contentItem.Type);
+                    file.SetPropertyValue(GoogleDriveContentProp.PropUrl, contentItem.Url);
 
                     if (contentItem.JsonProperties != null)
                         file.SetPropertyValue(GoogleDriveContentProp.PropJsonProperties, contentItem.JsonProperties);

@@ -1,0 +1,41 @@
+using Newtonsoft.Json.Linq;
+
+namespace AppLimit.CloudComputing.SharpBox.Common.Net.Json
+{
+    /// <summary>
+    /// Reads the properties of one JSON object
+    /// </summary>
+    public class JsonHelper
+    {
+        private JObject _message;
+
+        /// <summary>
+        /// False when the text is not a JSON object
+        /// </summary>
+        public bool ParseJsonMessage(string json)
+        {
+            try
+            {
+                _message = JObject.Parse(json);
+                return true;
+            }
+            catch
+            {
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// The value as text, "null" for a JSON null, or null when the property is missing
+        /// </summary>
+        public string GetProperty(string name)
+        {
+            var token = _message[name];
+            if (token == null)
+            {
+                return null;
+            }
+            return token.Type == JTokenType.Null ? "null" : token.ToString();
+        }
+    }
+}

@@ -1,0 +1,13 @@
+namespace AppLimit.CloudComputing.SharpBox.Common.Net.oAuth2
+{
+    /// <summary>
+    /// HTTP methods of an oAuth2Request
+    /// </summary>
+    public enum Method
+    {
+        GET,
+        POST,
+        PUT,
+        DELETE
+    }
+}

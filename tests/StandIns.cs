@@ -1,0 +1,44 @@
+using System;
+using System.Net;
+using ServiceStandIns;
+using Xunit;
+
+namespace AppLimit.CloudComputing.SharpBox.Tests
+{
+    /// <summary>
+    /// One stand-in host for every test class that talks to the played cloud services.
+    /// </summary>
+    public sealed class StandInFixture : IDisposable
+    {
+        public StandInHost Host { get; private set; }
+
+        public StandInFixture()
+        {
+            Host = StandInHost.Start();
+        }
+
+        public void Dispose()
+        {
+            Host.Dispose();
+        }
+
+        /// <summary>
+        /// Plays the user's browser on an authorization URL: the stand-in approves at once, and
+        /// the address it redirects to is returned.
+        /// </summary>
+        public static string Approve(string authorizationUrl)
+        {
+            var request = (HttpWebRequest)WebRequest.Create(authorizationUrl);
+            request.AllowAutoRedirect = false;
+            using (var response = request.GetResponse())
+            {
+                return response.Headers[HttpResponseHeader.Location];
+            }
+        }
+    }
+
+    [CollectionDefinition("stand-ins")]
+    public class StandInCollection : ICollectionFixture<StandInFixture>
+    {
+    }
+}
