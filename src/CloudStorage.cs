@@ -8,6 +8,7 @@ using AppLimit.CloudComputing.SharpBox.StorageProvider.API;
 using AppLimit.CloudComputing.SharpBox.StorageProvider.FTP;
 using AppLimit.CloudComputing.SharpBox.StorageProvider.FTP.Logic;
 using AppLimit.CloudComputing.SharpBox.StorageProvider.GoogleDrive;
+using AppLimit.CloudComputing.SharpBox.StorageProvider.WebDav;
 
 namespace AppLimit.CloudComputing.SharpBox
 {
@@ -39,6 +40,7 @@ namespace AppLimit.CloudComputing.SharpBox
                 }
                 Register(() => new GenericStorageProvider(new VelrilinFtpStorageProviderService()), typeof(FtpConfiguration));
                 Register(() => new GoogleDriveStorageProvider(), typeof(GoogleDriveConfiguration), typeof(GoogleDriveToken));
+                Register(() => new GenericStorageProvider(new WebDavStorageProviderService()), typeof(WebDavConfiguration));
             }
         }
 
@@ -59,6 +61,18 @@ namespace AppLimit.CloudComputing.SharpBox
             {
                 case nSupportedCloudConfigurations.GoogleDrive:
                     return GoogleDriveConfiguration.GetStandardConfiguration();
+                case nSupportedCloudConfigurations.WebDav:
+                    return WebDavConfiguration.GetStandardConfiguration((Uri)param[0]);
+                // The WebDAV clouds at a fixed address; StoreGate and CloudMe put the user in it.
+                case nSupportedCloudConfigurations.SmartDrive:
+                    return WebDavConfiguration.GetStandardConfiguration(new Uri("https://webdav.smartdrive.de/"));
+                case nSupportedCloudConfigurations.BoxNet:
+                    return WebDavConfiguration.GetStandardConfiguration(new Uri("https://dav.box.com/dav/"));
+                case nSupportedCloudConfigurations.CloudMe:
+                    return WebDavConfiguration.GetStandardConfiguration(new Uri("https://webdav.cloudme.com/" + ((GenericNetworkCredentials)param[0]).UserName + "/"));
+                case nSupportedCloudConfigurations.StoreGate:
+                    var user = ((GenericNetworkCredentials)param[0]).UserName;
+                    return WebDavConfiguration.GetStandardConfiguration(new Uri("https://webdav1.storegate.com/" + user + "/home/" + user + "/"));
                 default:
                     throw new SharpBoxException(SharpBoxErrorCodes.ErrorNoValidProvider);
             }
