@@ -5,6 +5,7 @@ using System.Linq;
 using AppLimit.CloudComputing.SharpBox.Exceptions;
 using AppLimit.CloudComputing.SharpBox.StorageProvider;
 using AppLimit.CloudComputing.SharpBox.StorageProvider.API;
+using AppLimit.CloudComputing.SharpBox.StorageProvider.BoxV2;
 using AppLimit.CloudComputing.SharpBox.StorageProvider.FTP;
 using AppLimit.CloudComputing.SharpBox.StorageProvider.FTP.Logic;
 using AppLimit.CloudComputing.SharpBox.StorageProvider.GoogleDrive;
@@ -39,6 +40,7 @@ namespace AppLimit.CloudComputing.SharpBox
                 }
                 Register(() => new GenericStorageProvider(new VelrilinFtpStorageProviderService()), typeof(FtpConfiguration));
                 Register(() => new GoogleDriveStorageProvider(), typeof(GoogleDriveConfiguration), typeof(GoogleDriveToken));
+                Register(() => new GenericStorageProvider(new Box2StorageProviderService()), typeof(Box2Configuration), typeof(Box2Token));
             }
         }
 
@@ -59,6 +61,8 @@ namespace AppLimit.CloudComputing.SharpBox
             {
                 case nSupportedCloudConfigurations.GoogleDrive:
                     return GoogleDriveConfiguration.GetStandardConfiguration();
+                case nSupportedCloudConfigurations.BoxV2:
+                    return Box2Configuration.GetStandardConfiguration();
                 default:
                     throw new SharpBoxException(SharpBoxErrorCodes.ErrorNoValidProvider);
             }
