@@ -252,8 +252,9 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.BoxV2
                     // A move is done as copy to the new parent, then delete of the original; if
                     // the delete fails, the copy already exists and the local tree is left
                     // unchanged.
-                    Box2ContentHelper.CopyFolder(session, thisid, fsentry.Name, parentid);
+                    var copy = Box2ContentHelper.CopyFolder(session, thisid, fsentry.Name, parentid);
                     Box2ContentHelper.DeleteFolder(session, thisid);
+                    (fsentry as BaseFileEntry).SetPropertyValue(Box2ContentProp.PropId, copy.Id);
                     // The cached tree is updated only after both remote calls succeed, so a thrown
                     // exception leaves the parent's child list as it was.
                     if (fsentry.Parent is BaseDirectoryEntry)
@@ -277,8 +278,9 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.BoxV2
                 {
                     // Files follow the same copy-then-delete order as folders, so the moved item
                     // gets the id of the copy rather than keeping its old one.
-                    Box2ContentHelper.CopyFile(session, thisid, fsentry.Name, parentid);
+                    var copy = Box2ContentHelper.CopyFile(session, thisid, fsentry.Name, parentid);
                     Box2ContentHelper.DeleteFile(session, thisid);
+                    (fsentry as BaseFileEntry).SetPropertyValue(Box2ContentProp.PropId, copy.Id);
                     if (fsentry.Parent is BaseDirectoryEntry)
                         (fsentry.Parent as BaseDirectoryEntry).RemoveChild(fsentry as BaseFileEntry);
                     if (newParent != null)
