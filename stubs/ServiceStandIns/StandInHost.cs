@@ -57,6 +57,9 @@ namespace ServiceStandIns
         /// <summary>Google sign-in (accounts.google.com) and Drive v2 (www.googleapis.com).</summary>
         public GoogleStandIn Google => Get<GoogleStandIn>();
 
+        /// <summary>Box sign-in (account.box.com, api.box.com) and the Content API 2.0 (api.box.com, upload.box.com).</summary>
+        public BoxStandIn Box => Get<BoxStandIn>();
+
         /// <summary>The running instance of one played service.</summary>
         public T Get<T>() where T : StandInService
         {

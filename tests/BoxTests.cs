@@ -1,0 +1,173 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using AppLimit.CloudComputing.SharpBox.Exceptions;
+using AppLimit.CloudComputing.SharpBox.StorageProvider.API;
+using AppLimit.CloudComputing.SharpBox.StorageProvider.BoxV2;
+using Xunit;
+
+namespace AppLimit.CloudComputing.SharpBox.Tests
+{
+    [Collection("stand-ins")]
+    public class BoxTests
+    {
+        private const string Key = "box-client";
+        private const string Secret = "box-secret";
+        private readonly StandInFixture _standIns;
+
+        public BoxTests(StandInFixture standIns)
+        {
+            _standIns = standIns;
+            _standIns.Host.Box.AddClient(Key, Secret);
+        }
+
+        private Box2Token NewToken()
+        {
+            string accessToken, refreshToken;
+            _standIns.Host.Box.IssueTokens(Key, out accessToken, out refreshToken);
+            return new Box2Token(accessToken, refreshToken);
+        }
+
+        private static CloudStorage Open(ICloudStorageAccessToken token)
+        {
+            var storage = new CloudStorage();
+            storage.Open(storage.GetCloudConfiguration(nSupportedCloudConfigurations.BoxV2), token);
+            return storage;
+        }
+
+        private static byte[] Download(CloudStorage storage, ICloudFileSystemEntry file)
+        {
+            var content = new MemoryStream();
+            storage.DownloadFile(file, content);
+            return content.ToArray();
+        }
+
+        [Fact]
+        public void BrowseAndChangeTheTree()
+        {
+            var storage = Open(NewToken());
+            var root = storage.GetRoot();
+            Assert.Empty(root);
+
+            var docs = storage.CreateFolder("docs", root);
+            var old = storage.CreateFolder("old", root);
+            var progress = new List<int>();
+            var content = Encoding.UTF8.GetBytes("box file");
+            var file = storage.UploadFile(new MemoryStream(content), "a.txt", root, (s, e) => progress.Add(e.PercentageProgress));
+            Assert.Equal(new[] { 0, 100 }, progress);
+            Assert.Equal(content, Download(storage, file));
+            Assert.Equal("a.txt", storage.GetFileSystemObject("a.txt", storage.GetRoot()).Name);
+            Assert.Null(storage.GetFileSystemObject("missing.txt", root));
+
+            storage.RenameFileSystemEntry(file, "renamed.txt");
+            var copy = storage.CopyFileSystemEntry(file, docs, "copy.txt");
+            storage.MoveFileSystemEntry(file, docs);
+            Assert.Equal(content, Download(storage, file));
+            storage.DeleteFileSystemEntry(copy);
+            storage.UploadFile(new MemoryStream(content), "inner.txt", old);
+            storage.DeleteFileSystemEntry(old);
+
+            Assert.Equal(new[] { "docs" }, storage.GetRoot().Select(e => e.Name));
+            Assert.Equal(new[] { "renamed.txt" }, storage.GetFolder("/docs").Select(e => e.Name));
+        }
+
+        [Fact]
+        public void FolderListingIsReadPageByPage()
+        {
+            var storage = Open(NewToken());
+            var big = storage.CreateFolder("big", storage.GetRoot());
+            for (var i = 0; i < 5; i++)
+            {
+                storage.CreateFolder("f" + i, big);
+            }
+
+            _standIns.Host.Box.MaxPageSize = 2;
+            try
+            {
+                Assert.Equal(new[] { "f0", "f1", "f2", "f3", "f4" }, storage.GetFolder("/big").Select(e => e.Name));
+            }
+            finally
+            {
+                _standIns.Host.Box.MaxPageSize = 1000;
+            }
+        }
+
+        [Fact]
+        public void MetadataOfAccountAndEntry()
+        {
+            var storage = Open(NewToken());
+            var account = storage.GetMetaData(new List<string> { SupportedMetadataKeys.UserName, SupportedMetadataKeys.UserID, "UserEmailAddress", "NoSuchKey" });
+            Assert.False(string.IsNullOrEmpty(account[SupportedMetadataKeys.UserID] as string));
+            Assert.Contains("@", (string)account["UserEmailAddress"]);
+            Assert.IsType<SharpBoxException>(account["NoSuchKey"]);
+
+            var file = storage.UploadFile(new MemoryStream(new byte[] { 1, 2, 3 }), "described.txt", storage.GetRoot());
+            var written = storage.SetMetaData(new Dictionary<string, string>
+            {
+                { SupportedMetadataKeys.ItemDescription, "my file" },
+                { SupportedMetadataKeys.ItemSize, "5" }
+            }, file);
+            Assert.Equal(SharpBoxErrorCodes.ErrorMetadataKeyReadonly, ((SharpBoxException)written[SupportedMetadataKeys.ItemSize]).ErrorCode);
+
+            file = storage.GetFileSystemObject("described.txt", storage.GetRoot());
+            var read = storage.GetMetaData(new List<string> { SupportedMetadataKeys.ItemDescription, SupportedMetadataKeys.ItemSize, SupportedMetadataKeys.ItemType }, file);
+            Assert.Equal("my file", read[SupportedMetadataKeys.ItemDescription]);
+            Assert.Equal("3", read[SupportedMetadataKeys.ItemSize]);
+            Assert.Equal("file", read[SupportedMetadataKeys.ItemType]);
+        }
+
+        [Fact]
+        public void TokenSavedAndLoaded()
+        {
+            var token = NewToken();
+            var storage = Open(token);
+
+            var data = storage.StoreToken(token);
+            var loaded = (Box2Token)new CloudStorage().LoadToken(data);
+
+            Assert.Equal(token.AccessToken, loaded.AccessToken);
+            Assert.Equal(token.RefreshToken, loaded.RefreshToken);
+            Assert.NotNull(Open(loaded).GetRoot());
+        }
+
+        [Fact]
+        public void SignInWithAuthorizationCodeAndRefresh()
+        {
+            var configuration = Box2Configuration.GetStandardConfiguration();
+            configuration.AuthorizationCallBack = new Uri("http://localhost:45678/");
+            var url = Box2StorageProviderTools.GetBox2AuthorizationUrl(configuration, Key);
+
+            var redirect = StandInFixture.Approve(url);
+            Assert.StartsWith("http://localhost:45678/?state=" + configuration.State + "&code=", redirect);
+            // The callback server hands over the request target, as oAuth2Helper does.
+            var code = Box2StorageProviderTools.RetriveBox2AuthCode(configuration, new Uri(redirect).PathAndQuery);
+
+            var token = Box2StorageProviderTools.ExchangeAuthCodeForAccessToken(configuration, code, Key, Secret);
+            var refreshed = Box2StorageProviderTools.ExchangeRefreshTokenForAccessToken(configuration, token, Key, Secret);
+
+            Assert.NotEqual(token.AccessToken, refreshed.AccessToken);
+            Assert.NotEqual(token.RefreshToken, refreshed.RefreshToken);
+            Assert.NotNull(Open(refreshed).GetRoot());
+        }
+
+        [Fact]
+        public void WrongSecretIsReportedAsSuch()
+        {
+            var e = Assert.Throws<SharpBoxException>(() => Box2StorageProviderTools.ExchangeRefreshTokenForAccessToken(
+                Box2Configuration.GetStandardConfiguration(), NewToken(), Key, "wrong"));
+            Assert.Equal(SharpBoxErrorCodes.ErrorInvalidConsumerKeyOrSecret, e.ErrorCode);
+        }
+
+        [Fact]
+        public void NameInUseIsRefused()
+        {
+            var storage = Open(NewToken());
+            storage.CreateFolder("taken", storage.GetRoot());
+
+            Assert.Throws<SharpBoxException>(() => storage.CreateFolder("taken", storage.GetRoot()));
+            Assert.Single(storage.GetRoot());
+        }
+    }
+}
