@@ -5,6 +5,7 @@ using System.Linq;
 using AppLimit.CloudComputing.SharpBox.Exceptions;
 using AppLimit.CloudComputing.SharpBox.StorageProvider;
 using AppLimit.CloudComputing.SharpBox.StorageProvider.API;
+using AppLimit.CloudComputing.SharpBox.StorageProvider.BoxV2;
 using AppLimit.CloudComputing.SharpBox.StorageProvider.FTP;
 using AppLimit.CloudComputing.SharpBox.StorageProvider.FTP.Logic;
 using AppLimit.CloudComputing.SharpBox.StorageProvider.GoogleDrive;
@@ -41,6 +42,7 @@ namespace AppLimit.CloudComputing.SharpBox
                 Register(() => new GenericStorageProvider(new VelrilinFtpStorageProviderService()), typeof(FtpConfiguration));
                 Register(() => new GoogleDriveStorageProvider(), typeof(GoogleDriveConfiguration), typeof(GoogleDriveToken));
                 Register(() => new GenericStorageProvider(new WebDavStorageProviderService()), typeof(WebDavConfiguration));
+                Register(() => new GenericStorageProvider(new Box2StorageProviderService()), typeof(Box2Configuration), typeof(Box2Token));
             }
         }
 
@@ -73,6 +75,8 @@ namespace AppLimit.CloudComputing.SharpBox
                 case nSupportedCloudConfigurations.StoreGate:
                     var user = ((GenericNetworkCredentials)param[0]).UserName;
                     return WebDavConfiguration.GetStandardConfiguration(new Uri("https://webdav1.storegate.com/" + user + "/home/" + user + "/"));
+                case nSupportedCloudConfigurations.BoxV2:
+                    return Box2Configuration.GetStandardConfiguration();
                 default:
                     throw new SharpBoxException(SharpBoxErrorCodes.ErrorNoValidProvider);
             }
