@@ -138,7 +138,7 @@ namespace AppLimit.CloudComputing.SharpBox.Tests
             Assert.Equal(token.RefreshToken, refreshed.RefreshToken);
             Assert.NotNull(Open(refreshed).GetRoot());
             var e = Assert.Throws<SharpBoxException>(() => GoogleDriveStorageProviderTools.ExchangeRefreshTokenForAccessToken(configuration, Key, "wrong", token));
-            Assert.Equal(SharpBoxErrorCodes.ErrorCouldNotObtainToken, e.ErrorCode);
+            Assert.Equal(SharpBoxErrorCodes.ErrorInvalidConsumerKeyOrSecret, e.ErrorCode);
         }
 
         [Fact]

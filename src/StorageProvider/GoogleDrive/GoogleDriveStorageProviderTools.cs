@@ -114,6 +114,11 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.GoogleDrive
             oAuth2Response response = oAuth2Client.Execute(request);
             if (response.InnerException != null)
             {
+                // A refused client id or secret is reported as such, so callers keep the token.
+                if (response.Content != null && response.Content.Contains("invalid_client"))
+                {
+                    throw new SharpBoxException(SharpBoxErrorCodes.ErrorInvalidConsumerKeyOrSecret, response.InnerException);
+                }
                 throw new SharpBoxException(SharpBoxErrorCodes.ErrorCouldNotObtainToken, "Failed to get GoogleDrive access token", response.InnerException);
             }
 
