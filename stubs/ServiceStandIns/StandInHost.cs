@@ -57,6 +57,9 @@ namespace ServiceStandIns
         /// <summary>Google sign-in (accounts.google.com) and Drive v2 (www.googleapis.com).</summary>
         public GoogleStandIn Google => Get<GoogleStandIn>();
 
+        /// <summary>Dropbox sign-in and API v1 (www.dropbox.com, api.dropbox.com, api-content.dropbox.com).</summary>
+        public DropboxStandIn Dropbox => Get<DropboxStandIn>();
+
         /// <summary>The running instance of one played service.</summary>
         public T Get<T>() where T : StandInService
         {
