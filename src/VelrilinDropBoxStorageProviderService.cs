@@ -47,7 +47,7 @@ namespace AppLimit.CloudComputing.SharpBox
             // talks through the first token's credentials.
             if (_client == null)
             {
-                _client = new DropNetClient(dboxtoken.TokenKey, dboxtoken.TokenSecret, dboxtoken.BaseTokenInformation.ConsumerKey, dboxtoken.BaseTokenInformation.ConsumerSecret);
+                _client = new DropNetClient(dboxtoken.BaseTokenInformation.ConsumerKey, dboxtoken.BaseTokenInformation.ConsumerSecret, dboxtoken.TokenKey, dboxtoken.TokenSecret);
             }
             _session = new DropBoxStorageProviderSession(dboxtoken,
                                                          configuration as DropBoxConfiguration,
@@ -112,8 +112,7 @@ namespace AppLimit.CloudComputing.SharpBox
                 drToken.PlaneToken = _planeToken;
                 drToken.PlaneSecret = _planeSecret;
                 // This client is built with consumer key and secret first and the plane token
-                // second. That is the opposite argument order to CreateSession, where the token
-                // pair comes first.
+                // second.
                 if (_client == null) {
                     _client = new DropNetClient(tokeninfo.ConsumerKey, tokeninfo.ConsumerSecret, drToken.PlaneToken, drToken.PlaneSecret);
                 }
@@ -177,9 +176,8 @@ namespace AppLimit.CloudComputing.SharpBox
         
         public override void RenameResource(IStorageProviderSession session, ICloudFileSystemEntry fsentry, string newName)
         {
-            // The second argument is passed as a destination path, so newName must be a full
-            // remote path rather than a bare file name.
-            var coreResponse = _client.Move(GenericHelper.GetResourcePath(fsentry), newName);
+            // The destination path is the entry's own folder plus the new name.
+            var coreResponse = _client.Move(GenericHelper.GetResourcePath(fsentry), Path.Combine(GenericHelper.GetResourcePath(fsentry.Parent), newName));
         }
 
         
@@ -192,9 +190,9 @@ namespace AppLimit.CloudComputing.SharpBox
         
         public override void MoveResource(IStorageProviderSession session, ICloudFileSystemEntry fsentry, ICloudDirectoryEntry newParent)
         {
-            // The destination is the new parent's own path, with no file name appended.
+            // The destination is the new parent's own path with the entry's name appended.
             var coreResponse = _client.Move(GenericHelper.GetResourcePath(fsentry),
-                                            GenericHelper.GetResourcePath(newParent));
+                                            Path.Combine(GenericHelper.GetResourcePath(newParent), fsentry.Name));
         }
 
         

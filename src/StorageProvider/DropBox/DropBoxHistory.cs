@@ -45,7 +45,8 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.DropBox
                 // ToString keeps the JSON quotes around the string, so they are removed. For
                 // "\"/a.txt\"" this gives "/a.txt".
                 pathFixed = pathFixed.Replace("\"", "");
-                metaDataFixed = changeArray[1].ToString();
+                // System.Json gives null for a JSON null.
+                metaDataFixed = changeArray[1] == null ? "null" : changeArray[1].ToString();
                 // A JSON null for the metadata means the path was deleted, so the change is
                 // recorded with null Metadata.
                 if (metaDataFixed.Replace("\"", "").ToUpperInvariant() == "NULL")

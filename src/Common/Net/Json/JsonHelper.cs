@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using Newtonsoft.Json.Linq;
 
 namespace AppLimit.CloudComputing.SharpBox.Common.Net.Json
@@ -36,6 +38,24 @@ namespace AppLimit.CloudComputing.SharpBox.Common.Net.Json
                 return null;
             }
             return token.Type == JTokenType.Null ? "null" : token.ToString();
+        }
+
+        /// <summary>
+        /// The value as a boolean; false when the property is missing or not a boolean
+        /// </summary>
+        public bool GetBooleanProperty(string name)
+        {
+            var token = _message[name];
+            return token != null && token.Type == JTokenType.Boolean && (bool)token;
+        }
+
+        /// <summary>
+        /// The JSON text of each item of an array property; empty when the property is not an array
+        /// </summary>
+        public List<string> GetListProperty(string name)
+        {
+            var array = _message[name] as JArray;
+            return array == null ? new List<string>() : array.Select(item => item.ToString()).ToList();
         }
     }
 }
