@@ -6,6 +6,7 @@ using AppLimit.CloudComputing.SharpBox.Exceptions;
 using AppLimit.CloudComputing.SharpBox.StorageProvider;
 using AppLimit.CloudComputing.SharpBox.StorageProvider.API;
 using AppLimit.CloudComputing.SharpBox.StorageProvider.BoxV2;
+using AppLimit.CloudComputing.SharpBox.StorageProvider.DropBox;
 using AppLimit.CloudComputing.SharpBox.StorageProvider.FTP;
 using AppLimit.CloudComputing.SharpBox.StorageProvider.FTP.Logic;
 using AppLimit.CloudComputing.SharpBox.StorageProvider.GoogleDrive;
@@ -43,6 +44,7 @@ namespace AppLimit.CloudComputing.SharpBox
                 Register(() => new GoogleDriveStorageProvider(), typeof(GoogleDriveConfiguration), typeof(GoogleDriveToken));
                 Register(() => new GenericStorageProvider(new WebDavStorageProviderService()), typeof(WebDavConfiguration));
                 Register(() => new GenericStorageProvider(new Box2StorageProviderService()), typeof(Box2Configuration), typeof(Box2Token));
+                Register(() => new GenericStorageProvider(new VelrilinDropBoxStorageProviderService()), typeof(DropBoxConfiguration), typeof(DropBoxToken), typeof(DropBoxRequestToken));
             }
         }
 
@@ -61,6 +63,8 @@ namespace AppLimit.CloudComputing.SharpBox
         {
             switch (configtype)
             {
+                case nSupportedCloudConfigurations.DropBox:
+                    return DropBoxConfiguration.GetStandardConfiguration();
                 case nSupportedCloudConfigurations.GoogleDrive:
                     return GoogleDriveConfiguration.GetStandardConfiguration();
                 case nSupportedCloudConfigurations.WebDav:

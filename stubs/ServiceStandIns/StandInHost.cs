@@ -59,6 +59,8 @@ namespace ServiceStandIns
 
         /// <summary>Box sign-in (account.box.com, api.box.com) and the Content API 2.0 (api.box.com, upload.box.com).</summary>
         public BoxStandIn Box => Get<BoxStandIn>();
+        /// <summary>Dropbox sign-in and API v1 (www.dropbox.com, api.dropbox.com, api-content.dropbox.com).</summary>
+        public DropboxStandIn Dropbox => Get<DropboxStandIn>();
 
         /// <summary>The running instance of one played service.</summary>
         public T Get<T>() where T : StandInService
