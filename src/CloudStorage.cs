@@ -8,6 +8,7 @@ using AppLimit.CloudComputing.SharpBox.StorageProvider.API;
 using AppLimit.CloudComputing.SharpBox.StorageProvider.FTP;
 using AppLimit.CloudComputing.SharpBox.StorageProvider.FTP.Logic;
 using AppLimit.CloudComputing.SharpBox.StorageProvider.GoogleDrive;
+using AppLimit.CloudComputing.SharpBox.StorageProvider.OneDrive;
 
 namespace AppLimit.CloudComputing.SharpBox
 {
@@ -39,6 +40,7 @@ namespace AppLimit.CloudComputing.SharpBox
                 }
                 Register(() => new GenericStorageProvider(new VelrilinFtpStorageProviderService()), typeof(FtpConfiguration));
                 Register(() => new GoogleDriveStorageProvider(), typeof(GoogleDriveConfiguration), typeof(GoogleDriveToken));
+                Register(() => new OneDriveStorageProvider(), typeof(OneDriveConfiguration), typeof(OneDriveToken));
             }
         }
 
@@ -59,6 +61,8 @@ namespace AppLimit.CloudComputing.SharpBox
             {
                 case nSupportedCloudConfigurations.GoogleDrive:
                     return GoogleDriveConfiguration.GetStandardConfiguration();
+                case nSupportedCloudConfigurations.OneDrive:
+                    return OneDriveConfiguration.GetStandardConfiguration();
                 default:
                     throw new SharpBoxException(SharpBoxErrorCodes.ErrorNoValidProvider);
             }

@@ -57,6 +57,9 @@ namespace ServiceStandIns
         /// <summary>Google sign-in (accounts.google.com) and Drive v2 (www.googleapis.com).</summary>
         public GoogleStandIn Google => Get<GoogleStandIn>();
 
+        /// <summary>Microsoft Live sign-in (login.live.com) and OneDrive through Live Connect (apis.live.net).</summary>
+        public LiveStandIn Live => Get<LiveStandIn>();
+
         /// <summary>The running instance of one played service.</summary>
         public T Get<T>() where T : StandInService
         {

@@ -8,6 +8,9 @@ namespace AppLimit.CloudComputing.SharpBox.Common.Net.oAuth2
         GET,
         POST,
         PUT,
-        DELETE
+        DELETE,
+        // Live Connect's own verbs
+        MOVE,
+        COPY
     }
 }

@@ -31,6 +31,8 @@ namespace AppLimit.CloudComputing.SharpBox.Common.Net.oAuth2
                 if (body != null)
                 {
                     webRequest.ContentType = contentType;
+                    // Mono sends no length of its own for a body of a verb it doesn't know (MOVE, COPY).
+                    webRequest.ContentLength = body.Length;
                     using (var requestStream = webRequest.GetRequestStream())
                     {
                         requestStream.Write(body, 0, body.Length);
