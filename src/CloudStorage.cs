@@ -11,6 +11,7 @@ using AppLimit.CloudComputing.SharpBox.StorageProvider.FTP;
 using AppLimit.CloudComputing.SharpBox.StorageProvider.FTP.Logic;
 using AppLimit.CloudComputing.SharpBox.StorageProvider.GoogleDrive;
 using AppLimit.CloudComputing.SharpBox.StorageProvider.WebDav;
+using AppLimit.CloudComputing.SharpBox.StorageProvider.OneDrive;
 
 namespace AppLimit.CloudComputing.SharpBox
 {
@@ -45,6 +46,7 @@ namespace AppLimit.CloudComputing.SharpBox
                 Register(() => new GenericStorageProvider(new WebDavStorageProviderService()), typeof(WebDavConfiguration));
                 Register(() => new GenericStorageProvider(new Box2StorageProviderService()), typeof(Box2Configuration), typeof(Box2Token));
                 Register(() => new GenericStorageProvider(new VelrilinDropBoxStorageProviderService()), typeof(DropBoxConfiguration), typeof(DropBoxToken), typeof(DropBoxRequestToken));
+                Register(() => new OneDriveStorageProvider(), typeof(OneDriveConfiguration), typeof(OneDriveToken));
             }
         }
 
@@ -81,6 +83,8 @@ namespace AppLimit.CloudComputing.SharpBox
                     return WebDavConfiguration.GetStandardConfiguration(new Uri("https://webdav1.storegate.com/" + user + "/home/" + user + "/"));
                 case nSupportedCloudConfigurations.BoxV2:
                     return Box2Configuration.GetStandardConfiguration();
+                case nSupportedCloudConfigurations.OneDrive:
+                    return OneDriveConfiguration.GetStandardConfiguration();
                 default:
                     throw new SharpBoxException(SharpBoxErrorCodes.ErrorNoValidProvider);
             }

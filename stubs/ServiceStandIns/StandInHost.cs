@@ -61,6 +61,8 @@ namespace ServiceStandIns
         public BoxStandIn Box => Get<BoxStandIn>();
         /// <summary>Dropbox sign-in and API v1 (www.dropbox.com, api.dropbox.com, api-content.dropbox.com).</summary>
         public DropboxStandIn Dropbox => Get<DropboxStandIn>();
+        /// <summary>Microsoft Live sign-in (login.live.com) and OneDrive through Live Connect (apis.live.net).</summary>
+        public LiveStandIn Live => Get<LiveStandIn>();
 
         /// <summary>The running instance of one played service.</summary>
         public T Get<T>() where T : StandInService
