@@ -12,6 +12,7 @@ using AppLimit.CloudComputing.SharpBox.StorageProvider.FTP.Logic;
 using AppLimit.CloudComputing.SharpBox.StorageProvider.GoogleDrive;
 using AppLimit.CloudComputing.SharpBox.StorageProvider.WebDav;
 using AppLimit.CloudComputing.SharpBox.StorageProvider.OneDrive;
+using AppLimit.CloudComputing.SharpBox.StorageProvider.SharepointOnline;
 
 namespace AppLimit.CloudComputing.SharpBox
 {
@@ -47,6 +48,7 @@ namespace AppLimit.CloudComputing.SharpBox
                 Register(() => new GenericStorageProvider(new Box2StorageProviderService()), typeof(Box2Configuration), typeof(Box2Token));
                 Register(() => new GenericStorageProvider(new VelrilinDropBoxStorageProviderService()), typeof(DropBoxConfiguration), typeof(DropBoxToken), typeof(DropBoxRequestToken));
                 Register(() => new OneDriveStorageProvider(), typeof(OneDriveConfiguration), typeof(OneDriveToken));
+                Register(() => new SharepointOnlineStorageProvider(), typeof(SharepointOnlineConfiguration));
             }
         }
 
@@ -85,6 +87,8 @@ namespace AppLimit.CloudComputing.SharpBox
                     return Box2Configuration.GetStandardConfiguration();
                 case nSupportedCloudConfigurations.OneDrive:
                     return OneDriveConfiguration.GetStandardConfiguration();
+                case nSupportedCloudConfigurations.SharepointOnline:
+                    return SharepointOnlineConfiguration.GetStandardConfiguration((Uri)param[0]);
                 default:
                     throw new SharpBoxException(SharpBoxErrorCodes.ErrorNoValidProvider);
             }

@@ -1,5 +1,7 @@
 using System;
 using System.Net;
+using System.Web.Services.Protocols;
+using System.Xml;
 
 namespace AppLimit.CloudComputing.SharpBox.Exceptions
 {
@@ -42,7 +44,56 @@ namespace AppLimit.CloudComputing.SharpBox.Exceptions
                 return GetSharpBoxException(httpException.GetHttpCode(), e, resourceName);
             }
 
+            // A SharePoint fault names its cause in the errorcode of its detail.
+            var soapException = e as SoapException;
+            if (soapException != null && soapException.Detail != null)
+            {
+                var spException = ParseSPErrorCodeToSharpBoxException(GetDetail(soapException, "errorcode"), GetDetail(soapException, "errorstring"), commandName, resourceName);
+                if (spException != null)
+                {
+                    return spException;
+                }
+            }
+
             return new SharpBoxException(SharpBoxErrorCodes.ErrorUnKnown, e, commandName);
+        }
+
+        /// <summary>
+        /// The exception for an error code of the SharePoint web services, or null for success and
+        /// for the codes it does not know.
+        /// </summary>
+        public static SharpBoxException ParseSPErrorCodeToSharpBoxException(string spErrorCode, string spMessage, string commandName, string resourceName)
+        {
+            switch ((spErrorCode ?? "").ToLowerInvariant())
+            {
+                case "0x82000006": // the list does not exist
+                case "0x81020016": // the item does not exist
+                    return new SharpBoxException(SharpBoxErrorCodes.ErrorInvalidResource, spMessage, null, resourceName);
+                case "0x8107090d": // a folder of that name exists
+                    return new SharpBoxException(SharpBoxErrorCodes.ErrorItemExist, spMessage, null, resourceName);
+                case "0x81020073": // the name is not valid
+                case "0x800700ce": // the name is too long
+                    return new SharpBoxException(SharpBoxErrorCodes.ErrorInvalidResourceName, spMessage, null, resourceName);
+                case "0x80070005": // access denied
+                case "0x80070021": // the file is checked out
+                    return new SharpBoxException(SharpBoxErrorCodes.ErrorOperationDeny, spMessage, null, resourceName);
+                case "0x80004005": // the action cannot be completed
+                    return new SharpBoxException(SharpBoxErrorCodes.ErrorInvalidOperation, spMessage, null, resourceName);
+                default:
+                    return null;
+            }
+        }
+
+        private static string GetDetail(SoapException e, string name)
+        {
+            foreach (XmlNode node in e.Detail.ChildNodes)
+            {
+                if (node.LocalName == name)
+                {
+                    return node.InnerText;
+                }
+            }
+            return null;
         }
 
         private static SharpBoxException GetSharpBoxException(int httpStatusCode, Exception e, string resourceName)

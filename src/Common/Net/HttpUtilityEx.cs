@@ -1,5 +1,7 @@
+using System;
 using System.Collections.Specialized;
 using System.Linq;
+using System.Text;
 using System.Web;
 
 namespace AppLimit.CloudComputing.SharpBox.Common.Net
@@ -20,6 +22,36 @@ namespace AppLimit.CloudComputing.SharpBox.Common.Net
         public static bool IsSuccessCode(int httpStatusCode)
         {
             return httpStatusCode >= 200 && httpStatusCode < 300;
+        }
+
+        /// <summary>
+        /// One path segment with its UTF-8 bytes percent-encoded ("a b.txt" gives "a%20b.txt")
+        /// </summary>
+        public static string UrlEncodeUTF8(string value)
+        {
+            return Uri.EscapeDataString(value);
+        }
+
+        /// <summary>
+        /// The internal name SharePoint gives a column: every character other than a letter, a
+        /// digit or "_" becomes _xhhhh_ ("My Col" gives "My_x0020_Col"), which
+        /// XmlConvert.DecodeName turns back.
+        /// </summary>
+        public static string SPXmlEncode(string value)
+        {
+            var encoded = new StringBuilder();
+            foreach (char c in value)
+            {
+                if ((c >= 'a' && c <= 'z') || (c >= 'A' && c <= 'Z') || (c >= '0' && c <= '9') || c == '_')
+                {
+                    encoded.Append(c);
+                }
+                else
+                {
+                    encoded.Append("_x").Append(((int)c).ToString("x4")).Append('_');
+                }
+            }
+            return encoded.ToString();
         }
     }
 }

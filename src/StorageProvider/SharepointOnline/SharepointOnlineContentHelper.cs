@@ -178,11 +178,14 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.SharepointOnline
                     // the list is missing, which the catch below handles.
                     XmlAttribute version = srv.GetList(listID).Attributes["Version"];
                     XmlNode result = srv.UpdateList(listID, xNode, null, null, null, null);
-                    if (result.InnerText == SUCCESS)
+                    XmlDocument doc2 = new XmlDocument();
+                    doc2.LoadXml(result.OuterXml);
+                    // The updated list comes back as ListProperties; the result has no error code
+                    // of its own when no fields are changed.
+                    XmlNode listProperties = doc2.GetElementsByTagName("ListProperties")[0];
+                    if (listProperties != null)
                     {
-                        XmlDocument doc2 = new XmlDocument();
-                        doc2.LoadXml(result.OuterXml);
-                        SharepointOnlineContentModel list = ParseXmlNodeToList(doc2.GetElementsByTagName("ListProperties")[0], spsession.SPSrv.Site, session);
+                        SharepointOnlineContentModel list = ParseXmlNodeToList(listProperties, spsession.SPSrv.Site, session);
                         if (list == null)
                         {
                             return;

@@ -1,3 +1,4 @@
+using AppLimit.CloudComputing.SharpBox.Common;
 using AppLimit.CloudComputing.SharpBox.Exceptions;
 
 using System;
