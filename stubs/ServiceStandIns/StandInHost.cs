@@ -63,6 +63,8 @@ namespace ServiceStandIns
         public DropboxStandIn Dropbox => Get<DropboxStandIn>();
         /// <summary>Microsoft Live sign-in (login.live.com) and OneDrive through Live Connect (apis.live.net).</summary>
         public LiveStandIn Live => Get<LiveStandIn>();
+        /// <summary>SharePoint Online: the sign-in service (login.microsoftonline.com) and the site contoso.sharepoint.com.</summary>
+        public SharepointStandIn Sharepoint => Get<SharepointStandIn>();
 
         /// <summary>The running instance of one played service.</summary>
         public T Get<T>() where T : StandInService

@@ -130,6 +130,12 @@ namespace ServiceStandIns
             Reply(status, null, new byte[0]);
         }
 
+        /// <summary>Adds a header to the answer, e.g. Set-Cookie; call it before the answer is sent.</summary>
+        public void AddHeader(string name, string value)
+        {
+            context.Response.AppendHeader(name, value);
+        }
+
         /// <summary>302 to the location, sent exactly as given.</summary>
         public void Redirect(string location)
         {
