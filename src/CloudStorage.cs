@@ -5,6 +5,8 @@ using System.Linq;
 using AppLimit.CloudComputing.SharpBox.Exceptions;
 using AppLimit.CloudComputing.SharpBox.StorageProvider;
 using AppLimit.CloudComputing.SharpBox.StorageProvider.API;
+using AppLimit.CloudComputing.SharpBox.StorageProvider.Evernote;
+using AppLimit.CloudComputing.SharpBox.StorageProvider.Evernote.Logic;
 using AppLimit.CloudComputing.SharpBox.StorageProvider.FTP;
 using AppLimit.CloudComputing.SharpBox.StorageProvider.FTP.Logic;
 using AppLimit.CloudComputing.SharpBox.StorageProvider.GoogleDrive;
@@ -39,6 +41,7 @@ namespace AppLimit.CloudComputing.SharpBox
                 }
                 Register(() => new GenericStorageProvider(new VelrilinFtpStorageProviderService()), typeof(FtpConfiguration));
                 Register(() => new GoogleDriveStorageProvider(), typeof(GoogleDriveConfiguration), typeof(GoogleDriveToken));
+                Register(() => new GenericStorageProvider(new EvernoteStorageProviderService()), typeof(EvernoteConfiguration), typeof(EvernoteToken), typeof(EvernoteRequestToken));
             }
         }
 
@@ -59,6 +62,8 @@ namespace AppLimit.CloudComputing.SharpBox
             {
                 case nSupportedCloudConfigurations.GoogleDrive:
                     return GoogleDriveConfiguration.GetStandardConfiguration();
+                case nSupportedCloudConfigurations.Evernote:
+                    return EvernoteConfiguration.GetStandardConfiguration();
                 default:
                     throw new SharpBoxException(SharpBoxErrorCodes.ErrorNoValidProvider);
             }

@@ -393,7 +393,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.Evernote.Logic
         }
 
         /// <summary>
-        /// A request token stores the current TokenKey with its secret; a full token stores its key
+        /// A request token stores its key and secret; a full token stores its key
         /// and secret as the credential pair together with the consumer key and secret. LoadToken
         /// reads the same keys back.
         /// </summary>
@@ -405,7 +405,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.Evernote.Logic
                 
                 // Dictionary.Add throws if a key already exists, so tokendata has to arrive
                 // without these keys.
-                tokendata.Add(TokenEvernoteAppKey, TokenKey);
+                tokendata.Add(TokenEvernoteAppKey, reqToken.RealToken.TokenKey);
                 tokendata.Add(TokenEvernoteAppSecret, reqToken.RealToken.TokenSecret);
 
             }
