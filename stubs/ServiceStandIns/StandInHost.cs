@@ -57,6 +57,9 @@ namespace ServiceStandIns
         /// <summary>Google sign-in (accounts.google.com) and Drive v2 (www.googleapis.com).</summary>
         public GoogleStandIn Google => Get<GoogleStandIn>();
 
+        /// <summary>Evernote's OAuth 1 sign-in and its user and note stores (www.evernote.com).</summary>
+        public EvernoteStandIn Evernote => Get<EvernoteStandIn>();
+
         /// <summary>The running instance of one played service.</summary>
         public T Get<T>() where T : StandInService
         {
