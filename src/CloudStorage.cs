@@ -7,6 +7,8 @@ using AppLimit.CloudComputing.SharpBox.StorageProvider;
 using AppLimit.CloudComputing.SharpBox.StorageProvider.API;
 using AppLimit.CloudComputing.SharpBox.StorageProvider.BoxV2;
 using AppLimit.CloudComputing.SharpBox.StorageProvider.DropBox;
+using AppLimit.CloudComputing.SharpBox.StorageProvider.Evernote;
+using AppLimit.CloudComputing.SharpBox.StorageProvider.Evernote.Logic;
 using AppLimit.CloudComputing.SharpBox.StorageProvider.FTP;
 using AppLimit.CloudComputing.SharpBox.StorageProvider.FTP.Logic;
 using AppLimit.CloudComputing.SharpBox.StorageProvider.GoogleDrive;
@@ -49,6 +51,7 @@ namespace AppLimit.CloudComputing.SharpBox
                 Register(() => new GenericStorageProvider(new VelrilinDropBoxStorageProviderService()), typeof(DropBoxConfiguration), typeof(DropBoxToken), typeof(DropBoxRequestToken));
                 Register(() => new OneDriveStorageProvider(), typeof(OneDriveConfiguration), typeof(OneDriveToken));
                 Register(() => new SharepointOnlineStorageProvider(), typeof(SharepointOnlineConfiguration));
+                Register(() => new GenericStorageProvider(new EvernoteStorageProviderService()), typeof(EvernoteConfiguration), typeof(EvernoteToken), typeof(EvernoteRequestToken));
             }
         }
 
@@ -89,6 +92,8 @@ namespace AppLimit.CloudComputing.SharpBox
                     return OneDriveConfiguration.GetStandardConfiguration();
                 case nSupportedCloudConfigurations.SharepointOnline:
                     return SharepointOnlineConfiguration.GetStandardConfiguration((Uri)param[0]);
+                case nSupportedCloudConfigurations.Evernote:
+                    return EvernoteConfiguration.GetStandardConfiguration();
                 default:
                     throw new SharpBoxException(SharpBoxErrorCodes.ErrorNoValidProvider);
             }

@@ -65,6 +65,8 @@ namespace ServiceStandIns
         public LiveStandIn Live => Get<LiveStandIn>();
         /// <summary>SharePoint Online: the sign-in service (login.microsoftonline.com) and the site contoso.sharepoint.com.</summary>
         public SharepointStandIn Sharepoint => Get<SharepointStandIn>();
+        /// <summary>Evernote's OAuth 1 sign-in and its user and note stores (www.evernote.com).</summary>
+        public EvernoteStandIn Evernote => Get<EvernoteStandIn>();
 
         /// <summary>The running instance of one played service.</summary>
         public T Get<T>() where T : StandInService

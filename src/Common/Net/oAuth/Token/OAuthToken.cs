@@ -1,9 +1,9 @@
 namespace AppLimit.CloudComputing.SharpBox.Common.Net.oAuth.Token
 {
     /// <summary>
-    /// An OAuth token and its secret; an OAuth 2 token has no secret
+    /// An OAuth 1 token: its key and its secret
     /// </summary>
-    public class OAuthToken
+    public class OAuthToken : ICloudStorageAccessToken
     {
         public OAuthToken(string tokenKey, string tokenSecret)
         {
@@ -11,8 +11,8 @@ namespace AppLimit.CloudComputing.SharpBox.Common.Net.oAuth.Token
             TokenSecret = tokenSecret;
         }
 
-        public string TokenKey { get; protected set; }
+        public string TokenKey { get; set; }
 
-        public string TokenSecret { get; protected set; }
+        public string TokenSecret { get; set; }
     }
 }
