@@ -82,7 +82,7 @@ namespace AppLimit.CloudComputing.SharpBox
                       }
                       catch { }
                   })
-            { Name = "AuthCallbackServer" };
+            { Name = "AuthCallbackServer", IsBackground = true };
             _processMonitor.Start();
         }
         /// <summary>
