@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using AppLimit.CloudComputing.SharpBox.Exceptions;
 using AppLimit.CloudComputing.SharpBox.StorageProvider.API;
-using AppLimit.CloudComputing.SharpBox.StorageProvider.FTP;
 using Xunit;
 
 namespace AppLimit.CloudComputing.SharpBox.Tests
@@ -18,13 +17,11 @@ namespace AppLimit.CloudComputing.SharpBox.Tests
             _server = server;
         }
 
-        // Opened the way AuthenticationBroker.DirectLogin opens FTP.
         private static CloudStorage Open(string password)
         {
-            var storage = new CloudStorage();
-            storage.Open(new FtpConfiguration(new UriBuilder("ftp://127.0.0.1").Uri),
-                         new GenericNetworkCredentials { UserName = FtpServer.User, Password = password });
-            return storage;
+            var broker = new AuthenticationBroker();
+            var session = broker.DirectLogin(nSupportedCloudConfigurations.FTP, "ftp://127.0.0.1", FtpServer.User, password);
+            return broker.GetCloudStorage(session.SessionID);
         }
 
         private static string[] Names(ICloudDirectoryEntry folder)

@@ -25,11 +25,9 @@ namespace AppLimit.CloudComputing.SharpBox.Tests
 
         private CloudStorage Open(string password = Password)
         {
-            var storage = new CloudStorage();
-            var site = new Uri("https://" + SharepointStandIn.SiteHost + "/");
-            storage.Open(storage.GetCloudConfiguration(nSupportedCloudConfigurations.SharepointOnline, site),
-                         new GenericNetworkCredentials { UserName = _user, Password = password });
-            return storage;
+            var broker = new AuthenticationBroker();
+            var session = broker.DirectLogin(nSupportedCloudConfigurations.SharepointOnline, "https://" + SharepointStandIn.SiteHost, _user, password);
+            return broker.GetCloudStorage(session.SessionID);
         }
 
         private static string[] Names(ICloudDirectoryEntry folder)

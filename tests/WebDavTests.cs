@@ -18,13 +18,11 @@ namespace AppLimit.CloudComputing.SharpBox.Tests
             _server = server;
         }
 
-        // Opened the way AuthenticationBroker.DirectLogin opens the WebDAV clouds.
-        private static CloudStorage Open(nSupportedCloudConfigurations cloud, string password, params object[] param)
+        private static CloudStorage Open(nSupportedCloudConfigurations cloud, string url, string password)
         {
-            var storage = new CloudStorage();
-            storage.Open(storage.GetCloudConfiguration(cloud, param),
-                         new GenericNetworkCredentials { UserName = WebDavServer.User, Password = password });
-            return storage;
+            var broker = new AuthenticationBroker();
+            var session = broker.DirectLogin(cloud, url, WebDavServer.User, password);
+            return broker.GetCloudStorage(session.SessionID);
         }
 
         private static string[] Names(ICloudDirectoryEntry folder)
@@ -42,7 +40,7 @@ namespace AppLimit.CloudComputing.SharpBox.Tests
         [Fact]
         public void BrowseAndChangeTheServer()
         {
-            var storage = Open(nSupportedCloudConfigurations.WebDav, WebDavServer.Password, _server.Url);
+            var storage = Open(nSupportedCloudConfigurations.WebDav, _server.Url.ToString(), WebDavServer.Password);
             var root = storage.GetRoot();
             Assert.Empty(root);
 
@@ -77,14 +75,14 @@ namespace AppLimit.CloudComputing.SharpBox.Tests
         [Fact]
         public void WrongPasswordFailsToOpen()
         {
-            var e = Assert.Throws<SharpBoxException>(() => Open(nSupportedCloudConfigurations.WebDav, "wrong", _server.Url));
+            var e = Assert.Throws<SharpBoxException>(() => Open(nSupportedCloudConfigurations.WebDav, _server.Url.ToString(), "wrong"));
             Assert.Equal(SharpBoxErrorCodes.ErrorInvalidCredential, e.ErrorCode);
         }
 
         [Fact]
         public void SmartDriveReachesTheServerThroughItsFixedAddress()
         {
-            var storage = Open(nSupportedCloudConfigurations.SmartDrive, WebDavServer.Password);
+            var storage = Open(nSupportedCloudConfigurations.SmartDrive, null, WebDavServer.Password);
             storage.CreateFolder("smart", storage.GetRoot());
 
             Assert.True(Directory.Exists(Path.Combine(_server.Root, "smart")));
