@@ -149,25 +149,55 @@ namespace AppLimit.CloudComputing.SharpBox.Tests
         }
 
         [Fact]
-        public void SignInStepsAreLogged()
+        public void SignInRefreshesAStoredToken()
+        {
+            var stored = NewToken();
+
+            var token = oAuth2Helper.RequestGoogleDriveToken(Key, Secret, stored, oAuthCallbackMode.Callback_Custom, null);
+
+            Assert.NotEqual(stored.AccessToken, token.AccessToken);
+            Assert.NotNull(Open(token).GetRoot());
+            // A refused client secret is passed on instead of starting a new sign-in.
+            var e = Assert.Throws<SharpBoxException>(() => oAuth2Helper.RequestGoogleDriveToken(Key, "wrong", stored, oAuthCallbackMode.Callback_Custom, null));
+            Assert.Equal(SharpBoxErrorCodes.ErrorInvalidConsumerKeyOrSecret, e.ErrorCode);
+        }
+
+        [Fact]
+        public void NewSignInThroughThePlayedBrowserIsLogged()
         {
             var saved = Global.Configuration;
             var folder = Path.Combine(Path.GetTempPath(), "sbx-log-" + Guid.NewGuid().ToString("N"));
             try
             {
+                // The log file is set up once per process, by the first step logged.
                 Global.Configuration = new CloudStorageConfiguration { LogEnable = true, LogFolderPath = folder };
-                var configuration = GoogleDriveConfiguration.GetStandardConfiguration();
-                var code = GoogleDriveStorageProviderTools.RetriveGoogleDriveCode(
-                    StandInFixture.Approve(GoogleDriveStorageProviderTools.GetGoogleDriveAuthorizationUrl(configuration, Key)));
-                GoogleDriveStorageProviderTools.ExchangeAuthCodeForAccessToken(configuration, Key, Secret, code);
+                var browser = new PlayedBrowser();
 
-                var log = Directory.GetFiles(folder, "cloudlog.*.log").Single();
-                Assert.Contains("accounts.google.com/o/oauth2/token", File.ReadAllText(log));
+                var token = oAuth2Helper.RequestGoogleDriveToken(Key, Secret, null, oAuthCallbackMode.Callback_Custom, browser);
+
+                Assert.True(browser.Succeeded);
+                Assert.NotNull(Open(token).GetRoot());
+                var log = File.ReadAllText(Directory.GetFiles(folder, "cloudlog.*.log").Single());
+                Assert.Contains("oAuth2Helper:RequestGoogleDriveToken", log);
+                Assert.Contains("accounts.google.com/o/oauth2/token", log);
             }
             finally
             {
                 Global.Configuration = saved;
             }
+        }
+
+        [Fact]
+        public void DirectLoginWithARefreshableToken()
+        {
+            var stored = NewToken();
+            var broker = new AuthenticationBroker();
+
+            var session = broker.DirectLogin(nSupportedCloudConfigurations.GoogleDrive, null, stored.AccessToken, stored.RefreshToken, Key, Secret);
+
+            Assert.Equal(LoginResultCode.SUCCESS, session.Result);
+            Assert.NotNull(broker.GetCloudStorage(session.SessionID).GetRoot());
+            Assert.ThrowsAny<Exception>(() => broker.DirectLogin(nSupportedCloudConfigurations.GoogleDrive, null, stored.AccessToken, stored.RefreshToken, Key, ""));
         }
     }
 }
