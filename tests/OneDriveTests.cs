@@ -140,5 +140,27 @@ namespace AppLimit.CloudComputing.SharpBox.Tests
                 OneDriveConfiguration.GetStandardConfiguration(), Key, Secret, new OneDriveToken("access", "")));
             Assert.Equal(SharpBoxErrorCodes.ErrorRefreshTokenNeed, e.ErrorCode);
         }
+
+        [Fact]
+        public void SignInRefreshesAStoredToken()
+        {
+            var stored = NewToken();
+
+            var token = oAuth2Helper.RequestOneDriveToken(Key, Secret, stored, oAuthCallbackMode.Callback_Custom, null);
+
+            Assert.NotEqual(stored.AccessToken, token.AccessToken);
+            Assert.NotNull(Open(token).GetRoot());
+        }
+
+        [Fact]
+        public void NewSignInStopsAtTheDesktopAddress()
+        {
+            // RemoveCookie runs first, through the wininet stand-in; then the listener is asked for
+            // the Live desktop page https://login.live.com/oauth20_desktop.srf, which HttpListener
+            // refuses as a prefix, before the browser is asked.
+            var browser = new PlayedBrowser();
+            Assert.Throws<ArgumentException>(() => oAuth2Helper.RequestOneDriveToken(Key, Secret, null, oAuthCallbackMode.Callback_Custom, browser));
+            Assert.Null(browser.Succeeded);
+        }
     }
 }
