@@ -15,6 +15,7 @@ namespace AppLimit.CloudComputing.SharpBox.Tests
     {
         private const string Key = "box-client";
         private const string Secret = "box-secret";
+        private const string Callback = "http://127.0.0.1:45680/box";
         private readonly StandInFixture _standIns;
 
         public BoxTests(StandInFixture standIns)
@@ -150,6 +151,66 @@ namespace AppLimit.CloudComputing.SharpBox.Tests
             Assert.NotEqual(token.AccessToken, refreshed.AccessToken);
             Assert.NotEqual(token.RefreshToken, refreshed.RefreshToken);
             Assert.NotNull(Open(refreshed).GetRoot());
+        }
+
+        [Fact]
+        public void RequestBoxTokenRefreshesOrSignsInAnew()
+        {
+            var token = NewToken();
+            var refreshed = oAuth2Helper.RequestBoxToken(Key, Secret, token);
+            Assert.NotEqual(token.AccessToken, refreshed.AccessToken);
+            Assert.NotNull(Open(refreshed).GetRoot());
+
+            var browser = new PlayedBrowser();
+            var signedIn = oAuth2Helper.RequestBoxToken(Key, Secret, null, oAuthCallbackMode.Callback_Custom, browser);
+            Assert.True(browser.Succeeded);
+            Assert.NotNull(Open(signedIn).GetRoot());
+        }
+
+        [Fact]
+        public void BoxWebAuthRefreshesOrGivesTheAuthorizationUrl()
+        {
+            var manager = new OAuth2ProcessManager();
+            var token = NewToken();
+            var result = manager.BoxWebAuth(token.AccessToken, token.RefreshToken, Key, Secret, Callback);
+            Assert.Null(result.AuthCallbackUrl);
+            Assert.NotNull(Open(result.token).GetRoot());
+
+            // The refresh used the refresh token up, so the same pair now leads to a new authorization.
+            result = manager.BoxWebAuth(token.AccessToken, token.RefreshToken, Key, Secret, Callback);
+            Assert.Null(result.token);
+            Assert.StartsWith(Callback + "?state=", StandInFixture.Approve(result.AuthCallbackUrl));
+        }
+
+        [Fact]
+        public void WebLoginThenCompleteWebLogin()
+        {
+            var broker = new AuthenticationBroker();
+            var session = broker.WebLogin(nSupportedCloudConfigurations.BoxV2, null, null, null, Key, Secret, Callback);
+            Assert.Equal(AuthResultCode.SUCCESS, session.ResultCode);
+            var redirect = new Uri(StandInFixture.Approve(session.RediectUrl));
+            var code = Box2StorageProviderTools.RetriveBox2AuthCode(Box2Configuration.GetStandardConfiguration(), redirect.Query).Code;
+
+            var result = broker.CompleteWebLogin(session, code);
+            Assert.Equal(AuthResultCode.SUCCESS, result.ResultCode);
+            Assert.NotNull(result.Storage.GetRoot());
+            Assert.NotNull(Open(new Box2Token(result.Token, result.RefreshToken)).GetRoot());
+
+            Assert.Equal(AuthResultCode.FAILED, broker.WebLogin(nSupportedCloudConfigurations.BoxV2, null, null, null, "", Secret, Callback).ResultCode);
+            Assert.Equal(AuthResultCode.FAILED, broker.CompleteWebLogin(session, "box-code-never-issued").ResultCode);
+        }
+
+        [Fact]
+        public void BrokerSignsInWithAStoredToken()
+        {
+            var broker = new AuthenticationBroker();
+            Assert.True(broker.WebLoginWithToken(nSupportedCloudConfigurations.BoxV2, null, NewToken().RefreshToken, Key, Secret, "box-client-1"));
+            Assert.NotNull(broker.GetCloudStorage("box-client-1").GetRoot());
+
+            var token = NewToken();
+            var login = broker.DirectLogin(nSupportedCloudConfigurations.BoxV2, null, token.AccessToken, token.RefreshToken, Key, Secret);
+            Assert.Equal(LoginResultCode.SUCCESS, login.Result);
+            Assert.NotNull(broker.GetCloudStorage(login.SessionID).GetRoot());
         }
 
         [Fact]
