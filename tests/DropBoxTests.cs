@@ -129,6 +129,17 @@ namespace AppLimit.CloudComputing.SharpBox.Tests
         }
 
         [Fact]
+        public void RequestDropBoxToken2SignsInOnTheGivenPort()
+        {
+            var port = GenericHelper.GetUnusedPort();
+            var browser = new PlayedBrowser();
+            var token = oAuth2Helper.RequestDropBoxToken2(Key, Secret, port.ToString(), null, oAuthCallbackMode.Callback_Custom, browser);
+            Assert.True(browser.Succeeded);
+            Assert.Equal(port, browser.Redirect.Port);
+            Assert.NotNull(Open(token).GetRoot());
+        }
+
+        [Fact]
         public void HistoryPageOfChanges()
         {
             const string page = @"{""entries"": [
