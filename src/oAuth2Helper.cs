@@ -331,7 +331,7 @@ namespace AppLimit.CloudComputing.SharpBox
                 {
                     throw new SharpBoxException(SharpBoxErrorCodes.ErrorInvalidOperation);
                 }
-                if (callbackMode == oAuthCallbackMode.Callback_Browser)
+                if (callbackMode != oAuthCallbackMode.Callback_EmbedBrowser)
                 {
                     AuthCallbackServer.Create(evernoteConfiguration.AuthorizationCallBack.ToString(), (context) =>
                     {

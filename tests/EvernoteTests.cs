@@ -15,6 +15,7 @@ namespace AppLimit.CloudComputing.SharpBox.Tests
     {
         private const string Key = "evernote-consumer";
         private const string Secret = "evernote-secret";
+        private const string Callback = "http://127.0.0.1:45681/evernote";
         private readonly StandInFixture _standIns;
 
         public EvernoteTests(StandInFixture standIns)
@@ -143,6 +144,49 @@ namespace AppLimit.CloudComputing.SharpBox.Tests
             Assert.Throws<SharpBoxException>(() => EvernoteStorageProviderTools.RetriveEvernoteOauthVerifier("/?oauth_token=" + requestToken.RealToken.TokenKey));
             var e = Assert.Throws<SharpBoxException>(() => EvernoteStorageProviderTools.ExchangeEvernoteRequestTokenIntoAccessToken(configuration, Key, Secret, verifier, requestToken));
             Assert.Equal(SharpBoxErrorCodes.ErrorCouldNotObtainToken, e.ErrorCode);
+        }
+
+        [Fact]
+        public void RequestEvernoteTokenKeepsAWorkingTokenOrSignsInAnew()
+        {
+            var token = NewToken();
+            Assert.Same(token, oAuth2Helper.RequestEvernoteToken(Key, Secret, token));
+
+            var browser = new PlayedBrowser();
+            var signedIn = oAuth2Helper.RequestEvernoteToken(Key, Secret, null, oAuthCallbackMode.Callback_Custom, browser);
+            Assert.True(browser.Succeeded);
+            Assert.NotNull(Open(signedIn).GetRoot());
+        }
+
+        [Fact]
+        public void WebLoginThenCompleteWebLogin()
+        {
+            var token = NewToken();
+            var kept = new OAuth2ProcessManager().EvernoteWebLogin(token.TokenKey, "s1", Key, Secret, Callback);
+            Assert.Null(kept.AuthCallbackUrl);
+            Assert.Equal(token.TokenKey, ((EvernoteToken)kept.token).TokenKey);
+
+            var broker = new AuthenticationBroker();
+            var session = broker.WebLogin(nSupportedCloudConfigurations.Evernote, null, null, null, Key, Secret, Callback);
+            Assert.Equal(AuthResultCode.SUCCESS, session.ResultCode);
+            var verifier = EvernoteStorageProviderTools.RetriveEvernoteOauthVerifier(StandInFixture.Approve(session.RediectUrl));
+            var result = broker.CompleteWebLogin(session, verifier);
+            Assert.Equal(AuthResultCode.SUCCESS, result.ResultCode);
+            Assert.NotNull(result.Storage.GetRoot());
+        }
+
+        [Fact]
+        public void BrokerSignsInWithAStoredToken()
+        {
+            var broker = new AuthenticationBroker();
+            var token = NewToken();
+            var login = broker.DirectLogin(nSupportedCloudConfigurations.Evernote, null, token.TokenKey, "s1", Key, Secret);
+            Assert.Equal(LoginResultCode.SUCCESS, login.Result);
+            Assert.NotNull(broker.GetCloudStorage(login.SessionID).GetRoot());
+
+            // WebLoginWithToken opens with the access token "test" whatever cred1 holds.
+            Assert.False(broker.WebLoginWithToken(nSupportedCloudConfigurations.Evernote, token.TokenKey, "s1", Key, Secret, "evernote-client-1"));
+            Assert.Null(broker.GetCloudStorage("evernote-client-1"));
         }
 
         [Fact]
