@@ -5,21 +5,23 @@ using System.Threading;
 namespace AppLimit.CloudComputing.SharpBox.Tests
 {
     /// <summary>
-    /// A Callback_Custom sign-in callback that plays the user's browser (DESIGN decision 11): it
-    /// approves the authorization URL at the stand-in, requests the redirect address from the
-    /// library's loopback listener, and waits until the library reports how the sign-in went.
+    /// A Callback_Custom callback that plays the user's browser: it approves at the stand-in, then brings the
+    /// redirect to the library's loopback listener itself, and waits (bounded) for the flow's verdict.
     /// </summary>
     public sealed class PlayedBrowser : oAuth2Callback
     {
-        private readonly ManualResetEvent _reported = new ManualResetEvent(false);
+        private readonly ManualResetEvent _done = new ManualResetEvent(false);
 
-        /// <summary>True or false once the library called OnAuthSuccess or OnAuthFailed.</summary>
+        /// <summary>True after OnAuthSuccess, false after OnAuthFailed, null while neither was called.</summary>
         public bool? Succeeded { get; private set; }
+
+        /// <summary>Where the stand-in sent the browser after approving.</summary>
+        public Uri Redirect { get; private set; }
 
         public bool BeginAuthCallback(Uri uri)
         {
-            var redirect = new Uri(StandInFixture.Approve(uri.ToString()));
-            // Sent to 127.0.0.1 with the redirect's own host name, which the listener's prefix names.
+            var redirect = Redirect = new Uri(StandInFixture.Approve(uri.ToString()));
+            // Sent to 127.0.0.1 under the redirect's own host name, which the listener's prefix names.
             var request = (HttpWebRequest)WebRequest.Create("http://127.0.0.1:" + redirect.Port + redirect.PathAndQuery);
             request.Host = redirect.Authority;
             request.GetResponse().Close();
@@ -28,7 +30,7 @@ namespace AppLimit.CloudComputing.SharpBox.Tests
 
         public bool EndAuthCallabck()
         {
-            return _reported.WaitOne(TimeSpan.FromSeconds(30));
+            return _done.WaitOne(10000);
         }
 
         public void OnAuthing()
@@ -38,13 +40,13 @@ namespace AppLimit.CloudComputing.SharpBox.Tests
         public void OnAuthFailed()
         {
             Succeeded = false;
-            _reported.Set();
+            _done.Set();
         }
 
         public void OnAuthSuccess()
         {
             Succeeded = true;
-            _reported.Set();
+            _done.Set();
         }
     }
 }
