@@ -165,14 +165,16 @@ namespace AppLimit.CloudComputing.SharpBox
             // This port must match the one passed to Start below, or the approval redirect reaches
             // no listener.
             tConfig.AuthorizationCallBack = new Uri("https://" + GenericHelper.GetLocalIP() + ":50733");
-            var tcommonToken = new DropBoxToken();
-            tcommonToken.AccessToken = token;
+            // The key and secret travel with the token because the Dropbox session needs them.
+            var tcommonToken = new DropBoxToken(token, null, new DropBoxBaseTokenInformation { ConsumerKey = key, ConsumerSecret = secrect });
             CloudStorage tStorage = new CloudStorage();
             try
             {
-                // Open is used only to test whether the token still works. The result is thrown
-                // away and the storage is closed in finally either way.
+                // Open and a look at the root are used only to test whether the token still works
+                // (Open alone sends nothing to Dropbox). The result is thrown away and the storage
+                // is closed in finally either way.
                 var tResp = (DropBoxToken)tStorage.Open(tConfig, tcommonToken);                
+                tStorage.GetRoot();
             }
             catch (Exception ex)
             {
@@ -318,9 +320,9 @@ namespace AppLimit.CloudComputing.SharpBox
                 throw new SharpBoxException(SharpBoxErrorCodes.ErrorInvalidConsumerKeyOrSecret, "");
 
             var tConfig = GoogleDriveConfiguration.GetStandardConfiguration();            
-            // A constructor result is never null, so the refresh is always attempted and only a
-            // failed refresh leads to a new login.
-            var tcommonToken = new GoogleDriveToken(token,refreshToken);
+            // Without a saved access token there is nothing to refresh; otherwise the refresh is
+            // always attempted and only a failed refresh leads to a new login.
+            var tcommonToken = string.IsNullOrEmpty(token) ? null : new GoogleDriveToken(token,refreshToken);
             if (tcommonToken != null)
             {
                 //use refreshToken to get token
@@ -362,7 +364,7 @@ namespace AppLimit.CloudComputing.SharpBox
             if (string.IsNullOrEmpty((string)key) || string.IsNullOrEmpty((string)secrect))
                 throw new SharpBoxException(SharpBoxErrorCodes.ErrorInvalidConsumerKeyOrSecret, "");
             var tConfig = OneDriveConfiguration.GetStandardConfiguration();            
-            var tcommonToken = new OneDriveToken(token, refreshToken);            
+            var tcommonToken = string.IsNullOrEmpty(token) ? null : new OneDriveToken(token, refreshToken);
             if (tcommonToken != null)
             {
                 //use refreshToken to get token

@@ -80,10 +80,10 @@ namespace AppLimit.CloudComputing.SharpBox
                 Status = OAuth2ProcessStatus.userConfirmed;
                
                 String authcode=String.Empty;
-                if (_configuration.State ==HttpUtility.ParseQueryString(e.Context.Request.Uri.ToString()).Get("/?state")) 
+                if (_configuration.State == e.Context.Request.QueryString["state"]) 
                 {
-                    authcode = HttpUtility.ParseQueryString(e.Context.Request.Uri.ToString()).Get("code"); ;
-                    _token = (OneDriveToken)OneDriveStorageProviderTools.ExchangeAuthCodeForAccessToken(_configuration, _AppKey, _AppSecret, authcode, "https://"+GenericHelper.GetLocalIP()+":"+_port);
+                    authcode = e.Context.Request.QueryString["code"];
+                    _token = (OneDriveToken)OneDriveStorageProviderTools.ExchangeAuthCodeForAccessToken(_configuration, _AppKey, _AppSecret, authcode, "https://"+GenericHelper.GetLocalIP()+":"+_port+"/");
                 }
 
 
