@@ -147,6 +147,8 @@ namespace AppLimit.CloudComputing.SharpBox.Tests
         {
             var manager = new OAuth2ProcessManager();
             Assert.Null(manager.CompleteProcess("unknown"));
+            var empty = Assert.Throws<SharpBoxException>(() => manager.BeginGoogleDriveAuthProcess("empty", null, null, Key, ""));
+            Assert.Equal(SharpBoxErrorCodes.ErrorInvalidConsumerKeyOrSecret, empty.ErrorCode);
 
             var session = Guid.NewGuid().ToString();
             var redirect = StandInFixture.Approve(manager.BeginGoogleDriveAuthProcess(session, null, null, Key, Secret).AuthCallbackUrl);
