@@ -7,6 +7,7 @@ using AppLimit.CloudComputing.SharpBox.Exceptions;
 using AppLimit.CloudComputing.SharpBox.StorageProvider.API;
 using AppLimit.CloudComputing.SharpBox.StorageProvider.BoxV2;
 using Xunit;
+using static AppLimit.CloudComputing.SharpBox.Tests.StorageHelper;
 
 namespace AppLimit.CloudComputing.SharpBox.Tests
 {
@@ -36,13 +37,6 @@ namespace AppLimit.CloudComputing.SharpBox.Tests
             var storage = new CloudStorage();
             storage.Open(storage.GetCloudConfiguration(nSupportedCloudConfigurations.BoxV2), token);
             return storage;
-        }
-
-        private static byte[] Download(CloudStorage storage, ICloudFileSystemEntry file)
-        {
-            var content = new MemoryStream();
-            storage.DownloadFile(file, content);
-            return content.ToArray();
         }
 
         [Fact]

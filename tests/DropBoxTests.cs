@@ -8,6 +8,7 @@ using AppLimit.CloudComputing.SharpBox.Exceptions;
 using AppLimit.CloudComputing.SharpBox.StorageProvider.API;
 using AppLimit.CloudComputing.SharpBox.StorageProvider.DropBox;
 using Xunit;
+using static AppLimit.CloudComputing.SharpBox.Tests.StorageHelper;
 
 namespace AppLimit.CloudComputing.SharpBox.Tests
 {
@@ -51,12 +52,6 @@ namespace AppLimit.CloudComputing.SharpBox.Tests
             return storage;
         }
 
-        private static byte[] Download(CloudStorage storage, ICloudFileSystemEntry file)
-        {
-            var content = new MemoryStream();
-            storage.DownloadFile(file, content);
-            return content.ToArray();
-        }
 
         private static byte[] Fetch(string url)
         {

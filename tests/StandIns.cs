@@ -1,5 +1,7 @@
 using System;
+using System.IO;
 using System.Net;
+using AppLimit.CloudComputing.SharpBox.StorageProvider.API;
 using ServiceStandIns;
 using Xunit;
 
@@ -34,6 +36,19 @@ namespace AppLimit.CloudComputing.SharpBox.Tests
             {
                 return response.Headers[HttpResponseHeader.Location];
             }
+        }
+    }
+
+    public static class StorageHelper
+    {
+        /// <summary>
+        /// The content of a file, read through the storage
+        /// </summary>
+        public static byte[] Download(CloudStorage storage, ICloudFileSystemEntry file)
+        {
+            var content = new MemoryStream();
+            storage.DownloadFile(file, content);
+            return content.ToArray();
         }
     }
 

@@ -6,6 +6,7 @@ using System.Text;
 using AppLimit.CloudComputing.SharpBox.Exceptions;
 using AppLimit.CloudComputing.SharpBox.StorageProvider.API;
 using Xunit;
+using static AppLimit.CloudComputing.SharpBox.Tests.StorageHelper;
 
 namespace AppLimit.CloudComputing.SharpBox.Tests
 {
@@ -28,13 +29,6 @@ namespace AppLimit.CloudComputing.SharpBox.Tests
         private static string[] Names(ICloudDirectoryEntry folder)
         {
             return folder.Select(e => e.Name).OrderBy(n => n).ToArray();
-        }
-
-        private static byte[] Download(CloudStorage storage, ICloudFileSystemEntry file)
-        {
-            var content = new MemoryStream();
-            storage.DownloadFile(file, content);
-            return content.ToArray();
         }
 
         [Fact]
