@@ -61,7 +61,7 @@ namespace ServiceStandIns
             {
                 if (request.Path == "api/oauth2/authorize" && request.Method == "GET")
                 {
-                    Authorize(request);
+                    oauth.Authorize(request, NewAccount);
                 }
 
                 return;
@@ -115,35 +115,6 @@ namespace ServiceStandIns
         }
 
         // ---- Sign-in ----
-
-        private void Authorize(StandInRequest request)
-        {
-            string clientId = request.Query["client_id"];
-            string redirectUri = request.Query["redirect_uri"];
-            string state = request.Query["state"];
-            if (!oauth.HasClient(clientId))
-            {
-                request.ReplyText(400, "Error: invalid_client (The client id is not registered.)");
-                return;
-            }
-
-            if (request.Query["response_type"] != "code" || string.IsNullOrEmpty(redirectUri))
-            {
-                request.ReplyText(400, "Error: invalid_request");
-                return;
-            }
-
-            // Every login is approved at once, each into a new account.
-            string code = oauth.IssueCode(NewAccount(), clientId, redirectUri);
-            string location = redirectUri + (redirectUri.Contains("?") ? "&" : "?");
-            if (state != null)
-            {
-                // The callers' parsers need the code after the first parameter.
-                location += "state=" + Uri.EscapeDataString(state) + "&";
-            }
-
-            request.Redirect(location + "code=" + Uri.EscapeDataString(code));
-        }
 
         private void Token(StandInRequest request)
         {

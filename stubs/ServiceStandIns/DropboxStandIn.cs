@@ -45,7 +45,7 @@ namespace ServiceStandIns
             {
                 if (path == "1/oauth2/authorize")
                 {
-                    Authorize(request);
+                    oauth.Authorize(request, NewAccount);
                 }
                 else if (path == "1/oauth/authorize")
                 {
@@ -109,35 +109,6 @@ namespace ServiceStandIns
         }
 
         // ---- Sign-in ----
-
-        private void Authorize(StandInRequest request)
-        {
-            string clientId = request.Query["client_id"];
-            string redirectUri = request.Query["redirect_uri"];
-            string state = request.Query["state"];
-            if (!oauth.HasClient(clientId))
-            {
-                request.ReplyText(400, "Invalid client_id: " + clientId);
-                return;
-            }
-
-            if (request.Query["response_type"] != "code" || string.IsNullOrEmpty(redirectUri))
-            {
-                request.ReplyText(400, "Invalid request");
-                return;
-            }
-
-            // Every login is approved at once, each into a new account.
-            string code = oauth.IssueCode(NewAccount(), clientId, redirectUri);
-            string location = redirectUri + (redirectUri.Contains("?") ? "&" : "?");
-            if (state != null)
-            {
-                // The callers' parsers need the state first.
-                location += "state=" + Uri.EscapeDataString(state) + "&";
-            }
-
-            request.Redirect(location + "code=" + Uri.EscapeDataString(code));
-        }
 
         private void Token(StandInRequest request)
         {

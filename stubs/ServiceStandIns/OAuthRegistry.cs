@@ -20,6 +20,37 @@ namespace ServiceStandIns
             this.prefix = prefix;
         }
 
+        /// <summary>
+        /// The authorize page: approves every login at once, each into a new account, and redirects to redirect_uri
+        /// with the state first, then the code (the order the callers' parsers need).
+        /// </summary>
+        public void Authorize(StandInRequest request, Func<TAccount> newAccount)
+        {
+            string clientId = request.Query["client_id"];
+            string redirectUri = request.Query["redirect_uri"];
+            string state = request.Query["state"];
+            if (!HasClient(clientId))
+            {
+                request.ReplyText(400, "Error: invalid_client");
+                return;
+            }
+
+            if (request.Query["response_type"] != "code" || string.IsNullOrEmpty(redirectUri))
+            {
+                request.ReplyText(400, "Error: invalid_request");
+                return;
+            }
+
+            string code = IssueCode(newAccount(), clientId, redirectUri);
+            string location = redirectUri + (redirectUri.Contains("?") ? "&" : "?");
+            if (state != null)
+            {
+                location += "state=" + Uri.EscapeDataString(state) + "&";
+            }
+
+            request.Redirect(location + "code=" + Uri.EscapeDataString(code));
+        }
+
         /// <summary>What a code or token stands for.</summary>
         public sealed class Grant
         {
