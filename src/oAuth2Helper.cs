@@ -89,7 +89,7 @@ namespace AppLimit.CloudComputing.SharpBox
                 }
                 else if (callbackMode == oAuthCallbackMode.Callback_EmbedBrowser)
                 {
-                    authorizationCallback = new AuthCallbackForm();
+                    authorizationCallback = new AuthCallbackForm { CallbackUrl = configuration.AuthorizationCallBack.ToString() };
                 }
                 else
                 {
@@ -197,7 +197,7 @@ namespace AppLimit.CloudComputing.SharpBox
                 }
                 else if (callbackMode == oAuthCallbackMode.Callback_EmbedBrowser)
                 {
-                    authorizationCallback = new AuthCallbackForm();
+                    authorizationCallback = new AuthCallbackForm { CallbackUrl = DropboxConfiguration.AuthorizationCallBack.ToString() };
                 }
                 else
                 {
@@ -320,7 +320,7 @@ namespace AppLimit.CloudComputing.SharpBox
                 }
                 else if (callbackMode == oAuthCallbackMode.Callback_EmbedBrowser)
                 {
-                    authorizationCallback = new AuthCallbackForm();
+                    authorizationCallback = new AuthCallbackForm { CallbackUrl = evernoteConfiguration.AuthorizationCallBack.ToString() };
                 }
                 else
                 {
@@ -469,7 +469,7 @@ namespace AppLimit.CloudComputing.SharpBox
                 }
                 else if (callbackMode == oAuthCallbackMode.Callback_EmbedBrowser)
                 {
-                    authorizationCallback = new AuthCallbackForm();
+                    authorizationCallback = new AuthCallbackForm { CallbackUrl = configuration.AuthorizationCallBack.ToString() };
                 }
                 else
                 {

@@ -1,35 +1,57 @@
 using System;
+using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
+using AppLimit.CloudComputing.SharpBox.StorageProvider.BoxV2;
 using Xunit;
 
 namespace AppLimit.CloudComputing.SharpBox.Tests
 {
+    [Collection("stand-ins")]
     public class AuthCallbackFormTests
     {
+        private const string Key = "box-client";
+        private const string Secret = "box-secret";
+
+        public AuthCallbackFormTests(StandInFixture standIns)
+        {
+            standIns.Host.Box.AddClient(Key, Secret);
+        }
+
         [Fact]
         public void SignInWindowOpens()
         {
-            var shown = new ManualResetEvent(false);
-            var closed = new ManualResetEvent(false);
-            AuthCallbackForm form = null;
-            var ui = new Thread(() =>
-            {
-                form = new AuthCallbackForm { CallbackUrl = "http://127.0.0.1:1/" };
-                form.Shown += (s, e) =>
-                {
-                    shown.Set();
-                    form.Close();
-                };
-                form.BeginAuthCallback(new Uri("http://127.0.0.1:1/authorize"));
-                closed.Set();
-            });
+            Box2Token token = null;
+            var ui = new Thread(() => token = oAuth2Helper.RequestBoxToken(Key, Secret, null, oAuthCallbackMode.Callback_EmbedBrowser));
             ui.SetApartmentState(ApartmentState.STA);
+            ui.IsBackground = true;
             ui.Start();
 
-            Assert.True(shown.WaitOne(20000));
-            Assert.True(closed.WaitOne(20000));
+            AuthCallbackForm form = null;
+            for (var i = 0; i < 200 && (form == null || !form.IsHandleCreated); i++)
+            {
+                Thread.Sleep(100);
+                form = Application.OpenForms.OfType<AuthCallbackForm>().FirstOrDefault();
+            }
             Assert.Equal("Login", form.Text);
+
+            // Mono's WebBrowser has no engine: play it by raising Navigated on the window's thread.
+            var browser = form.Controls.OfType<WebBrowser>().Single();
+            var onNavigated = typeof(WebBrowser).GetMethod("OnNavigated", BindingFlags.Instance | BindingFlags.NonPublic);
+            Action<Uri> navigated = url => form.Invoke(new MethodInvoker(() => onNavigated.Invoke(browser, new object[] { new WebBrowserNavigatedEventArgs(url) })));
+            var signIn = (Uri)typeof(AuthCallbackForm).GetField("_requestUri", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
+
+            navigated(signIn);
+            var played = new PlayedBrowser();
+            played.BeginAuthCallback(signIn);
+            navigated(played.Redirect);
+            form.Invoke(new MethodInvoker(form.Close));
+
+            Assert.True(ui.Join(20000));
+            var storage = new CloudStorage();
+            storage.Open(storage.GetCloudConfiguration(nSupportedCloudConfigurations.BoxV2), token);
+            Assert.NotNull(storage.GetRoot());
         }
     }
 }
