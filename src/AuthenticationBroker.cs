@@ -215,17 +215,17 @@ namespace AppLimit.CloudComputing.SharpBox
                 switch (cloud)
                 {
                     case nSupportedCloudConfigurations.DropBox:
-                        _oAuthProcessManager.BeginDropBoxAuthProcess(loginSession.SessionID, cred1, cred2, key, Secrect);
+                        result = _oAuthProcessManager.BeginDropBoxAuthProcess(loginSession.SessionID, cred1, cred2, key, Secrect);
                         break;
                     case nSupportedCloudConfigurations.Evernote:
-                        _oAuthProcessManager.BeginEvernoteAuthProcess(loginSession.SessionID, cred1, cred2, key, Secrect);
+                        result = _oAuthProcessManager.BeginEvernoteAuthProcess(loginSession.SessionID, cred1, cred2, key, Secrect);
                         break;
                     case nSupportedCloudConfigurations.GoogleDrive:
-                        _oAuthProcessManager.BeginGoogleDriveAuthProcess(loginSession.SessionID, cred1, cred2, key, Secrect);
+                        result = _oAuthProcessManager.BeginGoogleDriveAuthProcess(loginSession.SessionID, cred1, cred2, key, Secrect);
                         break;
 
                     case nSupportedCloudConfigurations.OneDrive:
-                        _oAuthProcessManager.BeginOneDriveAuthProcess(loginSession.SessionID, cred1, cred2, key, Secrect);
+                        result = _oAuthProcessManager.BeginOneDriveAuthProcess(loginSession.SessionID, cred1, cred2, key, Secrect);
                         break;
 
 
@@ -242,6 +242,16 @@ namespace AppLimit.CloudComputing.SharpBox
                     default:
                         throw new Exception("No support");
                 }
+                // Only the OAuth cases fill result: the address to approve at, or a working token
+                // whose storage is kept under the session ID at once.
+                loginSession.RediectUrl = result.AuthCallbackUrl;
+                loginSession.Result = LoginResultCode.SUCCESS;
+                if (result.token != null)
+                {
+                    var objStorage = new CloudStorage();
+                    objStorage.Open(objStorage.GetCloudConfiguration(cloud), result.token);
+                    _dictStorage.Add(loginSession.SessionID, new SessionData() { Storage = objStorage, SessionStartedTime = DateTime.Now });
+                }
             }
             catch (Exception ex)
             {
@@ -253,7 +263,7 @@ namespace AppLimit.CloudComputing.SharpBox
 
         /// <summary>
         /// Rebuilds a session from a stored token without a browser step and keeps it under
-        /// clientId. cred1 is not read. Any failure while opening returns false and stores nothing.
+        /// clientId. Any failure while opening returns false and stores nothing.
         /// </summary>
         public bool WebLoginWithToken(nSupportedCloudConfigurations cloud, string cred1, string cred2, string key, string Secrect, string clientId)
         {
@@ -268,7 +278,7 @@ namespace AppLimit.CloudComputing.SharpBox
 
                         // Evernote does not support refresh token, just reuse refresh token param to indicate ShardId
                         var configEvernote = EvernoteConfiguration.GetStandardConfiguration();
-                        var tokenEvernote = new EvernoteToken("test", cred2, new EvernoteBaseTokenInformation() { ConsumerKey = key, ConsumerSecret = Secrect });
+                        var tokenEvernote = new EvernoteToken(cred1, cred2, new EvernoteBaseTokenInformation() { ConsumerKey = key, ConsumerSecret = Secrect });
 
                         sessionData.Storage = new CloudStorage();
                         sessionData.Storage.Open(configEvernote, tokenEvernote);
@@ -396,7 +406,8 @@ namespace AppLimit.CloudComputing.SharpBox
         }
 
         /// <summary>
-        /// Returns null when clientId is unknown or its entry holds no data; a null clientId makes
+        /// Looks in this broker's sessions, then in the remote sign-ins (whose storage is null until
+        /// the user has approved). Returns null when clientId is unknown; a null clientId makes
         /// TryGetValue throw.
         /// </summary>
         public CloudStorage GetCloudStorage(string clientId)
@@ -407,7 +418,7 @@ namespace AppLimit.CloudComputing.SharpBox
                 return sessionData.Storage;
             }
 
-            return null;
+            return _oAuthProcessManager.GetStorageBySession(clientId);
         }
     }
 }

@@ -9,6 +9,7 @@ namespace AppLimit.CloudComputing.SharpBox
         public string Cred1 { get; set; }
         public string Cred2 { get; set; }
         public LoginResultCode Result { get; set; }
+        public string RediectUrl { get; set; }
     }
 
     public enum LoginResultCode

@@ -179,9 +179,8 @@ namespace AppLimit.CloudComputing.SharpBox.Tests
             Assert.Equal(LoginResultCode.SUCCESS, login.Result);
             Assert.NotNull(broker.GetCloudStorage(login.SessionID).GetRoot());
 
-            // WebLoginWithToken opens with the access token "test" whatever cred1 holds.
-            Assert.False(broker.WebLoginWithToken(nSupportedCloudConfigurations.Evernote, token.TokenKey, "s1", Key, Secret, "evernote-client-1"));
-            Assert.Null(broker.GetCloudStorage("evernote-client-1"));
+            Assert.True(broker.WebLoginWithToken(nSupportedCloudConfigurations.Evernote, token.TokenKey, "s1", Key, Secret, "evernote-client-1"));
+            Assert.NotNull(broker.GetCloudStorage("evernote-client-1").GetRoot());
         }
 
         [Fact]

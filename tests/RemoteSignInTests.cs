@@ -61,9 +61,11 @@ namespace AppLimit.CloudComputing.SharpBox.Tests
         private delegate oAuthProcessResult Begin(OAuth2ProcessManager manager, string sessionId, string token, string refreshToken);
 
         private bool _signedIn;
+        private readonly StandInFixture _standIns;
 
         public RemoteSignInTests(StandInFixture standIns, CallbackCertificate certificate)
         {
+            _standIns = standIns;
             standIns.Host.Google.AddClient(Key, Secret);
             standIns.Host.Live.AddClient(Key, Secret);
             standIns.Host.Dropbox.AddClient(Key, Secret);
@@ -179,12 +181,22 @@ namespace AppLimit.CloudComputing.SharpBox.Tests
         [Fact]
         public void RemoteLoginStartsOAuthProcess()
         {
-            new AuthenticationBroker().RemoteLogin(nSupportedCloudConfigurations.DropBox, null, "", "", Key, Secret);
+            var broker = new AuthenticationBroker();
+            var login = broker.RemoteLogin(nSupportedCloudConfigurations.GoogleDrive, null, "", "", Key, Secret);
+            Assert.Equal(LoginResultCode.SUCCESS, login.Result);
+            Callback(StandInFixture.Approve(login.RediectUrl));
+            Assert.True(_signedIn);
+            Assert.NotNull(broker.GetCloudStorage(login.SessionID).GetRoot());
 
-            // The Dropbox listener waits on its fixed port; the user approves as the broker's process asked.
-            var configuration = DropBoxConfiguration.GetStandardConfiguration();
-            configuration.AuthorizationCallBack = new Uri("https://" + GenericHelper.GetLocalIP() + ":50733");
-            Callback(StandInFixture.Approve(DropBoxStorageProviderTools.GetDropBoxAuthorizationUrl(configuration, Key, "")));
+            string token, refreshToken;
+            _standIns.Host.Google.IssueTokens(Key, out token, out refreshToken);
+            var again = broker.RemoteLogin(nSupportedCloudConfigurations.GoogleDrive, null, token, refreshToken, Key, Secret);
+            Assert.Null(again.RediectUrl);
+            Assert.NotNull(broker.GetCloudStorage(again.SessionID).GetRoot());
+
+            // The Dropbox listener waits on its fixed port; the user approves at the address the broker returned.
+            _signedIn = false;
+            Callback(StandInFixture.Approve(broker.RemoteLogin(nSupportedCloudConfigurations.DropBox, null, "", "", Key, Secret).RediectUrl));
             Assert.True(_signedIn);
         }
     }
