@@ -7,7 +7,7 @@ using System.Threading;
 namespace AppLimit.CloudComputing.SharpBox.Tests
 {
     /// <summary>
-    /// A real FTP server (Debian's pyftpdlib) on 127.0.0.1:21 over a fresh folder, for one test class.
+    /// A real FTP server (Debian's pyftpdlib) on a free loopback port over a fresh folder, for one test class.
     /// </summary>
     public sealed class FtpServer : IDisposable
     {
@@ -18,12 +18,15 @@ namespace AppLimit.CloudComputing.SharpBox.Tests
 
         public string Root { get; private set; }
 
+        public int Port { get; private set; }
+
         public FtpServer()
         {
             Root = Path.Combine(Path.GetTempPath(), "sbx-ftp-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Root);
+            Port = GenericHelper.GetUnusedPort();
             _process = Process.Start(new ProcessStartInfo("/usr/bin/python3",
-                "-m pyftpdlib -i 127.0.0.1 -p 21 -w -u " + User + " -P " + Password + " -d " + Root)
+                "-m pyftpdlib -i 127.0.0.1 -p " + Port + " -w -u " + User + " -P " + Password + " -d " + Root)
             {
                 UseShellExecute = false,
                 RedirectStandardError = true
@@ -34,7 +37,7 @@ namespace AppLimit.CloudComputing.SharpBox.Tests
             {
                 try
                 {
-                    using (new TcpClient("127.0.0.1", 21)) return;
+                    using (new TcpClient("127.0.0.1", Port)) return;
                 }
                 catch (SocketException)
                 {

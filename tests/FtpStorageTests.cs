@@ -17,10 +17,10 @@ namespace AppLimit.CloudComputing.SharpBox.Tests
             _server = server;
         }
 
-        private static CloudStorage Open(string password)
+        private CloudStorage Open(string password)
         {
             var broker = new AuthenticationBroker();
-            var session = broker.DirectLogin(nSupportedCloudConfigurations.FTP, "ftp://127.0.0.1", FtpServer.User, password);
+            var session = broker.DirectLogin(nSupportedCloudConfigurations.FTP, "ftp://127.0.0.1:" + _server.Port, FtpServer.User, password);
             return broker.GetCloudStorage(session.SessionID);
         }
 
@@ -37,29 +37,37 @@ namespace AppLimit.CloudComputing.SharpBox.Tests
             Assert.Empty(root);
 
             var docs = storage.CreateFolder("docs", root);
+            var sub = storage.CreateFolder("sub", docs);
+            storage.CreateFolder("deep", sub);
             var content = Encoding.UTF8.GetBytes("first file");
             FileOperationProgressChanged progress = (sender, e) => { };
             storage.UploadFile(new MemoryStream(content), "a.txt", root, progress);
             storage.UploadFile(new MemoryStream(Encoding.UTF8.GetBytes("second")), "b.txt", root, progress);
+            storage.UploadFile(new MemoryStream(Encoding.UTF8.GetBytes("nested")), "b.txt", sub, progress);
 
             root = storage.GetRoot();
             Assert.Equal(new[] { "a.txt", "b.txt", "docs" }, Names(root));
             Assert.Equal(content.Length, root.GetChild("a.txt", true).Length);
+            Assert.Equal(content, StorageHelper.Download(storage, root.GetChild("a.txt", true)));
 
-            var downloaded = new MemoryStream();
-            storage.DownloadFile(root.GetChild("a.txt", true), downloaded);
-            Assert.Equal(content, downloaded.ToArray());
-
-            storage.RenameFileSystemEntry(root.GetChild("b.txt", true), "c.txt");
-            storage.MoveFileSystemEntry(root.GetChild("a.txt", true), root.GetChild("docs", true) as ICloudDirectoryEntry);
-            storage.DeleteFileSystemEntry(storage.GetFileSystemObject("c.txt", storage.GetRoot()));
+            // In a nested folder: download, rename (the entry downloads under its new name), move there.
+            sub = storage.GetFolder("/docs/sub");
+            Assert.Equal(new[] { "b.txt", "deep" }, Names(sub));
+            var nested = sub.GetChild("b.txt", true);
+            Assert.Equal("nested", Encoding.UTF8.GetString(StorageHelper.Download(storage, nested)));
+            storage.RenameFileSystemEntry(nested, "c.txt");
+            Assert.Equal("nested", Encoding.UTF8.GetString(StorageHelper.Download(storage, nested)));
+            storage.MoveFileSystemEntry(root.GetChild("a.txt", true), sub);
+            storage.DeleteFileSystemEntry(storage.GetFileSystemObject("b.txt", storage.GetRoot()));
 
             Assert.Equal(new[] { "docs" }, Names(storage.GetRoot()));
-            Assert.Equal(new[] { "a.txt" }, Names(storage.GetFolder("/docs")));
-            Assert.Equal(content, File.ReadAllBytes(Path.Combine(_server.Root, "docs", "a.txt")));
+            Assert.Equal(new[] { "a.txt", "c.txt", "deep" }, Names(storage.GetFolder("/docs/sub")));
+            Assert.Equal(content, File.ReadAllBytes(Path.Combine(_server.Root, "docs", "sub", "a.txt")));
 
-            storage.DeleteFileSystemEntry(storage.GetFileSystemObject("a.txt", storage.GetFolder("/docs")));
-            storage.DeleteFileSystemEntry(storage.GetFileSystemObject("docs", storage.GetRoot()));
+            foreach (var name in new[] { "a.txt", "c.txt", "deep" })
+                storage.DeleteFileSystemEntry(storage.GetFileSystemObject(name, storage.GetFolder("/docs/sub")));
+            storage.DeleteFileSystemEntry(storage.GetFolder("/docs/sub"));
+            storage.DeleteFileSystemEntry(storage.GetFolder("/docs"));
             Assert.Empty(Directory.GetFileSystemEntries(_server.Root));
             storage.Close();
         }

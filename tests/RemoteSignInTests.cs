@@ -168,9 +168,9 @@ namespace AppLimit.CloudComputing.SharpBox.Tests
         public void RemoteLoginOpensCredentialCloud()
         {
             var broker = new AuthenticationBroker();
-            using (new FtpServer())
+            using (var server = new FtpServer())
             {
-                var login = broker.RemoteLogin(nSupportedCloudConfigurations.FTP, "ftp://127.0.0.1", FtpServer.User, FtpServer.Password);
+                var login = broker.RemoteLogin(nSupportedCloudConfigurations.FTP, "ftp://127.0.0.1:" + server.Port, FtpServer.User, FtpServer.Password);
                 Assert.Equal(LoginResultCode.SUCCESS, login.Result);
                 Assert.NotNull(broker.GetCloudStorage(login.SessionID).GetRoot());
             }

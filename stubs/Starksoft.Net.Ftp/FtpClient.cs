@@ -7,19 +7,21 @@ using FluentFTP.Exceptions;
 
 namespace Starksoft.Net.Ftp
 {
-    /// <summary>A plain (unencrypted) FTP client for one server on port 21.</summary>
+    /// <summary>A plain (unencrypted) FTP client for one server.</summary>
     public class FtpClient
     {
-        private const int Port = 21;
         private FluentFTP.FtpClient _client;
 
-        /// <summary>Name or address of the server; the port is always 21.</summary>
+        /// <summary>Name or address of the server.</summary>
         public string Host { get; set; }
+
+        /// <summary>Port of the server; 21 unless set.</summary>
+        public int Port { get; set; } = 21;
 
         /// <summary>True while connected and logged in.</summary>
         public bool IsLoggingOn => _client != null && _client.IsConnected && _client.IsAuthenticated;
 
-        /// <summary>Connects to Host and logs in; throws if either fails. Closes any earlier connection first.</summary>
+        /// <summary>Connects to Host on Port and logs in; throws if either fails. Closes any earlier connection first.</summary>
         public void Open(string user, string password)
         {
             Close();

@@ -63,8 +63,9 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.FTP.Logic
                 throw new ArgumentException("token");
             }
 
-            // Only the host is taken from ServerUrl; its port and path are not applied.
+            // The host and port are taken from ServerUrl; its path is not applied.
             _ftpClient.Host = netCreds.ServerUrl.Host;
+            _ftpClient.Port = netCreds.ServerUrl.Port;
             
             // Opening happens in the session call, so the single shared FtpClient holds one login
             // at a time. A second CreateSession call reopens that same client.
@@ -132,9 +133,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.FTP.Logic
                                           ICloudFileSystemEntry fsentry,
                                           ICloudDirectoryEntry newParent) {
 
-            // Bare names are passed, not full paths, so the move is resolved against the server's
-            // current working directory.
-            this._ftpClient.MoveFile(fsentry.Name, ((ICloudFileSystemEntry)newParent).Name);                                
+            this._ftpClient.MoveFile(GenericHelper.GetResourcePath(fsentry), PathHelper.Combine(GenericHelper.GetResourcePath(newParent), fsentry.Name));                                
           
             // update the parent relation
             (fsentry.Parent as BaseDirectoryEntry).RemoveChild(fsentry as BaseFileEntry);
@@ -156,9 +155,8 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.FTP.Logic
            
                 System.IO.Stream MyTargetStream = new System.IO.MemoryStream();
 
-                // The file is named only, not full-path, and is downloaded fully into memory
-                // before the wrapper stream is returned.
-                _ftpClient.GetFile(fileSystemEntry.Name, MyTargetStream, true);
+                // The file is downloaded fully into memory before the wrapper stream is returned.
+                _ftpClient.GetFile(GenericHelper.GetResourcePath(fileSystemEntry), MyTargetStream, true);
                 BaseFileEntryDownloadStream result = new BaseFileEntryDownloadStream(MyTargetStream,fileSystemEntry);
                 
              return result;
@@ -215,7 +213,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.FTP.Logic
         public override ICloudFileSystemEntry CreateResource(IStorageProviderSession session,string name, ICloudDirectoryEntry parent)
         {
             // create directory
-            _ftpClient.MakeDirectory(parent.Name + "/" + name);
+            _ftpClient.MakeDirectory(PathHelper.Combine(GenericHelper.GetResourcePath(parent), name));
             
             // return the new one
             var res = GenericStorageProviderFactory.CreateDirectoryEntry(session, name, parent);
@@ -225,9 +223,8 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.FTP.Logic
         public override void RenameResource(IStorageProviderSession session, ICloudFileSystemEntry fsentry, string newName)
         {
             
-            // Both names are bare, so the rename applies in the server's current working
-            // directory.
-            _ftpClient.Rename(fsentry.Name, newName);
+            _ftpClient.Rename(GenericHelper.GetResourcePath(fsentry), PathHelper.Combine(GenericHelper.GetResourcePath(fsentry.Parent), newName));
+            (fsentry as BaseFileEntry).Name = newName;
         }
 
         private void RefreshChildsOfDirectory(IStorageProviderSession session,ICloudDirectoryEntry dir)
