@@ -170,7 +170,10 @@ namespace AppLimit.CloudComputing.SharpBox
             // Path.Combine uses the platform separator, which is '/' on Android, so the remote
             // path keeps forward slashes.
             var result = _client.CreateFolder(Path.Combine (GenericHelper.GetResourcePath(parent),name));
-            return new BaseDirectoryEntry(result.Name, result.Bytes, result.ModifiedDate, this, session);
+            var entry = new BaseDirectoryEntry(result.Name, result.Bytes, result.ModifiedDate, this, session);
+            if (parent is BaseDirectoryEntry)
+                (parent as BaseDirectoryEntry).AddChild(entry);
+            return entry;
         }
 
         
@@ -178,6 +181,7 @@ namespace AppLimit.CloudComputing.SharpBox
         {
             // The destination path is the entry's own folder plus the new name.
             var coreResponse = _client.Move(GenericHelper.GetResourcePath(fsentry), Path.Combine(GenericHelper.GetResourcePath(fsentry.Parent), newName));
+            (fsentry as BaseFileEntry).Name = newName;
         }
 
         
@@ -193,6 +197,8 @@ namespace AppLimit.CloudComputing.SharpBox
             // The destination is the new parent's own path with the entry's name appended.
             var coreResponse = _client.Move(GenericHelper.GetResourcePath(fsentry),
                                             Path.Combine(GenericHelper.GetResourcePath(newParent), fsentry.Name));
+            (fsentry.Parent as BaseDirectoryEntry).RemoveChild(fsentry as BaseFileEntry);
+            (newParent as BaseDirectoryEntry).AddChild(fsentry as BaseFileEntry);
         }
 
         

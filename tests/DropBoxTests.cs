@@ -72,18 +72,26 @@ namespace AppLimit.CloudComputing.SharpBox.Tests
 
             var docs = storage.CreateFolder("docs", root);
             var content = Encoding.UTF8.GetBytes("dropbox file");
+            // A new folder's entry keeps its place: a folder and a file go inside it.
+            var drafts = storage.CreateFolder("drafts", docs);
+            storage.CreateFolder("old", drafts);
+            Assert.Equal(content, Download(storage, storage.UploadFile(new MemoryStream(content), "c.txt", drafts)));
+            Assert.Equal(new[] { "c.txt", "old" }, storage.GetFolder("/docs/drafts").Select(e => e.Name).OrderBy(n => n));
+
             var file = storage.UploadFile(new MemoryStream(content), "a.txt", root);
             Assert.Equal(content, Download(storage, file));
             Assert.Equal(content.Length, storage.GetFileSystemObject("a.txt", storage.GetRoot()).Length);
 
+            // The moved and renamed entry still downloads.
             storage.MoveFileSystemEntry(file, docs);
-            storage.RenameFileSystemEntry(storage.GetFolder("/docs").GetChild("a.txt", true), "b.txt");
+            Assert.Equal(content, Download(storage, file));
+            storage.RenameFileSystemEntry(file, "b.txt");
+            Assert.Equal(content, Download(storage, file));
             var moved = storage.GetFolder("/docs").GetChild("b.txt", true);
-            Assert.Equal(content, Download(storage, moved));
             Assert.Equal(content, Fetch(storage.GetShareLink(moved)));
 
             storage.DeleteFileSystemEntry(moved);
-            Assert.Empty(storage.GetFolder("/docs"));
+            Assert.Equal(new[] { "drafts" }, storage.GetFolder("/docs").Select(e => e.Name));
             Assert.Equal(new[] { "docs" }, storage.GetRoot().Select(e => e.Name));
         }
 

@@ -55,9 +55,13 @@ namespace AppLimit.CloudComputing.SharpBox.Tests
 
             var progress = new List<int>();
             var content = Encoding.UTF8.GetBytes("%PDF-1.4 scanned page");
-            storage.UploadFile(new MemoryStream(content), "scan.pdf", storage.GetFolder("/work"), (s, e) => progress.Add(e.PercentageProgress));
+            var work = storage.GetFolder("/work");
+            var uploaded = storage.UploadFile(new MemoryStream(content), "scan.pdf", work, (s, e) => progress.Add(e.PercentageProgress));
             Assert.Equal(new[] { 0, 100 }, progress);
-            var note = storage.GetFileSystemObject("scan.pdf", storage.GetFolder("/work"));
+            Assert.Equal(content, Download(storage, uploaded));
+            // The same name into the same folder object updates that note.
+            storage.UploadFile(new MemoryStream(content), "scan.pdf", work);
+            var note = Assert.Single(storage.GetFolder("/work"));
             Assert.Equal(content.Length, note.Length);
             Assert.Equal(content, Download(storage, note));
 
@@ -72,6 +76,7 @@ namespace AppLimit.CloudComputing.SharpBox.Tests
             Assert.Equal(content, Download(storage, storage.GetFileSystemObject("copy.pdf", storage.GetFolder("/home"))));
 
             // Notebooks can't be deleted, and a note takes only the file types Evernote keeps.
+            Assert.Equal(content, Download(storage, storage.UploadFile(new MemoryStream(content), "jingle.mpeg", home)));
             var e1 = Assert.Throws<SharpBoxException>(() => storage.DeleteFileSystemEntry(home));
             Assert.Equal(SharpBoxErrorCodes.ErrorFileTypeNotSupport, e1.ErrorCode);
             var e2 = Assert.Throws<SharpBoxException>(() => storage.UploadFile(new MemoryStream(content), "a.txt", home));

@@ -52,19 +52,20 @@ namespace AppLimit.CloudComputing.SharpBox.Tests
             Assert.Equal(new[] { 0, 100 }, progress);
             Assert.Equal(content, Download(storage, file));
 
-            storage.UploadFile(new MemoryStream(content), "b.txt", root);
+            var second = storage.UploadFile(new MemoryStream(content), "b.txt", root);
             Assert.Equal("b.txt", storage.GetFileSystemObject("b.txt", storage.GetRoot()).Name);
             Assert.Null(storage.GetFileSystemObject("missing.txt", root));
 
             storage.RenameFileSystemEntry(file, "renamed.txt");
             Assert.Equal(file.ID, storage.GetFileSystemObject("renamed.txt", storage.GetRoot()).ID);
             var copy = storage.CopyFileSystemEntry(file, docs, "copy.txt");
-            storage.MoveFileSystemEntry(storage.GetFileSystemObject("b.txt", storage.GetRoot()), docs);
+            storage.MoveFileSystemEntry(second, docs);
             storage.DeleteFileSystemEntry(file);
 
             Assert.Equal(new[] { "docs" }, storage.GetRoot().Select(e => e.Name));
             Assert.Equal(new[] { "b.txt", "copy.txt" }, storage.GetFolder("/docs").Select(e => e.Name).OrderBy(n => n));
             Assert.Equal(content, Download(storage, copy));
+            Assert.Equal(content, Download(storage, second));
         }
 
         [Fact]

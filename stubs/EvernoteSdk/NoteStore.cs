@@ -60,6 +60,13 @@ namespace Evernote.EDAM.NoteStore
                 return ServiceCall.Invoke<int>(protocol, "deleteNote", authenticationToken, guid);
             }
 
+            public Note getNote(string authenticationToken, string guid, bool withContent, bool withResourcesData,
+                bool withResourcesRecognition, bool withResourcesAlternateData)
+            {
+                return ServiceCall.Invoke<Note>(protocol, "getNote", authenticationToken, guid, withContent, withResourcesData,
+                    withResourcesRecognition, withResourcesAlternateData);
+            }
+
             public byte[] getResourceData(string authenticationToken, string guid)
             {
                 return ServiceCall.Invoke<byte[]>(protocol, "getResourceData", authenticationToken, guid);

@@ -297,6 +297,8 @@ namespace ServiceStandIns
                     }
 
                     return NoteJson(copy);
+                case "getNote":
+                    return NoteJson(Note(account, (string)args[1]));
                 case "getResourceData":
                     string guid = (string)args[1];
                     return account.Items.TryGetValue(guid ?? "", out StoredItem resource) && !resource.IsFolder

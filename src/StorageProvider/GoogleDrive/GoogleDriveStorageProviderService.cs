@@ -296,6 +296,8 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.GoogleDrive
                                                                                      newParentID, fsentry.Name);
                 // If the delete fails after the copy succeeded, the item exists in both places.
                 GoogleDriveContentHelper.DeleteItem(session, fsentry.ID);
+                (fsentry as BaseFileEntry).ID = itemCopied.ID;
+                (fsentry as BaseFileEntry).SetPropertyValue(GoogleDriveContentProp.PropUrl, itemCopied.GetPropertyValue(GoogleDriveContentProp.PropUrl));
 
                 // Update oldly parent
                 if (fsentry.Parent is BaseDirectoryEntry)

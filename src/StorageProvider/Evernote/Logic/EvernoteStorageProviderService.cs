@@ -458,11 +458,13 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.Evernote.Logic
 
         public override Stream CreateDownloadStream(IStorageProviderSession session, ICloudFileSystemEntry fileSystemEntry)
         {
-            if (fileSystemEntry is EvernoteNoteEntry)
+            if (!(fileSystemEntry is ICloudDirectoryEntry))
             {
                 try
                 {
-                    EvernoteNoteEntry enbookEntry = fileSystemEntry as EvernoteNoteEntry;
+                    // An entry that UploadFile made is a plain file entry that holds its note's GUID.
+                    EvernoteNoteEntry enbookEntry = fileSystemEntry as EvernoteNoteEntry
+                        ?? new EvernoteNoteEntry(noteStore.getNote(TokenKey, fileSystemEntry.ID, false, false, false, false), this, session);
 
                     // it is a note, return the data of its first resource
                     if (enbookEntry.ENNote.Resources != null && enbookEntry.ENNote.Resources.Count > 0)
@@ -926,12 +928,14 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.Evernote.Logic
                 {
                     Note note = null;
                     EvernoteNoteEntry enoteEntry = fileSystemEntry as EvernoteNoteEntry;
-                    // With no existing note entry a new note is created; it needs a parent
-                    // notebook that is not the root.
+                    // With no existing note entry a new note is created, or the note whose GUID an
+                    // earlier upload gave the entry is updated; it needs a parent notebook that is
+                    // not the root.
                     if (enoteEntry == null)
                     {
                         note = new Note();
                         note.Title = fileSystemEntry.Name;
+                        note.Guid = fileSystemEntry.ID;
 
                         EvernoteNoteBookEntry nbEntry = fileSystemEntry.Parent as EvernoteNoteBookEntry;
                         if (nbEntry != null)
@@ -1011,13 +1015,13 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.Evernote.Logic
                     // upload the data
                     try
                     {
-                        if (enoteEntry != null)
+                        if (note.Guid != null)
                         {
 
                             noteStore.updateNote(TokenKey, note);
                         }
                         else
-                            noteStore.createNote(TokenKey, note);
+                            (fileSystemEntry as BaseFileEntry).ID = noteStore.createNote(TokenKey, note).Guid;
                     }
                     catch (EDAMUserException userex)
                     {
@@ -1107,7 +1111,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.Evernote.Logic
                 case ".xlsx": result = "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet"; break;
                 case ".docx": result = "application/vnd.openxmlformats-officedocument.wordprocessingml.document"; break;
                 case ".wav": result = "audio/wav"; break;
-                case "mpeg": result = "audio/mpeg"; break;
+                case ".mpeg": result = "audio/mpeg"; break;
                 // The amr type is accepted here even though the note below says the service does
                 // not support it.
                 case ".amr": result = "audio/amr"; break; // audio but evernote not support 
