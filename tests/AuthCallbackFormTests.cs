@@ -49,9 +49,7 @@ namespace AppLimit.CloudComputing.SharpBox.Tests
             form.Invoke(new MethodInvoker(form.Close));
 
             Assert.True(ui.Join(20000));
-            var storage = new CloudStorage();
-            storage.Open(storage.GetCloudConfiguration(nSupportedCloudConfigurations.BoxV2), token);
-            Assert.NotNull(storage.GetRoot());
+            Assert.NotNull(StorageHelper.Open(nSupportedCloudConfigurations.BoxV2, token).GetRoot());
         }
     }
 }

@@ -34,9 +34,7 @@ namespace AppLimit.CloudComputing.SharpBox.Tests
 
         private static CloudStorage Open(ICloudStorageAccessToken token)
         {
-            var storage = new CloudStorage();
-            storage.Open(storage.GetCloudConfiguration(nSupportedCloudConfigurations.BoxV2), token);
-            return storage;
+            return StorageHelper.Open(nSupportedCloudConfigurations.BoxV2, token);
         }
 
         [Fact]

@@ -47,9 +47,7 @@ namespace AppLimit.CloudComputing.SharpBox.Tests
 
         private static CloudStorage Open(ICloudStorageAccessToken token)
         {
-            var storage = new CloudStorage();
-            storage.Open(storage.GetCloudConfiguration(nSupportedCloudConfigurations.DropBox), token);
-            return storage;
+            return StorageHelper.Open(nSupportedCloudConfigurations.DropBox, token);
         }
 
 

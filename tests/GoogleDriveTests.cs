@@ -33,9 +33,7 @@ namespace AppLimit.CloudComputing.SharpBox.Tests
 
         private static CloudStorage Open(ICloudStorageAccessToken token)
         {
-            var storage = new CloudStorage();
-            storage.Open(storage.GetCloudConfiguration(nSupportedCloudConfigurations.GoogleDrive), token);
-            return storage;
+            return StorageHelper.Open(nSupportedCloudConfigurations.GoogleDrive, token);
         }
 
         [Fact]

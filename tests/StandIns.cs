@@ -50,6 +50,16 @@ namespace AppLimit.CloudComputing.SharpBox.Tests
             storage.DownloadFile(file, content);
             return content.ToArray();
         }
+
+        /// <summary>
+        /// A storage of the given cloud, opened with token
+        /// </summary>
+        public static CloudStorage Open(nSupportedCloudConfigurations cloud, ICloudStorageAccessToken token)
+        {
+            var storage = new CloudStorage();
+            storage.Open(storage.GetCloudConfiguration(cloud), token);
+            return storage;
+        }
     }
 
     [CollectionDefinition("stand-ins")]

@@ -43,14 +43,7 @@ namespace ServiceStandIns
         {
             lock (Sync)
             {
-                if (!oauth.HasClient(clientId))
-                {
-                    throw new ArgumentException("Unknown client: " + clientId, nameof(clientId));
-                }
-
-                Account account = NewAccount();
-                accessToken = oauth.IssueAccessToken(account, clientId);
-                refreshToken = oauth.IssueRefreshToken(account, clientId);
+                oauth.IssueTokens(clientId, NewAccount, out accessToken, out refreshToken);
             }
         }
 

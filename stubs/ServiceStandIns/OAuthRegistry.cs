@@ -51,6 +51,19 @@ namespace ServiceStandIns
             request.Redirect(location + "code=" + Uri.EscapeDataString(code));
         }
 
+        /// <summary>Like a finished sign-in of a new account: an access and a refresh token; an unknown client is refused.</summary>
+        public void IssueTokens(string clientId, Func<TAccount> newAccount, out string accessToken, out string refreshToken)
+        {
+            if (!HasClient(clientId))
+            {
+                throw new ArgumentException("Unknown client: " + clientId, nameof(clientId));
+            }
+
+            TAccount account = newAccount();
+            accessToken = IssueAccessToken(account, clientId);
+            refreshToken = IssueRefreshToken(account, clientId);
+        }
+
         /// <summary>What a code or token stands for.</summary>
         public sealed class Grant
         {
