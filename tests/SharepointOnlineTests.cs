@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text;
 using AppLimit.CloudComputing.SharpBox.Exceptions;
 using AppLimit.CloudComputing.SharpBox.StorageProvider.API;
+using AppLimit.CloudComputing.SharpBox.StorageProvider.SharepointOnline;
 using ServiceStandIns;
 using Xunit;
 
@@ -112,6 +113,37 @@ namespace AppLimit.CloudComputing.SharpBox.Tests
         }
 
         [Fact]
+        public void UploadFromAStreamReadInPiecesAndRenameAFolderWithADot()
+        {
+            var storage = Open();
+            var documents = storage.GetFolder("/Documents");
+            var content = Encoding.UTF8.GetBytes("read three bytes at a time");
+            storage.UploadFile(new PieceStream(content), "pieces.txt", documents);
+            Assert.Equal(content, StorageHelper.Download(storage, storage.GetFileSystemObject("pieces.txt", storage.GetFolder("/Documents"))));
+
+            var folder = storage.CreateFolder("Reports", documents);
+            storage.RenameFileSystemEntry(folder, "v1.2");
+            Assert.Equal("v1.2", folder.Name);
+            Assert.Equal(new[] { "pieces.txt", "v1.2" }, Names(storage.GetFolder("/Documents")));
+        }
+
+        [Fact]
+        public void ColumnValuesThatAreNotAllowed()
+        {
+            Assert.False(new SPNumberColumn { Min = 0, Max = 10 }.IsValueValid("ten"));
+            Assert.False(new SPNumberColumn { Min = 0, Max = 10 }.IsValueValid(""));
+
+            _standIns.Host.Sharepoint.AddColumn(_user, "Documents", "Colour", "TaxonomyFieldType", "Blue", "Red");
+            // A taxonomy column comes with a hidden note field named after it; a term must be one of the set's.
+            _standIns.Host.Sharepoint.AddColumn(_user, "Documents", "Colour_0", "Note");
+            var storage = Open();
+            var file = storage.UploadFile(new MemoryStream(new byte[] { 1 }), "data.bin", storage.GetFolder("/Documents"));
+            Assert.Empty(storage.SetMetaData(new Dictionary<string, string> { { "Colour", "1;#Blue" } }, file));
+            var refused = storage.SetMetaData(new Dictionary<string, string> { { "Colour", "3;#Green" } }, file);
+            Assert.Equal(SharpBoxErrorCodes.ErrorInvalidOperation, ((SharpBoxException)refused["Colour"]).ErrorCode);
+        }
+
+        [Fact]
         public void ServiceErrorsBecomeSharpBoxErrors()
         {
             var storage = Open();
@@ -122,6 +154,19 @@ namespace AppLimit.CloudComputing.SharpBox.Tests
             var library = storage.CreateFolder("Gone", storage.GetRoot());
             storage.DeleteFileSystemEntry(library);
             Assert.Equal(SharpBoxErrorCodes.ErrorInvalidResource, ErrorOf(() => storage.DeleteFileSystemEntry(library)));
+        }
+    }
+
+    /// <summary>A stream whose Read returns at most three bytes, as a network stream may.</summary>
+    internal class PieceStream : MemoryStream
+    {
+        public PieceStream(byte[] content) : base(content)
+        {
+        }
+
+        public override int Read(byte[] buffer, int offset, int count)
+        {
+            return base.Read(buffer, offset, Math.Min(count, 3));
         }
     }
 }

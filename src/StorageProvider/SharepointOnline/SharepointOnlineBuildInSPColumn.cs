@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using AppLimit.CloudComputing.SharpBox.Exceptions;
 
 /// <summary>
 /// 
@@ -55,9 +56,12 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.SharepointOnline
 
         public override bool IsValueValid(string value)
         {
-            // Double.Parse uses the current culture and throws on null, empty or non-numeric text
-            // instead of returning false.
-            double i = Double.Parse(value);
+            // Double.TryParse uses the current culture; null, empty or non-numeric text is not valid.
+            double i;
+            if (!Double.TryParse(value, out i))
+            {
+                return false;
+            }
             // Both bounds are inclusive: with Min 0 and Max 10, "0" and "10" pass and "10.5"
             // fails.
             if (i <= Max && i >= Min)
@@ -188,7 +192,10 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.SharepointOnline
             SPTaxonomyTerm term = new SPTaxonomyTerm();
 
 
-            TermDict.TryGetValue(termName, out term);
+            if (!TermDict.TryGetValue(termName, out term))
+            {
+                throw new SharpBoxException(SharpBoxErrorCodes.ErrorInvalidOperation, "No term of this name!", termName);
+            }
 
             // For a term named Blue with Guid g, this gives "Blue|g".
             return term.Name + "|" + term.Guid;

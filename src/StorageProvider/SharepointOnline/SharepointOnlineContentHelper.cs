@@ -113,7 +113,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.SharepointOnline
         {
             SharepointListService.Lists srv = (session as SharepointOnlineStorageProviderSession).SPSrv.GetListService();
             string type = entry.GetPropertyValue(SharepointOnlineContentProp.PropType);
-            string listID = RetrieveContainerListID(entry, session);
+            string listID = type == SharepointOnlineContentType.Root ? null : RetrieveContainerListID(entry, session);
             if (type == SharepointOnlineContentType.Root)
             {
                 throw new SharpBoxException(SharpBoxErrorCodes.ErrorInvalidOperation, "Root cannot be deleted!", "delete root");
@@ -158,7 +158,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.SharepointOnline
             SharepointOnlineStorageProviderSession spsession = session as SharepointOnlineStorageProviderSession;
             SharepointListService.Lists srv = (session as SharepointOnlineStorageProviderSession).SPSrv.GetListService();
             string type = fsentry.GetPropertyValue(SharepointOnlineContentProp.PropType);
-            string listID = RetrieveContainerListID(fsentry, session);
+            string listID = type == SharepointOnlineContentType.Root ? null : RetrieveContainerListID(fsentry, session);
             if (type == SharepointOnlineContentType.Root)
             {
                 throw new SharpBoxException(SharpBoxErrorCodes.ErrorInvalidOperation, "Root cannot be updated!", "update root");
@@ -309,7 +309,6 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.SharepointOnline
                 {
                     // Items without an extension get their local name set here, because UpdateItem
                     // may have refreshed it from the service response.
-                    newName = Path.GetFileNameWithoutExtension(newName);
                     BaseDirectoryEntry dir = fsentry as BaseDirectoryEntry;
                     if (dir != null)
                     {
@@ -421,10 +420,12 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.SharepointOnline
                 parentFolderUrl = BuildListModel(RetrieveContainerList(entry, session).ID, session).Url;
             }
             string folderPath = parentFolderUrl + "/" + HttpUtilityEx.UrlEncodeUTF8(entry.Name);
-            // The whole stream is read into memory, so the stream must support Length; Read may
-            // return fewer bytes than asked for, and that is not checked here.
+            // The whole stream is read into memory, so the stream must support Length; Read is
+            // called until the buffer is full or the stream ends, since it may return fewer bytes.
             byte[] fileData = new byte[targetDataStream.Length];
-            targetDataStream.Read(fileData, 0, fileData.Length);
+            int read = 0, count;
+            while (read < fileData.Length && (count = targetDataStream.Read(fileData, read, fileData.Length - read)) > 0)
+                read += count;
             string[] dest = new string[] { folderPath };
             List<FieldInformation> fieldValue = new List<FieldInformation>();
             FieldInformation fi = new FieldInformation();
@@ -764,9 +765,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.SharepointOnline
                             {
                                 if (node.Name == "Default")
                                 {
-                                    // node.Value is always null for an element, so DefaultValue
-                                    // stays null whenever a Default element is present.
-                                    colvalues.DefaultValue = node.Value;
+                                    colvalues.DefaultValue = node.InnerText;
                                 }
                                 else if (node.Name == "CHOICES")
                                 {
