@@ -75,6 +75,8 @@ namespace AppLimit.CloudComputing.SharpBox.Tests
 
             // Notebooks can't be deleted, and a note takes only the file types Evernote keeps.
             Assert.Equal(content, Download(storage, storage.UploadFile(new MemoryStream(content), "jingle.mpeg", home)));
+            // A stream that hands its bytes over a few at a time uploads them all.
+            Assert.Equal(content, Download(storage, storage.UploadFile(new PieceStream(content), "pieces.pdf", home)));
             var e1 = Assert.Throws<SharpBoxException>(() => storage.DeleteFileSystemEntry(home));
             Assert.Equal(SharpBoxErrorCodes.ErrorFileTypeNotSupport, e1.ErrorCode);
             var e2 = Assert.Throws<SharpBoxException>(() => storage.UploadFile(new MemoryStream(content), "a.txt", home));

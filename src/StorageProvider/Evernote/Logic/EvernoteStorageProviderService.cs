@@ -961,10 +961,12 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.Evernote.Logic
 
 
                     // The whole stream is read into memory from its current position, so it must
-                    // be seekable with a known Length. The single Read call assumes every byte is
-                    // returned at once.
+                    // be seekable with a known Length. Read is called until the array is full or
+                    // the stream ends, since it may return fewer bytes than asked for.
                     byte[] binaryArray = new Byte[targetDataStream.Length];
-                    targetDataStream.Read(binaryArray, 0, binaryArray.Length);
+                    int read = 0, count;
+                    while (read < binaryArray.Length && (count = targetDataStream.Read(binaryArray, read, binaryArray.Length - read)) > 0)
+                        read += count;
 
 
                     MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
