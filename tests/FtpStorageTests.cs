@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -96,6 +97,24 @@ namespace AppLimit.CloudComputing.SharpBox.Tests
             finally
             {
                 Directory.Delete(Path.Combine(_server.Root, "lazy"), true);
+            }
+        }
+
+        [Fact]
+        public void SymbolicLinkInAListing()
+        {
+            var folder = Path.Combine(_server.Root, "links");
+            Directory.CreateDirectory(folder);
+            try
+            {
+                File.WriteAllText(Path.Combine(folder, "a.txt"), "x");
+                Process.Start("ln", "-s a.txt " + Path.Combine(folder, "b.txt")).WaitForExit();
+                // The link is left out; the folder's other entries are listed.
+                Assert.Equal(new[] { "a.txt" }, Names(Open(FtpServer.Password).GetFolder("/links")));
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
             }
         }
 

@@ -47,10 +47,10 @@ namespace Starksoft.Net.Ftp
             _client = null;
         }
 
-        /// <summary>Lists the entries of a remote directory.</summary>
+        /// <summary>Lists the entries of a remote directory with LIST, as the library does, so links stay links.</summary>
         public FtpItemCollection GetDirList(string path)
         {
-            var items = Connected.GetListing(path)
+            var items = Connected.GetListing(path, FtpListOption.ForceList)
                 .Where(i => i.Name != "." && i.Name != "..")
                 .Select(i => new FtpItem { Name = i.Name, Modified = i.Modified, Size = i.Size, ItemType = ToItemType(i.Type) });
             return new FtpItemCollection(items);

@@ -236,8 +236,8 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.FTP.Logic
 
             // get the current folder list
             var path = GenericHelper.GetResourcePath(dir);
-            // Symbolic links and unknown item types abort the whole refresh with
-            // NotSupportedException, leaving a partly filled directory.
+            // Unknown item types abort the whole refresh with NotSupportedException, leaving a
+            // partly filled directory.
             var list = _ftpClient.GetDirList(path);
             // An empty listing marks the directory as refreshed, so it is not treated as never
             // loaded.
@@ -260,7 +260,8 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.FTP.Logic
                         break;
 
                     case FtpItemType.SymbolicLink:
-                        throw new NotSupportedException("Ftp item type is not supported.");
+                        // Links are not supported: they are left out of the listing.
+                        break;
 
                     default:
                         throw new NotSupportedException("Ftp item type is not supported.");
@@ -318,7 +319,8 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.FTP.Logic
                         break;
 
                     case FtpItemType.SymbolicLink:
-                        throw new NotSupportedException("Ftp item type is not supported.");
+                        // Links are not supported: they are left out of the listing.
+                        break;
 
                     default:
                         throw new NotSupportedException("Ftp item type is not supported.");
