@@ -35,11 +35,18 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.BoxV2
             LogManager.Log("***Enter***", LogVerbosity.Verbose);
             LogManager.Log(queryString, LogVerbosity.Verbose);
 
+            // The query may come as the request target ("/?state=..."), so only what follows "?" is read.
+            queryString = queryString.Substring(queryString.IndexOf('?') + 1);
             string state = HttpUtility.ParseQueryString(queryString).Get("state");
             if (HttpUtility.ParseQueryString(queryString).Get("error") != null)
             {
                 LogManager.Log("***Exit***", LogVerbosity.Verbose);
-                return new Box2AuthCode { Code = HttpUtility.ParseQueryString(queryString).Get("error") };
+                throw new SharpBoxException(SharpBoxErrorCodes.ErrorCouldNotObtainToken, HttpUtility.ParseQueryString(queryString).Get("error"));
+            }
+            if (string.Compare(state, configuration.State, System.StringComparison.OrdinalIgnoreCase) != 0)
+            {
+                LogManager.Log("***Exit***", LogVerbosity.Verbose);
+                throw new SharpBoxException(SharpBoxErrorCodes.ErrorCouldNotObtainToken, "State of the callback does not match");
             }
 
             LogManager.Log("***Exit***", LogVerbosity.Verbose);
@@ -55,7 +62,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.BoxV2
                 return new Box2AuthCode { Code = request.QueryString["code"] };
             }
             LogManager.Log("***Exit***", LogVerbosity.Verbose);
-            return new Box2AuthCode { Code = request.QueryString["error"] };
+            throw new SharpBoxException(SharpBoxErrorCodes.ErrorCouldNotObtainToken, "State of the callback does not match");
         }
 
         public static Box2Token ExchangeAuthCodeForAccessToken(Box2Configuration configuration, Box2AuthCode code, string ConsumerKey, string ConsumerSecret)
