@@ -60,7 +60,13 @@ namespace AppLimit.CloudComputing.SharpBox.Tests
             Assert.Equal(content, Download(storage, file));
             storage.DeleteFileSystemEntry(copy);
             storage.UploadFile(new MemoryStream(content), "inner.txt", old);
+            // A moved folder takes the new id too: a file still goes into it.
+            storage.MoveFileSystemEntry(old, docs);
+            storage.UploadFile(new MemoryStream(content), "later.txt", old);
             storage.DeleteFileSystemEntry(old);
+            // A refused or failed delete is reported.
+            Assert.Throws<SharpBoxException>(() => storage.DeleteFileSystemEntry(copy));
+            Assert.Throws<SharpBoxException>(() => storage.DeleteFileSystemEntry(storage.GetRoot()));
 
             Assert.Equal(new[] { "docs" }, storage.GetRoot().Select(e => e.Name));
             Assert.Equal(new[] { "renamed.txt" }, storage.GetFolder("/docs").Select(e => e.Name));
@@ -136,6 +142,9 @@ namespace AppLimit.CloudComputing.SharpBox.Tests
             Assert.StartsWith("http://localhost:45678/?state=" + configuration.State + "&code=", redirect);
             // The callback server hands over the request target, as oAuth2Helper does.
             var code = Box2StorageProviderTools.RetriveBox2AuthCode(configuration, new Uri(redirect).PathAndQuery);
+            // A callback with another sign-in's state is refused.
+            Assert.Throws<SharpBoxException>(() => Box2StorageProviderTools.RetriveBox2AuthCode(configuration,
+                new Uri(redirect).PathAndQuery.Replace("state=" + configuration.State, "state=other")));
 
             var token = Box2StorageProviderTools.ExchangeAuthCodeForAccessToken(configuration, code, Key, Secret);
             var refreshed = Box2StorageProviderTools.ExchangeRefreshTokenForAccessToken(configuration, token, Key, Secret);

@@ -113,7 +113,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.BoxV2.Content
 
             request.AddUrlSegment("recursive", "true");
 
-            oAuth2Client.Execute(request);
+            new Box2Response(oAuth2Client.Execute(request));
         }
 
         public static void DeleteFile(IStorageProviderSession session, string id)
@@ -121,7 +121,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.BoxV2.Content
             Box2Token token = session.SessionToken as Box2Token;
             var request = new oAuth2Request(@"https://api.box.com/2.0/files/{id}".Replace("{id}", id), token.AccessToken) { Method = Method.DELETE };
 
-            oAuth2Client.Execute(request);
+            new Box2Response(oAuth2Client.Execute(request));
         }
 
         public static Stream CreateDownloadStream(IStorageProviderSession session, string id)
