@@ -64,6 +64,8 @@ namespace AppLimit.CloudComputing.SharpBox.Tests
             Assert.Equal(new[] { "b.txt", "copy.txt" }, storage.GetFolder("/docs").Select(e => e.Name).OrderBy(n => n));
             Assert.Equal(content, Download(storage, copy));
             Assert.Equal(content, Download(storage, second));
+            // A failed download is reported, not handed back as the file's content.
+            Assert.ThrowsAny<Exception>(() => Download(storage, file));
         }
 
         [Fact]
@@ -97,6 +99,10 @@ namespace AppLimit.CloudComputing.SharpBox.Tests
             var read = storage.GetMetaData(new List<string> { SupportedMetadataKeys.ItemDescription, SupportedMetadataKeys.ItemName }, folder);
             Assert.Equal("my folder", read[SupportedMetadataKeys.ItemDescription]);
             Assert.Equal("described", read[SupportedMetadataKeys.ItemName]);
+
+            var image = storage.UploadFile(new MemoryStream(new byte[] { 1 }), "photo.png", storage.GetRoot());
+            Assert.Contains(SupportedMetadataKeys.ImageWidth, storage.GetSupportedMetadataList(image));
+            Assert.DoesNotContain(SupportedMetadataKeys.ImageWidth, storage.GetSupportedMetadataList(folder));
         }
 
         [Fact]
@@ -123,6 +129,7 @@ namespace AppLimit.CloudComputing.SharpBox.Tests
             var redirect = StandInFixture.Approve(url);
             Assert.StartsWith("http://localhost:45678/?state=" + configuration.State + "&code=", redirect);
             var code = GoogleDriveStorageProviderTools.RetriveGoogleDriveCode(redirect);
+            Assert.Equal(code, GoogleDriveStorageProviderTools.RetriveGoogleDriveCode("http://localhost:45678/?code=" + Uri.EscapeDataString(code) + "&state=x"));
 
             var token = (GoogleDriveToken)GoogleDriveStorageProviderTools.ExchangeAuthCodeForAccessToken(configuration, Key, Secret, code);
             var refreshed = GoogleDriveStorageProviderTools.ExchangeRefreshTokenForAccessToken(configuration, Key, Secret, token);

@@ -55,8 +55,8 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.GoogleDrive
             GoogleDriveToken _sessionToken = session.SessionToken as GoogleDriveToken;
             oAuth2Request request = new oAuth2Request(resource, _sessionToken.AccessToken) { Method = Method.GET };         
             oAuth2Response response = oAuth2Client.Execute(request);
-            // No InnerException check here, so on a failed request the parse runs on whatever
-            // content came back.
+            if (response.InnerException != null)
+                throw response.InnerException;
             JObject nodeToken =  JObject.Parse(response.Content);
             return nodeToken;
         }
@@ -132,6 +132,8 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.GoogleDrive
             };
             
             oAuth2Response response = oAuth2Client.Execute(request);
+            if (response.InnerException != null)
+                throw response.InnerException;
             // The whole file is buffered in memory before the stream is returned, so memory use
             // grows with file size.
             MemoryStream _downloadContentStream = new MemoryStream();
@@ -342,6 +344,8 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.GoogleDrive
                       
            // attach to the response
            oAuth2Response response = oAuth2Client.Execute(request);
+           if (response.InnerException != null)
+               throw response.InnerException;
 
            JObject jobj = JObject.Parse(response.Content);
 

@@ -473,9 +473,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.GoogleDrive
                 };
             // Image size keys are only offered for images
             JObject jproperties = fileObject.GetPropertyValueInGenericType(GoogleDriveContentProp.PropJsonProperties) as JObject;
-            // The JSON value is turned into text with its quotes, hence the match on "\"image"
-            // rather than "image".
-            if (jproperties != null && jproperties["mimeType"] != null && jproperties["mimeType"].ToString().ToLower().StartsWith("\"image")) 
+            if (jproperties != null && jproperties["mimeType"] != null && jproperties["mimeType"].ToString().ToLower().StartsWith("image")) 
             {
                 resultkeys.Add(SupportedMetadataKeys.ImageHeight);
                 resultkeys.Add(SupportedMetadataKeys.ImageWidth);

@@ -136,9 +136,8 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.GoogleDrive
         /// </summary>
         public static String RetriveGoogleDriveCode(string url)
         {
-            // ParseQueryString is given the whole URL, so the first key carries the address and
-            // "?" prefix; "code" is still found as long as it is not the first parameter.
-            string code = System.Web.HttpUtility.ParseQueryString(url).Get("code");
+            // ParseQueryString is given only what follows the "?", so "code" is found in any place.
+            string code = System.Web.HttpUtility.ParseQueryString(url.Substring(url.IndexOf('?') + 1)).Get("code");
             if (String.IsNullOrEmpty(code))
             {
                 throw new SharpBoxException(SharpBoxErrorCodes.ErrorUnKnown, "Failed to get OAuth Code");
