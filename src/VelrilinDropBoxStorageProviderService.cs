@@ -272,13 +272,14 @@ namespace AppLimit.CloudComputing.SharpBox
         public ICloudDirectoryEntry GetFolder(IStorageProviderSession session, string path, ICloudDirectoryEntry parent)
         {
             Boolean overwriteexisting = true;
-            // Both stay empty when parent is null, so the root case lists "/".
+            // pathtofolder stays empty only for the root, so the root case lists "/".
             var pathtofolder = string.Empty;
             var resourcePath = string.Empty;
             ICloudDirectoryEntry folder;
             if (parent == null)
             {
                 folder = GenericStorageProviderFactory.CreateDirectoryEntry(session, path);        
+                pathtofolder = GenericHelper.GetResourcePath(folder).TrimEnd('/');
             }
             else
             {

@@ -64,7 +64,8 @@ namespace AppLimit.CloudComputing.SharpBox.Tests
         [Fact]
         public void BrowseAndChangeTheDropbox()
         {
-            var storage = Open(SignIn());
+            var token = SignIn();
+            var storage = Open(token);
             var root = storage.GetRoot();
             Assert.Empty(root);
 
@@ -91,6 +92,11 @@ namespace AppLimit.CloudComputing.SharpBox.Tests
             storage.DeleteFileSystemEntry(moved);
             Assert.Equal(new[] { "drafts" }, storage.GetFolder("/docs").Select(e => e.Name));
             Assert.Equal(new[] { "docs" }, storage.GetRoot().Select(e => e.Name));
+
+            // The service's own folder lookup, given a path and no parent, lists that path.
+            var service = new VelrilinDropBoxStorageProviderService();
+            var session = service.CreateSession(token, Configuration());
+            Assert.Equal(new[] { "drafts" }, service.GetFolder(session, "/docs", null).Select(e => e.Name));
         }
 
         [Fact]
@@ -147,11 +153,12 @@ namespace AppLimit.CloudComputing.SharpBox.Tests
                 [""/docs/a.txt"", {""path"": ""/docs/a.txt"", ""bytes"": 5, ""is_dir"": false, ""modified"": ""Tue, 19 Jul 2011 21:55:38 +0000""}],
                 [""/docs"", {""path"": ""/docs"", ""bytes"": 0, ""is_dir"": true, ""modified"": ""Tue, 19 Jul 2011 21:50:00 +0000""}],
                 [""/old.txt"", null]],
-                ""cursor"": ""cursor-2"", ""has_more"": true, ""reset"": false}";
+                ""cursor"": ""cursor-2"", ""has_more"": true, ""reset"": true}";
             var history = new DropBoxHistory(page, null, null);
 
             Assert.Equal("cursor-2", history.Cursor);
             Assert.True(history.HasMore);
+            Assert.True(history.Reset);
             Assert.Equal(new[] { "/docs/a.txt", "/docs", "/old.txt" }, history.Changes.Select(c => c.Path));
             var file = history.Changes[0].Metadata;
             Assert.False(file is ICloudDirectoryEntry);

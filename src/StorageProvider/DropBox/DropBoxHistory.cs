@@ -68,7 +68,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.DropBox
         /// <summary>
         /// True when the client should discard its local state before applying these changes.
         /// </summary>
-        protected Boolean Reset { get; private set; }
+        public Boolean Reset { get; private set; }
 
         /// <summary>
         ///  Set this to true, if there are more history entries to load
