@@ -29,8 +29,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.BoxNet.Logic
         private BoxManager _boxManager = null;
         private TokenProvider _authenticator;
 		/// <summary>
-		/// Set by UploadFile and cleared by GetShareLink, so a share link can only be made once per
-		/// upload, and only for the most recent one.
+		/// The file Box returned for the most recent upload.
 		/// </summary>
 		private BoxApi.V2.Model.File _lastUploadedFile;
 
@@ -145,8 +144,8 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.BoxNet.Logic
 			// try to get all data we need
 			int expiration;
 			DateTime issued;
-			DateTime.TryParse(tokendata[@"Issued"], out issued);
-			int.TryParse(tokendata[@"Expiration"], out expiration);
+			DateTime.TryParse(tokendata[@"Issued"], CultureInfo.InvariantCulture, DateTimeStyles.None, out issued);
+			int.TryParse(tokendata[@"Expiration"], NumberStyles.Integer, CultureInfo.InvariantCulture, out expiration);
 
 			// build the token
 			BoxNetToken token = new BoxNetToken(tokendata[@"TokenKey"], tokendata[@"TokenSecret"],
@@ -201,8 +200,8 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.BoxNet.Logic
 			tokendata.Add (@"TokenType",    bToken.TokenType);
 			tokendata.Add (@"RefreshToken", bToken.RefreshToken);
 			
-			// Numbers and dates are written in the invariant culture. LoadToken reads them back
-			// with TryParse, which uses the current culture, so the two may disagree.
+			// Numbers and dates are written in the invariant culture, and LoadToken reads them back
+			// in the same culture.
 			tokendata.Add (@"Expiration",   bToken.Expiration.ToString (CultureInfo.InvariantCulture));
 			tokendata.Add(@"Issued",        bToken.Issued.ToString(CultureInfo.InvariantCulture));
 		}
@@ -342,8 +341,8 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.BoxNet.Logic
 				directoryEntry.Modified = rootFolder.ModifiedAt.GetValueOrDefault();
 				directoryEntry.SetPropertyValue("id", rootFolder.Id);
 
-				// Children are appended without clearing the existing ones first, so refreshing
-				// the root again can duplicate them.
+				// Children are replaced, so refreshing the root again does not duplicate them.
+				directoryEntry.ClearChilds();
 				directoryEntry.AddChilds(GetItemsFromCollection(rootFolder.ItemCollection));
 				
 				return entry.IsDeleted ? null : entry;
@@ -570,6 +569,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.BoxNet.Logic
 				}
 			}
 			_lastUploadedFile = uploadedFile;
+			(fileSystemEntry as BaseFileEntry).SetPropertyValue("id", uploadedFile.Id);
 		}
 
 		private static BoxApi.V2.Model.File OverwriteFile(BoxApi.V2.IUserManager boxManager, string parentId, string name, Stream targetDataStream)
@@ -627,13 +627,8 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.BoxNet.Logic
 
 		public override string GetShareLink (IStorageProviderSession session, ICloudFileSystemEntry fileSystemEntry)
 		{
-			if (_lastUploadedFile == null) {
-				throw new InvalidOperationException("No file uploaded.");
-			}
-
-			var file = _boxManager.ShareFileLink(_lastUploadedFile.Id, new BoxApi.V2.Model.SharedLink());
+			var file = _boxManager.ShareFileLink(fileSystemEntry.GetPropertyValue("id"), new BoxApi.V2.Model.SharedLink());
 			var link = file.SharedLink.Url;
-			_lastUploadedFile = null;
 			return link;
 		}
 
