@@ -47,7 +47,7 @@ namespace Starksoft.Net.Ftp
             _client = null;
         }
 
-        /// <summary>Lists the entries of a remote directory with LIST, as the library does, so links stay links.</summary>
+        /// <summary>Lists the entries of a remote directory with LIST, so links show as links.</summary>
         public FtpItemCollection GetDirList(string path)
         {
             var items = Connected.GetListing(path, FtpListOption.ForceList)
