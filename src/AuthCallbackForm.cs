@@ -42,6 +42,7 @@ namespace AppLimit.CloudComputing.SharpBox
                 if (ProcessCallbackParameters(e.Url))
                 {
                     OnAuthSuccess();
+                    DialogResult = DialogResult.OK;
                 }
                 else
                 {
@@ -52,8 +53,9 @@ namespace AppLimit.CloudComputing.SharpBox
         }
 
         /// <summary>
-        /// Modal: blocks the calling thread until the form closes. The URI is stored before
-        /// ShowDialog because the Load handler navigates to it.
+        /// Modal: blocks the calling thread until the form closes; true only when the handler
+        /// accepted the callback. The URI is stored before ShowDialog because the Load handler
+        /// navigates to it.
         /// </summary>
         public bool BeginAuthCallback(Uri uri)
         {

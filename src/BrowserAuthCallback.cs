@@ -20,9 +20,9 @@ namespace AppLimit.CloudComputing.SharpBox
 
         public bool EndAuthCallabck()
         {
-            // Waits in whole seconds: the default 60000 ms gives 60 seconds, and any part below
-            // 1000 ms is dropped. OnAuthSuccess or OnAuthFailed ends the wait early.
-            authEvent.WaitOne(new TimeSpan(0, 0, Global.Configuration.BrowserAuthTimeOut / 1000));
+            // Waits BrowserAuthTimeOut milliseconds (default 60000), without limit when it is -1.
+            // OnAuthSuccess or OnAuthFailed ends the wait early.
+            authEvent.WaitOne(Global.Configuration.BrowserAuthTimeOut);
             return true;
         }
 

@@ -161,7 +161,7 @@ namespace AppLimit.CloudComputing.SharpBox
         {
             try
             {
-                using (Stream reader = new FileStream(filePath, FileMode.Open))
+                using (Stream reader = new FileStream(filePath, FileMode.Open, FileAccess.Read))
                 {
                     var serializer = new XmlSerializer(typeof(CloudStorageConfiguration));
                     var effectiveConfiguration = serializer.Deserialize(reader) as CloudStorageConfiguration;

@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Runtime.CompilerServices;
 using System.Web;
 
 namespace AppLimit.CloudComputing.SharpBox
@@ -34,6 +35,7 @@ namespace AppLimit.CloudComputing.SharpBox
             return DateTime.Now; // invalid time
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private static bool SetupLog()
         {
             StreamWriter sw = null;
@@ -210,9 +212,7 @@ namespace AppLimit.CloudComputing.SharpBox
         public static void Log(WebResponse response, string content)
         {
             string msg = "WebResponse:" + Environment.NewLine +
-               "ResponseUri:" + response.ResponseUri + Environment.NewLine +
-          "ContenType:" + response.ContentType + Environment.NewLine +
-            "StatusCode:" + ((HttpWebResponse)response).StatusCode.ToString();
+               "ResponseUri:" + response.ResponseUri + Environment.NewLine;
 
             try { msg += "ContenType:"+response.ContentType + Environment.NewLine; }
             catch (Exception) { msg += "ContenType: not implemented"; }

@@ -51,5 +51,35 @@ namespace AppLimit.CloudComputing.SharpBox.Tests
             Assert.True(ui.Join(20000));
             Assert.NotNull(StorageHelper.Open(nSupportedCloudConfigurations.BoxV2, token).GetRoot());
         }
+
+        [Fact]
+        public void WindowReportsTheHandlersVerdict()
+        {
+            foreach (var verdict in new[] { true, false })
+            {
+                AuthCallbackForm form = null;
+                bool? result = null;
+                var ui = new Thread(() =>
+                {
+                    form = new AuthCallbackForm { CallbackUrl = "http://localhost:1/" };
+                    form.ProcessCallbackParameters += url => verdict;
+                    result = form.BeginAuthCallback(new Uri("http://localhost:1/sign-in"));
+                });
+                ui.SetApartmentState(ApartmentState.STA);
+                ui.IsBackground = true;
+                ui.Start();
+                for (var i = 0; i < 200 && (form == null || !form.IsHandleCreated); i++)
+                {
+                    Thread.Sleep(100);
+                }
+
+                var browser = form.Controls.OfType<WebBrowser>().Single();
+                var onNavigated = typeof(WebBrowser).GetMethod("OnNavigated", BindingFlags.Instance | BindingFlags.NonPublic);
+                form.Invoke(new MethodInvoker(() => onNavigated.Invoke(browser, new object[] { new WebBrowserNavigatedEventArgs(new Uri("http://localhost:1/?code=c")) })));
+
+                Assert.True(ui.Join(20000));
+                Assert.Equal(verdict, result);
+            }
+        }
     }
 }

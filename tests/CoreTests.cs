@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using AppLimit.CloudComputing.SharpBox.Common.Net.oAuth2;
 using AppLimit.CloudComputing.SharpBox.Exceptions;
 using AppLimit.CloudComputing.SharpBox.StorageProvider.BaseObjects;
 using AppLimit.CloudComputing.SharpBox.StorageProvider.FTP;
@@ -56,6 +58,23 @@ namespace AppLimit.CloudComputing.SharpBox.Tests
             Assert.Equal(SharpBoxErrorCodes.ErrorAuthTokenMissing, Assert.Throws<SharpBoxException>(() => storage.Open(ftp, null)).ErrorCode);
             Assert.Equal(SharpBoxErrorCodes.ErrorInvalidCredential,
                          Assert.Throws<SharpBoxException>(() => storage.Open(ftp, new FakeToken())).ErrorCode);
+        }
+
+        [Fact]
+        public void ResponseOtherThanHttpIsReadAndLogged()
+        {
+            var file = Path.GetTempFileName();
+            try
+            {
+                File.WriteAllText(file, "local content");
+                var response = oAuth2Client.Execute(new oAuth2Request(new Uri(file).AbsoluteUri));
+                Assert.Null(response.InnerException);
+                Assert.Equal("local content", response.Content);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
         }
 
         private class FakeToken : ICloudStorageAccessToken

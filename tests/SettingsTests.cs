@@ -1,4 +1,5 @@
 using System.IO;
+using System.Threading;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -46,6 +47,45 @@ namespace AppLimit.CloudComputing.SharpBox.Tests
             Assert.EndsWith(Path.Combine("ExampleVendorData", "log"), config.LogFolderPath);
             Assert.False(config.TimeOutSpecified);
             Assert.False(config.LogFolderPathSpecified);
+        }
+
+        [Fact]
+        public void FileOpenElsewhereForReadingIsLoaded()
+        {
+            var path = Path.GetTempFileName();
+            try
+            {
+                Assert.True(CloudStorageConfiguration.Save(path, new CloudStorageConfiguration { TimeOut = 1234 }));
+                // Another reader that lets others read the file, but not write it.
+                using (new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read))
+                {
+                    Assert.Equal(1234, CloudStorageConfiguration.Load(path).TimeOut);
+                }
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
+        public void BrowserWaitHasNoLimitAtMinusOne()
+        {
+            var saved = Global.Configuration;
+            try
+            {
+                Global.Configuration = new CloudStorageConfiguration { BrowserAuthTimeOut = -1 };
+                var browser = new BrowserAuthCallback();
+                var wait = new Thread(() => browser.EndAuthCallabck()) { IsBackground = true };
+                wait.Start();
+                Assert.False(wait.Join(1500));
+                browser.OnAuthSuccess();
+                Assert.True(wait.Join(5000));
+            }
+            finally
+            {
+                Global.Configuration = saved;
+            }
         }
 
         [Fact]
