@@ -6,6 +6,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using System.Web;
 using AppLimit.CloudComputing.SharpBox.StorageProvider.API;
+using AppLimit.CloudComputing.SharpBox.Exceptions;
 
 namespace AppLimit.CloudComputing.SharpBox
 {
@@ -78,6 +79,11 @@ namespace AppLimit.CloudComputing.SharpBox
                 {
                     authcode = HttpUtility.ParseQueryString(e.Context.Request.Uri.ToString()).Get("code"); ;
                     _token = (DropBoxToken)DropBoxStorageProviderTools.ExchangeAuthCodeForAccessToken(_configuration, _AppKey, _AppSecret, authcode);
+                }
+                else
+                {
+                    // A state other than ours is a bad callback: the catch below reports it.
+                    throw new SharpBoxException(SharpBoxErrorCodes.ErrorRemoteLoginParsingCallbackData);
                 }
 
                 if (AuthenticationBroker.OnRemoteAuthSucess != null)

@@ -23,64 +23,68 @@ namespace AppLimit.CloudComputing.SharpBox
             _processMonitor = new Thread(
                   () =>
                   {
-                      try
+                      while (!_cancelMonitor)
                       {
-                          while (!_cancelMonitor)
+                          // One failed pass is dropped, not the monitor: the next pass runs as usual.
+                          try
                           {
                               // Keys are gathered first and removed after the loop, because
                               // removing from a Dictionary while enumerating it makes the
                               // enumerator throw InvalidOperationException.
-                              List<string> keylist = new List<string>();
-                              foreach (var item in oAuthProcessDict)
+                              lock (oAuthProcessDict)
                               {
-                                  var p = item.Value;
-                                  if (p.Status == OAuth2ProcessStatus.userConfirmed)
+                                  List<string> keylist = new List<string>();
+                                  foreach (var item in oAuthProcessDict)
                                   {
-                                      // The limit is in milliseconds: 30 * 1000 = 30000, so a
-                                      // userConfirmed session started more than 30 seconds ago is
-                                      // disposed and dropped.
-                                      if ((DateTime.Now - item.Value.StartedTime).TotalMilliseconds > c_UserConfirmTimeOut * 1000)
+                                      var p = item.Value;
+                                      if (p.Status == OAuth2ProcessStatus.waitforUserConfirmed)
                                       {
-                                          LogManager.Log(String.Format("Session Confirmed Timeout:session id:{0}", p.SessionID));
+                                          // The limit is in milliseconds: 30 * 1000 = 30000, so a
+                                          // session still waiting for the user 30 seconds after it
+                                          // started is disposed and dropped.
+                                          if ((DateTime.Now - item.Value.StartedTime).TotalMilliseconds > c_UserConfirmTimeOut * 1000)
+                                          {
+                                              LogManager.Log(String.Format("Session Confirmed Timeout:session id:{0}", p.SessionID));
+                                              p.Dispose();
+                                              keylist.Add(item.Key);
+                                          }
+                                      }
+                                      // Sessions that hit a callback error are dropped on the next
+                                      // pass whatever their age. CompleteProcess can report these
+                                      // errors only until then.
+                                      if (p.Status == OAuth2ProcessStatus.errorParseCallbackData)
+                                      {
+                                          LogManager.Log(String.Format("Session error when parsing callback data:session id:{0}", p.SessionID));
                                           p.Dispose();
                                           keylist.Add(item.Key);
                                       }
-                                  }
-                                  // Sessions that hit a callback error are dropped on the next
-                                  // pass whatever their age. CompleteProcess can report these
-                                  // errors only until then.
-                                  if (p.Status == OAuth2ProcessStatus.errorParseCallbackData)
-                                  {
-                                      LogManager.Log(String.Format("Session error when parsing callback data:session id:{0}", p.SessionID));
-                                      p.Dispose();
-                                      keylist.Add(item.Key);
-                                  }
-                                  if (p.Status == OAuth2ProcessStatus.errorStartCallbackMonitor)
-                                  {
-                                      LogManager.Log(String.Format("Session error when start callback monitor:session id:{0}", p.SessionID));
-                                      p.Dispose();
-                                      keylist.Add(item.Key);
-                                  }
-                                  if (p.Status == OAuth2ProcessStatus.userConfirmed)
-                                  {
-                                      if ((DateTime.Now - item.Value.StartedTime).TotalMilliseconds > c_SessionTimeOut * 1000)
+                                      if (p.Status == OAuth2ProcessStatus.errorStartCallbackMonitor)
                                       {
-                                          LogManager.Log(String.Format("Timeout:session id:{0}", p.SessionID));
+                                          LogManager.Log(String.Format("Session error when start callback monitor:session id:{0}", p.SessionID));
                                           p.Dispose();
                                           keylist.Add(item.Key);
                                       }
+                                      if (p.Status == OAuth2ProcessStatus.userConfirmed)
+                                      {
+                                          if ((DateTime.Now - item.Value.StartedTime).TotalMilliseconds > c_SessionTimeOut * 1000)
+                                          {
+                                              LogManager.Log(String.Format("Timeout:session id:{0}", p.SessionID));
+                                              p.Dispose();
+                                              keylist.Add(item.Key);
+                                          }
+                                      }
+                                  }
+                                  foreach (var item in keylist)
+                                  {
+                                      oAuthProcessDict.Remove(item);
                                   }
                               }
-                              foreach (var item in keylist)
-                              {
-                                  oAuthProcessDict.Remove(item);
-                              }
-                              // The dictionary is scanned every 5 seconds, so a session can stay
-                              // up to about 5 seconds past its limit before it is removed.
-                              Thread.Sleep(5000); // monitor process defunct every 5s                            
                           }
+                          catch { }
+                          // The dictionary is scanned every 5 seconds, so a session can stay
+                          // up to about 5 seconds past its limit before it is removed.
+                          Thread.Sleep(5000); // monitor process defunct every 5s                            
                       }
-                      catch { }
                   })
             { Name = "AuthCallbackServer", IsBackground = true };
             _processMonitor.Start();
@@ -197,7 +201,8 @@ namespace AppLimit.CloudComputing.SharpBox
             dropBoxAuth2Process.Start(tConfig, 50733, (String)key, (String)secrect);
             // Add throws ArgumentException when the session id is already pending, so each session
             // id must be unique among pending sessions.
-            oAuthProcessDict.Add(sessionId, dropBoxAuth2Process);
+            lock (oAuthProcessDict)
+                oAuthProcessDict.Add(sessionId, dropBoxAuth2Process);
             return new oAuthProcessResult()
             {
                 token = null,
@@ -255,7 +260,8 @@ namespace AppLimit.CloudComputing.SharpBox
             // The same request token that built the approval address is handed to the process,
             // which needs it to complete the exchange when the callback arrives.
             process.Start(tConfig, unusedPort, key, secrect, evernoteRequestToken);
-            oAuthProcessDict.Add(sessionId, process);
+            lock (oAuthProcessDict)
+                oAuthProcessDict.Add(sessionId, process);
 
             return new oAuthProcessResult()
             {
@@ -352,7 +358,8 @@ namespace AppLimit.CloudComputing.SharpBox
             string tResult = GoogleDriveStorageProviderTools.GetGoogleDriveAuthorizationUrl(tConfig, (string)key, "");
             GoogleDriveAuth2Process process = new GoogleDriveAuth2Process() { SessionID = sessionId };
             process.Start(tConfig, unusedPort, (String)key, (String)secrect);
-            oAuthProcessDict.Add(sessionId, process);
+            lock (oAuthProcessDict)
+                oAuthProcessDict.Add(sessionId, process);
             return new oAuthProcessResult()
             {
                 token = null,
@@ -393,7 +400,8 @@ namespace AppLimit.CloudComputing.SharpBox
             string tResult = OneDriveStorageProviderTools.GetOneDriveAuthorizationUrl(tConfig, key, "", "");
             OneDriveAuth2Process process = new OneDriveAuth2Process() { SessionID = sessionId };
             process.Start(tConfig, unusedPort, (String)key, (String)secrect);
-            oAuthProcessDict.Add(sessionId, process);
+            lock (oAuthProcessDict)
+                oAuthProcessDict.Add(sessionId, process);
             return new oAuthProcessResult()
             {
                 token = null,
@@ -405,11 +413,14 @@ namespace AppLimit.CloudComputing.SharpBox
         /// </summary>
         public CloudStorage GetStorageBySession(String sessionId)
         {
-            if (!oAuthProcessDict.ContainsKey(sessionId))
-                return null;
-            IOAuth2Process process;
-            process = oAuthProcessDict[sessionId] as IOAuth2Process;
-            return process.Storage;
+            lock (oAuthProcessDict)
+            {
+                if (!oAuthProcessDict.ContainsKey(sessionId))
+                    return null;
+                IOAuth2Process process;
+                process = oAuthProcessDict[sessionId] as IOAuth2Process;
+                return process.Storage;
+            }
         }
         /// <summary>
         /// Returns null for an unknown session. Each known failure status is turned into its own
@@ -418,19 +429,22 @@ namespace AppLimit.CloudComputing.SharpBox
         /// </summary>
         public ICloudStorageAccessToken CompleteProcess(String sessionId)
         {
-            if (!oAuthProcessDict.ContainsKey(sessionId))
-                return null;
-            IOAuth2Process process = oAuthProcessDict[sessionId] as IOAuth2Process;
-            // The caller is expected to poll: this error only means the user has not approved yet.
-            if (process.Status == OAuth2ProcessStatus.waitingUserConfirm)
-                throw new SharpBoxException(SharpBoxErrorCodes.ErrorRemoteLoginWaitUserConfirmed, "");
-            if (process.Status == OAuth2ProcessStatus.errorStartCallbackMonitor)
-                throw new SharpBoxException(SharpBoxErrorCodes.ErrorRemoteLoginStartCallback, "");
-            if (process.Status == OAuth2ProcessStatus.errorParseCallbackData)
-                throw new SharpBoxException(SharpBoxErrorCodes.ErrorRemoteLoginParsingCallbackData, "");
-            if (process.Status == OAuth2ProcessStatus.errorSessionTimeout)
-                throw new SharpBoxException(SharpBoxErrorCodes.ErrorRemoteLoginSessionTimeOut, "");
-            return process.Token;
+            lock (oAuthProcessDict)
+            {
+                if (!oAuthProcessDict.ContainsKey(sessionId))
+                    return null;
+                IOAuth2Process process = oAuthProcessDict[sessionId] as IOAuth2Process;
+                // The caller is expected to poll: this error only means the user has not approved yet.
+                if (process.Status == OAuth2ProcessStatus.waitingUserConfirm)
+                    throw new SharpBoxException(SharpBoxErrorCodes.ErrorRemoteLoginWaitUserConfirmed, "");
+                if (process.Status == OAuth2ProcessStatus.errorStartCallbackMonitor)
+                    throw new SharpBoxException(SharpBoxErrorCodes.ErrorRemoteLoginStartCallback, "");
+                if (process.Status == OAuth2ProcessStatus.errorParseCallbackData)
+                    throw new SharpBoxException(SharpBoxErrorCodes.ErrorRemoteLoginParsingCallbackData, "");
+                if (process.Status == OAuth2ProcessStatus.errorSessionTimeout)
+                    throw new SharpBoxException(SharpBoxErrorCodes.ErrorRemoteLoginSessionTimeOut, "");
+                return process.Token;
+            }
         }
     }
 }

@@ -6,6 +6,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using System.Web;
 using AppLimit.CloudComputing.SharpBox.StorageProvider.API;
+using AppLimit.CloudComputing.SharpBox.Exceptions;
 
 namespace AppLimit.CloudComputing.SharpBox
 {
@@ -84,6 +85,11 @@ namespace AppLimit.CloudComputing.SharpBox
                 {
                     authcode = e.Context.Request.QueryString["code"];
                     _token = (OneDriveToken)OneDriveStorageProviderTools.ExchangeAuthCodeForAccessToken(_configuration, _AppKey, _AppSecret, authcode, "https://"+GenericHelper.GetLocalIP()+":"+_port+"/");
+                }
+                else
+                {
+                    // A state other than ours is a bad callback: the catch below reports it.
+                    throw new SharpBoxException(SharpBoxErrorCodes.ErrorRemoteLoginParsingCallbackData);
                 }
 
 

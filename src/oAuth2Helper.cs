@@ -140,13 +140,14 @@ namespace AppLimit.CloudComputing.SharpBox
                 };
 
 
-                AuthCallbackServer.Create(configuration.AuthorizationCallBack.ToString(), contextHandler);
+                AuthCallbackServer CallbackServer = AuthCallbackServer.Create(configuration.AuthorizationCallBack.ToString(), contextHandler);
 
                 // invoke the authorization callback
                 authorizationCallback.BeginAuthCallback(new Uri(authorizationUrl));
 
                 // wait until user terminated the authorization process
                 authorizationCallback.EndAuthCallabck();
+                CallbackServer.Dispose();
 
             }
             return Box2Token;
@@ -230,6 +231,11 @@ namespace AppLimit.CloudComputing.SharpBox
                             // 3.exchang the access token
                             DropboxToken = (DropBoxToken)DropBoxStorageProviderTools
                                 .ExchangeAuthCodeForAccessToken(DropboxConfiguration, DropBoxKey, DropBoxSecrect, autoCode);
+                        }
+                        else
+                        {
+                            // A state other than ours is a bad callback: the catch below reports it.
+                            throw new SharpBoxException(SharpBoxErrorCodes.ErrorCouldNotObtainToken);
                         }
 
                         authorizationCallback.OnAuthSuccess();
@@ -333,7 +339,7 @@ namespace AppLimit.CloudComputing.SharpBox
                 }
                 if (callbackMode != oAuthCallbackMode.Callback_EmbedBrowser)
                 {
-                    AuthCallbackServer.Create(evernoteConfiguration.AuthorizationCallBack.ToString(), (context) =>
+                    AuthCallbackServer CallbackServer = AuthCallbackServer.Create(evernoteConfiguration.AuthorizationCallBack.ToString(), (context) =>
                     {
                         return processEvernoteUrl(context.Request.RawUrl,
                             ref evernoteToken, evernoteConfiguration, authorizationCallback,
@@ -345,11 +351,12 @@ namespace AppLimit.CloudComputing.SharpBox
 
                     // wait until user terminate the authorization process
                     authorizationCallback.EndAuthCallabck();
+                    CallbackServer.Dispose();
                 }
                 else if (callbackMode == oAuthCallbackMode.Callback_EmbedBrowser)
                 {
                     AuthCallbackForm dlg = authorizationCallback as AuthCallbackForm;
-                    AuthCallbackServer.Create(evernoteConfiguration.AuthorizationCallBack.ToString(), (context) =>
+                    AuthCallbackServer CallbackServer = AuthCallbackServer.Create(evernoteConfiguration.AuthorizationCallBack.ToString(), (context) =>
                     {
                         return processEvernoteUrl(context.Request.RawUrl,
                             ref evernoteToken, evernoteConfiguration, authorizationCallback,
@@ -361,6 +368,7 @@ namespace AppLimit.CloudComputing.SharpBox
 
                     // wait until user terminate the authorization process
                     dlg.EndAuthCallabck();
+                    CallbackServer.Dispose();
                 }
             }
             return evernoteToken;
@@ -505,6 +513,11 @@ namespace AppLimit.CloudComputing.SharpBox
                                     GoogleDriveStorageProviderTools.ExchangeAuthCodeForAccessToken(configuration,
                                         GoogleDriveKey, GoogleDriveSecrect, code);
                         }
+                        else
+                        {
+                            // A state other than ours is a bad callback: the catch below reports it.
+                            throw new SharpBoxException(SharpBoxErrorCodes.ErrorCouldNotObtainToken);
+                        }
 
                         authorizationCallback.OnAuthSuccess();
                     }
@@ -517,13 +530,14 @@ namespace AppLimit.CloudComputing.SharpBox
                 };
 
 
-                AuthCallbackServer.Create(configuration.AuthorizationCallBack.ToString(), contextHandler);
+                AuthCallbackServer CallbackServer = AuthCallbackServer.Create(configuration.AuthorizationCallBack.ToString(), contextHandler);
 
                 // invoke the authorization callback
                 authorizationCallback.BeginAuthCallback(new Uri(authorizationUrl));
 
                 // wait until user terminated the authorization process
                 authorizationCallback.EndAuthCallabck();
+                CallbackServer.Dispose();
 
             }
             return GoogleDriveToken;
@@ -663,7 +677,7 @@ namespace AppLimit.CloudComputing.SharpBox
                 if (configuration.State ==
                     HttpUtility.ParseQueryString(url).Get("state"))
                 {
-                    url = url.Remove(0,baseurl.Length);
+                    url = url.Substring(url.IndexOf('?') + 1);
                     // 2.retrieve the verifier and token
                     code = HttpUtility.ParseQueryString(url).Get("code");
 
@@ -672,6 +686,11 @@ namespace AppLimit.CloudComputing.SharpBox
                         (OneDriveToken)
                             OneDriveStorageProviderTools.ExchangeAuthCodeForAccessToken(configuration,
                                 ClientID, ClientSecret, code, redirectUri);
+                }
+                else
+                {
+                    // A state other than ours is a bad callback: the catch below reports it.
+                    throw new SharpBoxException(SharpBoxErrorCodes.ErrorCouldNotObtainToken);
                 }
 
                 authorizationCallback.OnAuthSuccess();

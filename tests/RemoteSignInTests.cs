@@ -144,8 +144,52 @@ namespace AppLimit.CloudComputing.SharpBox.Tests
                 t => new[] { ((EvernoteToken)t).TokenKey, ((EvernoteToken)t).TokenSecret });
         }
 
+        /// <summary>
+        /// Plays the browser, but asks the service to send back a state other than the library's.
+        /// </summary>
+        private sealed class OtherState : oAuth2Callback
+        {
+            public readonly PlayedBrowser Browser = new PlayedBrowser();
+
+            public bool BeginAuthCallback(Uri uri) { return Browser.BeginAuthCallback(new Uri(uri.ToString().Replace("state=", "state=other"))); }
+
+            public bool EndAuthCallabck() { return Browser.EndAuthCallabck(); }
+
+            public void OnAuthing() { }
+
+            public void OnAuthFailed() { Browser.OnAuthFailed(); }
+
+            public void OnAuthSuccess() { Browser.OnAuthSuccess(); }
+        }
+
         [Fact]
-        public void RefusedCallbackIsReportedThenDropped()
+        public void CallbackWithAnotherStateIsAFailure()
+        {
+            var manager = new OAuth2ProcessManager();
+            foreach (var begin in new Begin[] {
+                (m, id, t, r) => m.BeginGoogleDriveAuthProcess(id, t, r, Key, Secret),
+                (m, id, t, r) => m.BeginOneDriveAuthProcess(id, t, r, Key, Secret),
+                (m, id, t, r) => m.BeginDropBoxAuthProcess(id, t, r, Key, Secret) })
+            {
+                _signedIn = false;
+                var session = Guid.NewGuid().ToString();
+                Callback(StandInFixture.Approve(begin(manager, session, null, null).AuthCallbackUrl).Replace("state=", "state=other"));
+                var e = Assert.Throws<SharpBoxException>(() => manager.CompleteProcess(session));
+                Assert.Equal(SharpBoxErrorCodes.ErrorRemoteLoginParsingCallbackData, e.ErrorCode);
+                Assert.False(_signedIn);
+            }
+
+            // The desktop sign-ins report it to their callback the same way.
+            var google = new OtherState();
+            Assert.Null(oAuth2Helper.RequestGoogleDriveToken(Key, Secret, null, oAuthCallbackMode.Callback_Custom, google));
+            Assert.False(google.Browser.Succeeded);
+            var dropBox = new OtherState();
+            Assert.Null(oAuth2Helper.RequestDropBoxToken2(Key, Secret, GenericHelper.GetUnusedPort().ToString(), null, oAuthCallbackMode.Callback_Custom, dropBox));
+            Assert.False(dropBox.Browser.Succeeded);
+        }
+
+        [Fact]
+        public void RefusedOrAbandonedSignInIsDropped()
         {
             var manager = new OAuth2ProcessManager();
             Assert.Null(manager.CompleteProcess("unknown"));
@@ -157,13 +201,18 @@ namespace AppLimit.CloudComputing.SharpBox.Tests
             Callback(redirect.Substring(0, redirect.IndexOf("code=")) + "code=refused");
             var e = Assert.Throws<SharpBoxException>(() => manager.CompleteProcess(session));
             Assert.Equal(SharpBoxErrorCodes.ErrorRemoteLoginParsingCallbackData, e.ErrorCode);
+            // A user who never approves: the sign-in started a minute ago.
+            var abandoned = Guid.NewGuid().ToString();
+            manager.BeginOneDriveAuthProcess(abandoned, null, null, Key, Secret);
+            ((OneDriveAuth2Process)manager.oAuthProcessDict[abandoned]).StartedTime = DateTime.Now.AddMinutes(-1);
 
             // The monitor looks every 5 seconds.
-            for (var i = 0; i < 120 && manager.oAuthProcessDict.ContainsKey(session); i++)
+            for (var i = 0; i < 120 && (manager.oAuthProcessDict.ContainsKey(session) || manager.oAuthProcessDict.ContainsKey(abandoned)); i++)
             {
                 Thread.Sleep(100);
             }
             Assert.Null(manager.CompleteProcess(session));
+            Assert.Null(manager.CompleteProcess(abandoned));
         }
 
         [Fact]
