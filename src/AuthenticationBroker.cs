@@ -306,13 +306,12 @@ namespace AppLimit.CloudComputing.SharpBox
             }
 
 
-            // These lines run outside the try, so a clientId already in use makes Add throw to the
-            // caller after the storage was opened.
+            // A clientId already in use gets the session opened now in place of the earlier one.
             sessionData.AppKey = key;
             sessionData.AppSecrect = Secrect;
 
             sessionData.SessionID = clientId;
-            _dictStorage.Add(clientId, sessionData);
+            _dictStorage[clientId] = sessionData;
 
             return true;
         }
