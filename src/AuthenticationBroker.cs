@@ -115,8 +115,8 @@ namespace AppLimit.CloudComputing.SharpBox
                     break;
 
                 case nSupportedCloudConfigurations.DropBox:
-                    DropBoxToken objDropBoxToken = new DropBoxToken() { AccessToken = token };
-                    accessToken = oAuth2Helper.RequestDropBoxToken2(key, secrect, "50733", null, oAuthCallbackMode.Callback_Browser, null);
+                    DropBoxToken objDropBoxToken = new DropBoxToken(token, null, new DropBoxBaseTokenInformation { ConsumerKey = key, ConsumerSecret = secrect });
+                    accessToken = oAuth2Helper.RequestDropBoxToken2(key, secrect, "50733", objDropBoxToken, oAuthCallbackMode.Callback_Browser, null);
                     break;
 
                 case nSupportedCloudConfigurations.Evernote:

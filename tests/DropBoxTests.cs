@@ -136,6 +136,17 @@ namespace AppLimit.CloudComputing.SharpBox.Tests
         }
 
         [Fact]
+        public void DirectLoginWithASavedToken()
+        {
+            var broker = new AuthenticationBroker();
+
+            var session = broker.DirectLogin(nSupportedCloudConfigurations.DropBox, null, SignIn().AccessToken, null, Key, Secret);
+
+            Assert.Equal(LoginResultCode.SUCCESS, session.Result);
+            Assert.NotNull(broker.GetCloudStorage(session.SessionID).GetRoot());
+        }
+
+        [Fact]
         public void RequestDropBoxToken2SignsInOnTheGivenPort()
         {
             var port = GenericHelper.GetUnusedPort();
