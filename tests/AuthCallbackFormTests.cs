@@ -4,6 +4,7 @@ using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using AppLimit.CloudComputing.SharpBox.StorageProvider.BoxV2;
+using AppLimit.CloudComputing.SharpBox.StorageProvider.OneDrive;
 using Xunit;
 
 namespace AppLimit.CloudComputing.SharpBox.Tests
@@ -13,17 +14,22 @@ namespace AppLimit.CloudComputing.SharpBox.Tests
     {
         private const string Key = "box-client";
         private const string Secret = "box-secret";
+        private const string LiveKey = "live-client";
+        private const string LiveSecret = "live-secret";
 
         public AuthCallbackFormTests(StandInFixture standIns)
         {
             standIns.Host.Box.AddClient(Key, Secret);
+            standIns.Host.Live.AddClient(LiveKey, LiveSecret);
         }
 
-        [Fact]
-        public void SignInWindowOpens()
+        /// <summary>
+        /// Runs a sign-in that opens the window, and plays the user and the browser engine in it: approve
+        /// takes the sign-in address to where the service sends the browser back.
+        /// </summary>
+        private static void PlayTheWindow(ThreadStart run, Func<Uri, Uri> approve)
         {
-            Box2Token token = null;
-            var ui = new Thread(() => token = oAuth2Helper.RequestBoxToken(Key, Secret, null, oAuthCallbackMode.Callback_EmbedBrowser));
+            var ui = new Thread(run);
             ui.SetApartmentState(ApartmentState.STA);
             ui.IsBackground = true;
             ui.Start();
@@ -43,13 +49,26 @@ namespace AppLimit.CloudComputing.SharpBox.Tests
             var signIn = (Uri)typeof(AuthCallbackForm).GetField("_requestUri", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
 
             navigated(signIn);
-            var played = new PlayedBrowser();
-            played.BeginAuthCallback(signIn);
-            navigated(played.Redirect);
+            navigated(approve(signIn));
             form.Invoke(new MethodInvoker(form.Close));
 
             Assert.True(ui.Join(20000));
+        }
+
+        [Fact]
+        public void SignInWindowOpens()
+        {
+            Box2Token token = null;
+            // Box's window leaves the callback to its loopback listener, which the played browser reaches.
+            PlayTheWindow(() => token = oAuth2Helper.RequestBoxToken(Key, Secret, null, oAuthCallbackMode.Callback_EmbedBrowser),
+                signIn => { var played = new PlayedBrowser(); played.BeginAuthCallback(signIn); return played.Redirect; });
             Assert.NotNull(StorageHelper.Open(nSupportedCloudConfigurations.BoxV2, token).GetRoot());
+
+            // OneDrive's window reads the code from the desktop page address Live sends the browser back to.
+            OneDriveToken oneDrive = null;
+            PlayTheWindow(() => oneDrive = oAuth2Helper.RequestOneDriveToken(LiveKey, LiveSecret, null, oAuthCallbackMode.Callback_EmbedBrowser),
+                signIn => new Uri(StandInFixture.Approve(signIn.ToString())));
+            Assert.NotNull(StorageHelper.Open(nSupportedCloudConfigurations.OneDrive, oneDrive).GetRoot());
         }
 
         [Fact]
