@@ -24,12 +24,10 @@ namespace AppLimit.CloudComputing.SharpBox.Tests
         }
 
         /// <summary>
-        /// Runs a sign-in that opens the window, and plays the user and the browser engine in it: approve
-        /// takes the sign-in address to where the service sends the browser back.
+        /// Starts a sign-in on a window thread of its own and hands back its window once it is up.
         /// </summary>
-        private static void PlayTheWindow(ThreadStart run, Func<Uri, Uri> approve)
+        private static AuthCallbackForm OpenWindow(Thread ui)
         {
-            var ui = new Thread(run);
             ui.SetApartmentState(ApartmentState.STA);
             ui.IsBackground = true;
             ui.Start();
@@ -40,16 +38,32 @@ namespace AppLimit.CloudComputing.SharpBox.Tests
                 Thread.Sleep(100);
                 form = Application.OpenForms.OfType<AuthCallbackForm>().FirstOrDefault();
             }
-            Assert.Equal("Login", form.Text);
+            return form;
+        }
 
-            // Mono's WebBrowser has no engine: play it by raising Navigated on the window's thread.
+        /// <summary>
+        /// Mono's WebBrowser has no engine: play it by raising Navigated on the window's thread.
+        /// </summary>
+        private static void Navigated(AuthCallbackForm form, Uri url)
+        {
             var browser = form.Controls.OfType<WebBrowser>().Single();
             var onNavigated = typeof(WebBrowser).GetMethod("OnNavigated", BindingFlags.Instance | BindingFlags.NonPublic);
-            Action<Uri> navigated = url => form.Invoke(new MethodInvoker(() => onNavigated.Invoke(browser, new object[] { new WebBrowserNavigatedEventArgs(url) })));
-            var signIn = (Uri)typeof(AuthCallbackForm).GetField("_requestUri", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
+            form.Invoke(new MethodInvoker(() => onNavigated.Invoke(browser, new object[] { new WebBrowserNavigatedEventArgs(url) })));
+        }
 
-            navigated(signIn);
-            navigated(approve(signIn));
+        /// <summary>
+        /// Runs a sign-in that opens the window, and plays the user and the browser engine in it: approve
+        /// takes the sign-in address to where the service sends the browser back.
+        /// </summary>
+        private static void PlayTheWindow(ThreadStart run, Func<Uri, Uri> approve)
+        {
+            var ui = new Thread(run);
+            var form = OpenWindow(ui);
+            Assert.Equal("Login", form.Text);
+
+            var signIn = (Uri)typeof(AuthCallbackForm).GetField("_requestUri", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
+            Navigated(form, signIn);
+            Navigated(form, approve(signIn));
             form.Invoke(new MethodInvoker(form.Close));
 
             Assert.True(ui.Join(20000));
@@ -76,25 +90,14 @@ namespace AppLimit.CloudComputing.SharpBox.Tests
         {
             foreach (var verdict in new[] { true, false })
             {
-                AuthCallbackForm form = null;
                 bool? result = null;
                 var ui = new Thread(() =>
                 {
-                    form = new AuthCallbackForm { CallbackUrl = "http://localhost:1/" };
+                    var form = new AuthCallbackForm { CallbackUrl = "http://localhost:1/" };
                     form.ProcessCallbackParameters += url => verdict;
                     result = form.BeginAuthCallback(new Uri("http://localhost:1/sign-in"));
                 });
-                ui.SetApartmentState(ApartmentState.STA);
-                ui.IsBackground = true;
-                ui.Start();
-                for (var i = 0; i < 200 && (form == null || !form.IsHandleCreated); i++)
-                {
-                    Thread.Sleep(100);
-                }
-
-                var browser = form.Controls.OfType<WebBrowser>().Single();
-                var onNavigated = typeof(WebBrowser).GetMethod("OnNavigated", BindingFlags.Instance | BindingFlags.NonPublic);
-                form.Invoke(new MethodInvoker(() => onNavigated.Invoke(browser, new object[] { new WebBrowserNavigatedEventArgs(new Uri("http://localhost:1/?code=c")) })));
+                Navigated(OpenWindow(ui), new Uri("http://localhost:1/?code=c"));
 
                 Assert.True(ui.Join(20000));
                 Assert.Equal(verdict, result);
