@@ -33,10 +33,10 @@ namespace AppLimit.CloudComputing.SharpBox
         /// url is read only for WebDav, SharepointOnline and FTP; any cloud without a case here
         /// throws.
         /// </summary>
-        private LoginSession DirectLoginWitheUserNamePasswd(nSupportedCloudConfigurations cloud, string url, string userName, string passsWord)
+        private LoginSession DirectLoginWithUserNamePassword(nSupportedCloudConfigurations cloud, string url, string userName, string password)
         {
             CloudStorage objStorage = new CloudStorage();
-            var objConfig = new GenericNetworkCredentials() { UserName = userName, Password = passsWord };
+            var objConfig = new GenericNetworkCredentials() { UserName = userName, Password = password };
 
             ICloudStorageConfiguration configuration = null;
             // BoxNet and SmartDrive take their fixed configuration, StoreGate and CloudMe need the
@@ -86,7 +86,7 @@ namespace AppLimit.CloudComputing.SharpBox
             {
                 SessionID = sessionID,
                 Cred1 = userName,
-                Cred2 = passsWord,
+                Cred2 = password,
                 Result = LoginResultCode.SUCCESS
             };
 
@@ -186,7 +186,7 @@ namespace AppLimit.CloudComputing.SharpBox
                     case nSupportedCloudConfigurations.HiDrive:
                     case nSupportedCloudConfigurations.FTP:
                     case nSupportedCloudConfigurations.SharepointOnline:
-                        loginSession = this.DirectLoginWitheUserNamePasswd(cloud, url, cred1, cred2);
+                        loginSession = this.DirectLoginWithUserNamePassword(cloud, url, cred1, cred2);
                         break;
                     default:
                         throw new Exception("No support");
@@ -237,7 +237,7 @@ namespace AppLimit.CloudComputing.SharpBox
                     case nSupportedCloudConfigurations.HiDrive:
                     case nSupportedCloudConfigurations.FTP:
                     case nSupportedCloudConfigurations.SharepointOnline:
-                        loginSession = this.DirectLoginWitheUserNamePasswd(cloud, url, cred1, cred2);
+                        loginSession = this.DirectLoginWithUserNamePassword(cloud, url, cred1, cred2);
                         break;
                     default:
                         throw new Exception("No support");
