@@ -36,7 +36,7 @@ namespace AppLimit.CloudComputing.SharpBox
         private LoginSession DirectLoginWithUserNamePassword(nSupportedCloudConfigurations cloud, string url, string userName, string password)
         {
             CloudStorage objStorage = new CloudStorage();
-            var objConfig = new GenericNetworkCredentials() { UserName = userName, Password = password };
+            var credentials = new GenericNetworkCredentials() { UserName = userName, Password = password };
 
             ICloudStorageConfiguration configuration = null;
             // BoxNet and SmartDrive take their fixed configuration, StoreGate and CloudMe need the
@@ -50,7 +50,7 @@ namespace AppLimit.CloudComputing.SharpBox
 
                 case nSupportedCloudConfigurations.StoreGate:
                 case nSupportedCloudConfigurations.CloudMe:
-                    configuration = objStorage.GetCloudConfiguration(cloud, objConfig);
+                    configuration = objStorage.GetCloudConfiguration(cloud, credentials);
                     break;
                 case nSupportedCloudConfigurations.WebDav:                
                 case nSupportedCloudConfigurations.SharepointOnline:
@@ -60,8 +60,8 @@ namespace AppLimit.CloudComputing.SharpBox
                     configuration = objStorage.GetCloudConfiguration(cloud, uri);
                     break;
                 case nSupportedCloudConfigurations.FTP:
-                    var uribuilder = new UriBuilder(url).Uri;
-                    configuration = new FtpConfiguration(uribuilder);
+                    var ftpUri = new UriBuilder(url).Uri;
+                    configuration = new FtpConfiguration(ftpUri);
                     break;
 
                 default:
@@ -69,7 +69,7 @@ namespace AppLimit.CloudComputing.SharpBox
             }
             // If Open throws, nothing has been added to _dictStorage yet, so a failed login leaves
             // no session behind.
-            ICloudStorageAccessToken token = objStorage.Open(configuration, objConfig);
+            objStorage.Open(configuration, credentials);
             //生成会话ID
 
 
