@@ -97,9 +97,9 @@ namespace AppLimit.CloudComputing.SharpBox
         /// Key and secret are required for every cloud, including those without a case in the
         /// switch.
         /// </summary>
-        private LoginSession DirectLoginWithOAuth(nSupportedCloudConfigurations cloud, string token, string refreshToken, string key, string secrect)
+        private LoginSession DirectLoginWithOAuth(nSupportedCloudConfigurations cloud, string token, string refreshToken, string key, string secret)
         {
-            if (string.IsNullOrWhiteSpace(key) || String.IsNullOrWhiteSpace(secrect))
+            if (string.IsNullOrWhiteSpace(key) || String.IsNullOrWhiteSpace(secret))
             {
                 throw new Exception("Invalid Key or secrect");
             }
@@ -111,24 +111,24 @@ namespace AppLimit.CloudComputing.SharpBox
                 case nSupportedCloudConfigurations.BoxNet:
                 case nSupportedCloudConfigurations.BoxV2:
                     Box2Token objBoxToken = new Box2Token() { AccessToken = token, RefreshToken = refreshToken };
-                    accessToken = oAuth2Helper.RequestBoxToken(key, secrect, objBoxToken, oAuthCallbackMode.Callback_Browser, null);
+                    accessToken = oAuth2Helper.RequestBoxToken(key, secret, objBoxToken, oAuthCallbackMode.Callback_Browser, null);
                     break;
 
                 case nSupportedCloudConfigurations.DropBox:
-                    DropBoxToken objDropBoxToken = new DropBoxToken(token, null, new DropBoxBaseTokenInformation { ConsumerKey = key, ConsumerSecret = secrect });
-                    accessToken = oAuth2Helper.RequestDropBoxToken2(key, secrect, "50733", objDropBoxToken, oAuthCallbackMode.Callback_Browser, null);
+                    DropBoxToken objDropBoxToken = new DropBoxToken(token, null, new DropBoxBaseTokenInformation { ConsumerKey = key, ConsumerSecret = secret });
+                    accessToken = oAuth2Helper.RequestDropBoxToken2(key, secret, "50733", objDropBoxToken, oAuthCallbackMode.Callback_Browser, null);
                     break;
 
                 case nSupportedCloudConfigurations.Evernote:
-                    var postToken = new EvernoteToken(token, refreshToken, new EvernoteBaseTokenInformation() { ConsumerKey = key, ConsumerSecret = secrect });
+                    var evernoteToken = new EvernoteToken(token, refreshToken, new EvernoteBaseTokenInformation() { ConsumerKey = key, ConsumerSecret = secret });
                     // Evernote is the only cloud here that gets its reply through the embedded
                     // window; the others use the system browser.
-                    accessToken = oAuth2Helper.RequestEvernoteToken(key, secrect, postToken, oAuthCallbackMode.Callback_EmbedBrowser, null);
+                    accessToken = oAuth2Helper.RequestEvernoteToken(key, secret, evernoteToken, oAuthCallbackMode.Callback_EmbedBrowser, null);
                     break;
 
                 case nSupportedCloudConfigurations.GoogleDrive:
                     var googleToken = new GoogleDriveToken(token, refreshToken);
-                    accessToken = oAuth2Helper.RequestGoogleDriveToken(key, secrect, googleToken, oAuthCallbackMode.Callback_Browser, null);
+                    accessToken = oAuth2Helper.RequestGoogleDriveToken(key, secret, googleToken, oAuthCallbackMode.Callback_Browser, null);
                     break;
                 case nSupportedCloudConfigurations.StoreGate:
                 default:
