@@ -192,7 +192,7 @@ namespace AppLimit.CloudComputing.SharpBox
                         throw new Exception("No support");
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 // A bare throw rethrows with the original stack trace.
                 throw;
@@ -253,7 +253,7 @@ namespace AppLimit.CloudComputing.SharpBox
                     _dictStorage.Add(loginSession.SessionID, new SessionData() { Storage = objStorage, SessionStartedTime = DateTime.Now });
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 throw;
             }
@@ -300,7 +300,7 @@ namespace AppLimit.CloudComputing.SharpBox
                         throw new Exception("No support");
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return false;
             }
@@ -349,7 +349,7 @@ namespace AppLimit.CloudComputing.SharpBox
                         throw new Exception("No support");
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 authSession.ResultCode = AuthResultCode.FAILED;
             }
@@ -396,7 +396,7 @@ namespace AppLimit.CloudComputing.SharpBox
                         throw new Exception("No support");
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 authResult.ResultCode = AuthResultCode.FAILED;
             }

@@ -180,7 +180,7 @@ namespace AppLimit.CloudComputing.SharpBox
                 var tResp = (DropBoxToken)tStorage.Open(tConfig, tcommonToken);                
                 tStorage.GetRoot();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 tcommonToken = null;// accesstoken failed,clear tcommonToken
             }
@@ -225,7 +225,7 @@ namespace AppLimit.CloudComputing.SharpBox
                 // valid, so any failure here stops the call before the saved token is tried.
                 evernoteRequestToken = EvernoteStorageProviderTools.GetEvernoteRequestToken(tConfig, key, secrect);
             }
-            catch (SharpBoxException ex)
+            catch (SharpBoxException)
             {
                 throw;
             }
@@ -238,7 +238,7 @@ namespace AppLimit.CloudComputing.SharpBox
             {
                 var tResp = (EvernoteToken)tStorage1.Open(tConfig, tcommonToken);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 tcommonToken = null;// accesstoken failed,clear tcommonToken
             }
@@ -287,7 +287,7 @@ namespace AppLimit.CloudComputing.SharpBox
             {
                 evernoteRequestToken = EvernoteStorageProviderTools.GetEvernoteRequestToken(tConfig, key, secrect);
             }
-            catch (SharpBoxException ex)
+            catch (SharpBoxException)
             {
                 throw;
             }
@@ -297,7 +297,7 @@ namespace AppLimit.CloudComputing.SharpBox
             {
                 var tResp = (EvernoteToken)tStorage1.Open(tConfig, tcommonToken);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 tcommonToken = null;// accesstoken failed,clear tcommonToken
             }
