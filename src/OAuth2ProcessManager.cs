@@ -109,7 +109,7 @@ namespace AppLimit.CloudComputing.SharpBox
         /// </summary>
         public oAuthProcessResult BoxWebAuth(String token, String refreshToken, String key, String secrect, string callbackUrl)
         {
-            if (string.IsNullOrEmpty((string)key) || string.IsNullOrEmpty((string)secrect))
+            if (string.IsNullOrEmpty(key) || string.IsNullOrEmpty(secrect))
                 throw new SharpBoxException(SharpBoxErrorCodes.ErrorInvalidConsumerKeyOrSecret, "");
 
             Box2Configuration tConfig = Box2Configuration.GetStandardConfiguration();            
@@ -128,7 +128,7 @@ namespace AppLimit.CloudComputing.SharpBox
                 //use refreshToken to get token
                 try
                 {
-                    ctoken = Box2StorageProviderTools.ExchangeRefreshTokenForAccessToken(tConfig, ctoken, (String)key, (String)secrect);
+                    ctoken = Box2StorageProviderTools.ExchangeRefreshTokenForAccessToken(tConfig, ctoken, key, secrect);
                 }
                 catch (Exception ex)
                 {
@@ -150,7 +150,7 @@ namespace AppLimit.CloudComputing.SharpBox
             // The callback address is set only on the fallback path, right before the
             // authorization address is built from the configuration.
             tConfig.AuthorizationCallBack = new Uri(callbackUrl);
-            string tResult = Box2StorageProviderTools.GetBox2AuthorizationUrl(tConfig, (string)key, "");
+            string tResult = Box2StorageProviderTools.GetBox2AuthorizationUrl(tConfig, key, "");
             return new oAuthProcessResult()
             {
                 token = null,
@@ -163,7 +163,7 @@ namespace AppLimit.CloudComputing.SharpBox
         /// </summary>
         public oAuthProcessResult BeginDropBoxAuthProcess(string sessionId, String token, String refreshToken, String key, String secrect)
         {
-            if (string.IsNullOrEmpty((string)key) || string.IsNullOrEmpty((string)secrect))
+            if (string.IsNullOrEmpty(key) || string.IsNullOrEmpty(secrect))
                 throw new SharpBoxException(SharpBoxErrorCodes.ErrorInvalidConsumerKeyOrSecret, "");           
             var tConfig = DropBoxConfiguration.GetStandardConfiguration();
             // This port must match the one passed to Start below, or the approval redirect reaches
@@ -195,10 +195,10 @@ namespace AppLimit.CloudComputing.SharpBox
                     token = tcommonToken
                 };
             }
-            string tResult = DropBoxStorageProviderTools.GetDropBoxAuthorizationUrl(tConfig, (string)key, "");
+            string tResult = DropBoxStorageProviderTools.GetDropBoxAuthorizationUrl(tConfig, key, "");
 
             DropBoxAuth2Process dropBoxAuth2Process = new DropBoxAuth2Process() { SessionID = sessionId };
-            dropBoxAuth2Process.Start(tConfig, 50733, (String)key, (String)secrect);
+            dropBoxAuth2Process.Start(tConfig, 50733, key, secrect);
             // Add throws ArgumentException when the session id is already pending, so each session
             // id must be unique among pending sessions.
             lock (oAuthProcessDict)
@@ -211,7 +211,7 @@ namespace AppLimit.CloudComputing.SharpBox
         }
         public oAuthProcessResult BeginEvernoteAuthProcess(string sessionId, String token, String refreshToken, String key, String secrect)
         {
-            if (string.IsNullOrEmpty((string)key) || string.IsNullOrEmpty((string)secrect))
+            if (string.IsNullOrEmpty(key) || string.IsNullOrEmpty(secrect))
                 throw new SharpBoxException(SharpBoxErrorCodes.ErrorInvalidConsumerKeyOrSecret, "");
             // The port is chosen before the request token is fetched because the callback address
             // built from it goes into that request.
@@ -275,7 +275,7 @@ namespace AppLimit.CloudComputing.SharpBox
         /// </summary>
         public oAuthProcessResult EvernoteWebLogin(String token, String refreshToken, String key, String secrect, string callbackUrl)
         {
-            if (string.IsNullOrEmpty((string)key) || string.IsNullOrEmpty((string)secrect))
+            if (string.IsNullOrEmpty(key) || string.IsNullOrEmpty(secrect))
                 throw new SharpBoxException(SharpBoxErrorCodes.ErrorInvalidConsumerKeyOrSecret, "");
             // This port is not used on this path; the callback goes to the callbackUrl the caller
             // passes in.
@@ -322,7 +322,7 @@ namespace AppLimit.CloudComputing.SharpBox
         }
         public oAuthProcessResult BeginGoogleDriveAuthProcess(string sessionId, String token, String refreshToken, String key, String secrect)
         {
-            if (string.IsNullOrEmpty((string)key) || string.IsNullOrEmpty((string)secrect))
+            if (string.IsNullOrEmpty(key) || string.IsNullOrEmpty(secrect))
                 throw new SharpBoxException(SharpBoxErrorCodes.ErrorInvalidConsumerKeyOrSecret, "");
 
             var tConfig = GoogleDriveConfiguration.GetStandardConfiguration();            
@@ -334,7 +334,7 @@ namespace AppLimit.CloudComputing.SharpBox
                 //use refreshToken to get token
                 try
                 {
-                    tcommonToken = GoogleDriveStorageProviderTools.ExchangeRefreshTokenForAccessToken(tConfig, (String)key, (String)secrect, tcommonToken);
+                    tcommonToken = GoogleDriveStorageProviderTools.ExchangeRefreshTokenForAccessToken(tConfig, key, secrect, tcommonToken);
                 }
                 catch (Exception ex)
                 {
@@ -355,9 +355,9 @@ namespace AppLimit.CloudComputing.SharpBox
             // port is taken when the saved token still works.
             int unusedPort = GenericHelper.GetUnusedPort();
             tConfig.AuthorizationCallBack = new Uri("https://" + GenericHelper.GetLocalIP() + ":" + unusedPort); 
-            string tResult = GoogleDriveStorageProviderTools.GetGoogleDriveAuthorizationUrl(tConfig, (string)key, "");
+            string tResult = GoogleDriveStorageProviderTools.GetGoogleDriveAuthorizationUrl(tConfig, key, "");
             GoogleDriveAuth2Process process = new GoogleDriveAuth2Process() { SessionID = sessionId };
-            process.Start(tConfig, unusedPort, (String)key, (String)secrect);
+            process.Start(tConfig, unusedPort, key, secrect);
             lock (oAuthProcessDict)
                 oAuthProcessDict.Add(sessionId, process);
             return new oAuthProcessResult()
@@ -368,7 +368,7 @@ namespace AppLimit.CloudComputing.SharpBox
         }
         public oAuthProcessResult BeginOneDriveAuthProcess(string sessionId, String token, String refreshToken, String key, String secrect)
         {
-            if (string.IsNullOrEmpty((string)key) || string.IsNullOrEmpty((string)secrect))
+            if (string.IsNullOrEmpty(key) || string.IsNullOrEmpty(secrect))
                 throw new SharpBoxException(SharpBoxErrorCodes.ErrorInvalidConsumerKeyOrSecret, "");
             var tConfig = OneDriveConfiguration.GetStandardConfiguration();            
             var tcommonToken = string.IsNullOrEmpty(token) ? null : new OneDriveToken(token, refreshToken);
@@ -399,7 +399,7 @@ namespace AppLimit.CloudComputing.SharpBox
             tConfig.AuthorizationCallBack = new Uri("https://" + GenericHelper.GetLocalIP() + ":" + unusedPort);
             string tResult = OneDriveStorageProviderTools.GetOneDriveAuthorizationUrl(tConfig, key, "", "");
             OneDriveAuth2Process process = new OneDriveAuth2Process() { SessionID = sessionId };
-            process.Start(tConfig, unusedPort, (String)key, (String)secrect);
+            process.Start(tConfig, unusedPort, key, secrect);
             lock (oAuthProcessDict)
                 oAuthProcessDict.Add(sessionId, process);
             return new oAuthProcessResult()
@@ -418,7 +418,7 @@ namespace AppLimit.CloudComputing.SharpBox
                 if (!oAuthProcessDict.ContainsKey(sessionId))
                     return null;
                 IOAuth2Process process;
-                process = oAuthProcessDict[sessionId] as IOAuth2Process;
+                process = oAuthProcessDict[sessionId];
                 return process.Storage;
             }
         }
@@ -433,7 +433,7 @@ namespace AppLimit.CloudComputing.SharpBox
             {
                 if (!oAuthProcessDict.ContainsKey(sessionId))
                     return null;
-                IOAuth2Process process = oAuthProcessDict[sessionId] as IOAuth2Process;
+                IOAuth2Process process = oAuthProcessDict[sessionId];
                 // The caller is expected to poll: this error only means the user has not approved yet.
                 if (process.Status == OAuth2ProcessStatus.waitingUserConfirm)
                     throw new SharpBoxException(SharpBoxErrorCodes.ErrorRemoteLoginWaitUserConfirmed, "");
