@@ -150,11 +150,11 @@ namespace AppLimit.CloudComputing.SharpBox
             // The callback address is set only on the fallback path, right before the
             // authorization address is built from the configuration.
             tConfig.AuthorizationCallBack = new Uri(callbackUrl);
-            string tResult = Box2StorageProviderTools.GetBox2AuthorizationUrl(tConfig, key, "");
+            string authorizationUrl = Box2StorageProviderTools.GetBox2AuthorizationUrl(tConfig, key, "");
             return new oAuthProcessResult()
             {
                 token = null,
-                AuthCallbackUrl = tResult
+                AuthCallbackUrl = authorizationUrl
             };
         }
         /// <summary>
@@ -195,7 +195,7 @@ namespace AppLimit.CloudComputing.SharpBox
                     token = tcommonToken
                 };
             }
-            string tResult = DropBoxStorageProviderTools.GetDropBoxAuthorizationUrl(tConfig, key, "");
+            string authorizationUrl = DropBoxStorageProviderTools.GetDropBoxAuthorizationUrl(tConfig, key, "");
 
             DropBoxAuth2Process dropBoxAuth2Process = new DropBoxAuth2Process() { SessionID = sessionId };
             dropBoxAuth2Process.Start(tConfig, 50733, key, secrect);
@@ -206,7 +206,7 @@ namespace AppLimit.CloudComputing.SharpBox
             return new oAuthProcessResult()
             {
                 token = null,
-                AuthCallbackUrl = tResult
+                AuthCallbackUrl = authorizationUrl
             };
         }
         public oAuthProcessResult BeginEvernoteAuthProcess(string sessionId, String token, String refreshToken, String key, String secrect)
@@ -254,7 +254,7 @@ namespace AppLimit.CloudComputing.SharpBox
                 };
             }
 
-            string tResult = EvernoteStorageProviderTools.GetEvernoteAuthorizationUrl(tConfig, evernoteRequestToken);
+            string authorizationUrl = EvernoteStorageProviderTools.GetEvernoteAuthorizationUrl(tConfig, evernoteRequestToken);
 
             EvernoteAuth2Process process = new EvernoteAuth2Process() { SessionID = sessionId };
             // The same request token that built the approval address is handed to the process,
@@ -266,7 +266,7 @@ namespace AppLimit.CloudComputing.SharpBox
             return new oAuthProcessResult()
             {
                 token = null,
-                AuthCallbackUrl = tResult
+                AuthCallbackUrl = authorizationUrl
             };
         }
         /// <summary>
@@ -312,11 +312,11 @@ namespace AppLimit.CloudComputing.SharpBox
                     token = tcommonToken
                 };
             }
-            string tResult = EvernoteStorageProviderTools.GetEvernoteAuthorizationUrl(tConfig, evernoteRequestToken);
+            string authorizationUrl = EvernoteStorageProviderTools.GetEvernoteAuthorizationUrl(tConfig, evernoteRequestToken);
             return new oAuthProcessResult()
             {
                 token = null,
-                AuthCallbackUrl = tResult,
+                AuthCallbackUrl = authorizationUrl,
                 evernoteRequestToken = evernoteRequestToken
             };
         }
@@ -355,7 +355,7 @@ namespace AppLimit.CloudComputing.SharpBox
             // port is taken when the saved token still works.
             int unusedPort = GenericHelper.GetUnusedPort();
             tConfig.AuthorizationCallBack = new Uri("https://" + GenericHelper.GetLocalIP() + ":" + unusedPort); 
-            string tResult = GoogleDriveStorageProviderTools.GetGoogleDriveAuthorizationUrl(tConfig, key, "");
+            string authorizationUrl = GoogleDriveStorageProviderTools.GetGoogleDriveAuthorizationUrl(tConfig, key, "");
             GoogleDriveAuth2Process process = new GoogleDriveAuth2Process() { SessionID = sessionId };
             process.Start(tConfig, unusedPort, key, secrect);
             lock (oAuthProcessDict)
@@ -363,7 +363,7 @@ namespace AppLimit.CloudComputing.SharpBox
             return new oAuthProcessResult()
             {
                 token = null,
-                AuthCallbackUrl = tResult
+                AuthCallbackUrl = authorizationUrl
             };
         }
         public oAuthProcessResult BeginOneDriveAuthProcess(string sessionId, String token, String refreshToken, String key, String secrect)
@@ -397,7 +397,7 @@ namespace AppLimit.CloudComputing.SharpBox
             // lands on the listener this process opens.
             int unusedPort = GenericHelper.GetUnusedPort();
             tConfig.AuthorizationCallBack = new Uri("https://" + GenericHelper.GetLocalIP() + ":" + unusedPort);
-            string tResult = OneDriveStorageProviderTools.GetOneDriveAuthorizationUrl(tConfig, key, "", "");
+            string authorizationUrl = OneDriveStorageProviderTools.GetOneDriveAuthorizationUrl(tConfig, key, "", "");
             OneDriveAuth2Process process = new OneDriveAuth2Process() { SessionID = sessionId };
             process.Start(tConfig, unusedPort, key, secrect);
             lock (oAuthProcessDict)
@@ -405,7 +405,7 @@ namespace AppLimit.CloudComputing.SharpBox
             return new oAuthProcessResult()
             {
                 token = null,
-                AuthCallbackUrl = tResult
+                AuthCallbackUrl = authorizationUrl
             };
         }
         /// <summary>
