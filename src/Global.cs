@@ -67,10 +67,10 @@ namespace AppLimit.CloudComputing.SharpBox
             {
             }
 
-            var ConfiLoaded = CloudStorageConfiguration.Load(ConfigurationFilePath);
-            if (ConfiLoaded != null)
+            var loadedConfiguration = CloudStorageConfiguration.Load(ConfigurationFilePath);
+            if (loadedConfiguration != null)
             {
-                Configuration = ConfiLoaded;
+                Configuration = loadedConfiguration;
             }
         }
 
@@ -84,10 +84,10 @@ namespace AppLimit.CloudComputing.SharpBox
                 return;
             }
 
-            var ConfiLoaded = CloudStorageConfiguration.Load(filePath);
-            if (ConfiLoaded != null)
+            var loadedConfiguration = CloudStorageConfiguration.Load(filePath);
+            if (loadedConfiguration != null)
             {
-                Configuration = ConfiLoaded;
+                Configuration = loadedConfiguration;
             }
         }
 
