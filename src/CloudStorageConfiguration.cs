@@ -164,9 +164,7 @@ namespace AppLimit.CloudComputing.SharpBox
                 using (Stream reader = new FileStream(filePath, FileMode.Open, FileAccess.Read))
                 {
                     var serializer = new XmlSerializer(typeof(CloudStorageConfiguration));
-                    var effectiveConfiguration = serializer.Deserialize(reader) as CloudStorageConfiguration;
-
-                    return effectiveConfiguration;
+                    return serializer.Deserialize(reader) as CloudStorageConfiguration;
                 }
 
             }
@@ -194,9 +192,8 @@ namespace AppLimit.CloudComputing.SharpBox
                     return true;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                var message = ex.Message;
             }
             return false;
         }
