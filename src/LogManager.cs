@@ -24,7 +24,7 @@ namespace AppLimit.CloudComputing.SharpBox
         private static DateTime ParseDateTimeFromFileName(string filePath)
         {
             string fileName = Path.GetFileNameWithoutExtension(filePath);
-            fileName = fileName.Replace(LogPrefix, "");; //remover prefix
+            fileName = fileName.Replace(LogPrefix, ""); //remove prefix
             try
             {
                 return DateTime.ParseExact(fileName, "yyyyMMddHHmmssfff", System.Globalization.CultureInfo.InvariantCulture);
@@ -136,11 +136,8 @@ namespace AppLimit.CloudComputing.SharpBox
 
                 sw = new StreamWriter(logFilePath, true);
                 StackFrame sf = new StackFrame(stackFrames, true);
-                string fileName = Path.GetFileName(sf.GetFileName());
                 string method = sf.GetMethod().Name;
-                var body = sf.GetMethod().GetMethodBody().GetILAsByteArray();
                 string className = sf.GetMethod().DeclaringType.Name;
-                int lineNum = sf.GetFileLineNumber();
                 string info = String.Format(@"{0}{1,6}{2,6}  {3}      {4}",
                             DateTime.Now.ToString("HH:mm:ss.fff"),
                             "P" + Process.GetCurrentProcess().Id.ToString(),
