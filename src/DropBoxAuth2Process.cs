@@ -77,7 +77,7 @@ namespace AppLimit.CloudComputing.SharpBox
                 String authcode=String.Empty;
                 if (_configuration.State ==HttpUtility.ParseQueryString(e.Context.Request.Uri.ToString()).Get("/?state"))
                 {
-                    authcode = HttpUtility.ParseQueryString(e.Context.Request.Uri.ToString()).Get("code"); ;
+                    authcode = HttpUtility.ParseQueryString(e.Context.Request.Uri.ToString()).Get("code");
                     _token = (DropBoxToken)DropBoxStorageProviderTools.ExchangeAuthCodeForAccessToken(_configuration, _AppKey, _AppSecret, authcode);
                 }
                 else
