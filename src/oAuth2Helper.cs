@@ -220,17 +220,17 @@ namespace AppLimit.CloudComputing.SharpBox
                     try
                     {
 
-                        string autoCode = "";
+                        string authCode = "";
 
                         if (DropboxConfiguration.State == HttpUtility
                             .ParseQueryString(context.Request.RawUrl).Get("/?state"))
                         {
                             // 2.retrieve the verifier and token
-                            autoCode = HttpUtility.ParseQueryString(context.Request.RawUrl).Get("code");
+                            authCode = HttpUtility.ParseQueryString(context.Request.RawUrl).Get("code");
 
                             // 3.exchang the access token
                             DropboxToken = (DropBoxToken)DropBoxStorageProviderTools
-                                .ExchangeAuthCodeForAccessToken(DropboxConfiguration, DropBoxKey, DropBoxSecrect, autoCode);
+                                .ExchangeAuthCodeForAccessToken(DropboxConfiguration, DropBoxKey, DropBoxSecrect, authCode);
                         }
                         else
                         {
