@@ -708,12 +708,12 @@ namespace AppLimit.CloudComputing.SharpBox
 
         static unsafe void RemoveCookie()
         {
-            int INTERNET_OPTION_RESET_URLCACHE_SESSION = 3;
-            int optionCount = INTERNET_OPTION_RESET_URLCACHE_SESSION;
-            int* pOptionCount = &optionCount;
+            int INTERNET_SUPPRESS_COOKIE_PERSIST = 3;
+            int optionValue = INTERNET_SUPPRESS_COOKIE_PERSIST;
+            int* pOptionValue = &optionValue;
             bool returnValue = InternetSetOption(0,
                 81, // INTERNET_OPTION_SUPPRESS_BEHAVIOR
-                new IntPtr(pOptionCount),
+                new IntPtr(pOptionValue),
                 sizeof(int));
             //If the function fails, the return value is FALSE. To retrieve extended error information, 
             //call GetLastError------------------
