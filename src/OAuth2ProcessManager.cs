@@ -277,9 +277,6 @@ namespace AppLimit.CloudComputing.SharpBox
         {
             if (string.IsNullOrEmpty(key) || string.IsNullOrEmpty(secrect))
                 throw new SharpBoxException(SharpBoxErrorCodes.ErrorInvalidConsumerKeyOrSecret, "");
-            // This port is not used on this path; the callback goes to the callbackUrl the caller
-            // passes in.
-            int unusedPort = GenericHelper.GetUnusedPort();
             var tConfig = EvernoteConfiguration.GetStandardConfiguration();            
             tConfig.AuthorizationCallBack = new Uri(callbackUrl);
             EvernoteRequestToken evernoteRequestToken = null;
