@@ -115,15 +115,14 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.BoxV2
         {
             try
             {
-                var name = fileSystemEntry.Name;
                 // An entry without a parent is uploaded into the root folder "0".
                 var folderId = "0";
 
-                var parnt = fileSystemEntry.Parent;
-                if (parnt == null)
+                var parent = fileSystemEntry.Parent;
+                if (parent == null)
                     folderId = "0";
                 else
-                    folderId = parnt.GetPropertyValue(Box2ContentProp.PropId);
+                    folderId = parent.GetPropertyValue(Box2ContentProp.PropId);
                 
                 // Start time is taken before the upload so the final transfer rate covers the
                 // whole upload call.
