@@ -576,7 +576,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.BoxV2
             var retval = new Dictionary<string, object>();
             // Stays true only when every key is unsupported; then nothing is changed and only the
             // errors are returned.
-            bool unknowkey = true;
+            bool noKeySupported = true;
             foreach (var key in keyvalueDict.Keys)
             {
                 if (!GetSupportedMetadataList(session, fileObject).Contains(key))
@@ -585,10 +585,10 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.BoxV2
                             new ArgumentException("Invalid metadata key"), key));
                     continue;
                 }
-                unknowkey = false;
+                noKeySupported = false;
             }
 
-            if (unknowkey)
+            if (noKeySupported)
                 return retval;
             else
             {
