@@ -419,11 +419,11 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.BoxV2
             // Tokens of other types are silently not stored.
             if (token is Box2Token)
             {
-                var LiveToken = token as Box2Token;
+                var boxToken = token as Box2Token;
 
                 // Dictionary.Add throws if these keys already exist in tokendata.
-                tokendata.Add(BoxAccessToken, LiveToken.AccessToken);
-                tokendata.Add(BoxRefreshToken, LiveToken.RefreshToken);
+                tokendata.Add(BoxAccessToken, boxToken.AccessToken);
+                tokendata.Add(BoxRefreshToken, boxToken.RefreshToken);
             }
         }
 
