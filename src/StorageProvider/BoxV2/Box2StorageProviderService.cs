@@ -636,8 +636,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.BoxV2
         private ICloudDirectoryEntry GetRootBySession(Box2StorageProviderSession session)
         {
             //get root
-            var folder = RequestResource(session, "/", null, false) as ICloudDirectoryEntry;
-            return folder;
+            return RequestResource(session, "/", null, false) as ICloudDirectoryEntry;
         }
             #endregion
     }
