@@ -76,7 +76,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.BoxV2
             request.AddParameter("client_secret", ConsumerSecret);
 
             oAuth2Response response = oAuth2Client.Execute(request);
-            Box2Response response2 = new Box2Response(response);
+            new Box2Response(response);
 
             Box2Token token = new Box2Token(response.Content);
             LogManager.Log("***Exit***", LogVerbosity.Verbose);
@@ -94,11 +94,11 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.BoxV2
             request.AddParameter("client_secret", ConsumerSecret);
 
             oAuth2Response response = oAuth2Client.Execute(request);
-            Box2Response response2 = new Box2Response(response);
+            new Box2Response(response);
 
-            Box2Token token2 = new Box2Token(response.Content);
+            Box2Token refreshedToken = new Box2Token(response.Content);
             LogManager.Log("***Exit***", LogVerbosity.Verbose);
-            return token2;
+            return refreshedToken;
         }
         #endregion
     }
