@@ -255,10 +255,10 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.BoxV2.Content
                     directory.SetPropertyValue(Box2ContentProp.PropJsonString, contentItem.JsonString);
 
                     directory.ClearChilds();
-                    foreach (var children in contentItem.Children)
+                    foreach (var child in contentItem.Children)
                     {
-                        BaseFileEntry cbfd = BuildFSEntryFromContentModel(children, service, session);
-                        directory.AddChild(cbfd);
+                        BaseFileEntry childEntry = BuildFSEntryFromContentModel(child, service, session);
+                        directory.AddChild(childEntry);
                     }
                 }
             }
@@ -277,10 +277,10 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.BoxV2.Content
                 var directory = new BaseDirectoryEntry(contentItem.Name, contentItem.Length, contentItem.LastModified, service, session);
                 directory.SetPropertyValue(Box2ContentProp.PropType, "folder");
                 directory.ClearChilds();
-                foreach (var children in contentItem.Children)
+                foreach (var child in contentItem.Children)
                 {
-                    BaseFileEntry cbfd = BuildFSEntryFromContentModel(children, service, session);
-                    directory.AddChild(cbfd);
+                    BaseFileEntry childEntry = BuildFSEntryFromContentModel(child, service, session);
+                    directory.AddChild(childEntry);
                 }
                 fileEntry = directory;
             }
