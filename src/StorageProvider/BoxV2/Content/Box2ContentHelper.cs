@@ -160,7 +160,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.BoxV2.Content
 
             oAuth2Response response = oAuth2Client.Execute(request);
             Box2Response response2 = new Box2Response(response);
-            JObject result = JObject.Parse(response2.Content) as JObject;
+            JObject result = JObject.Parse(response2.Content);
 
             var uploadModelObj = (JObject)result["entries"][0];
 
@@ -203,8 +203,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.BoxV2.Content
             Box2Response response2 = new Box2Response(response);
             JObject result = JObject.Parse(response2.Content);
 
-            Box2ContentModel model = BuildContentModelFromJsonObj(result);
-            return model;
+            return BuildContentModelFromJsonObj(result);
         }
 
         public static Box2ContentModel BuildFolderModel(string Id, IStorageProviderService service, IStorageProviderSession session)
