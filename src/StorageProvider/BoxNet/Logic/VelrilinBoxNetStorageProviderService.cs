@@ -60,21 +60,21 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.BoxNet.Logic
 		public void CommitUploadStream (params object[] arg)
 		{
 			var service = arg[0] as OAuthService;
-			var webr = arg[1] as HttpWebRequest;
+			var request = arg[1] as HttpWebRequest;
 			var entry = arg[3] as BaseFileEntry;
 
 			int statusCode;
 			WebException we;
-			var srsp = service.PerformWebRequest(webr, null, out statusCode,out we);
+			var responseStream = service.PerformWebRequest(request, null, out statusCode,out we);
 
 			// Box answers 201 for a new upload and 200 for a new version of an existing file; any
 			// other status is turned into an exception.
 			if (statusCode !=200 && statusCode != 201)
             {
-                Exceptions.SharpBoxException.ThrowSharpBoxExceptionBasedOnHttpErrorCode(webr, (HttpStatusCode)statusCode,we);
+                Exceptions.SharpBoxException.ThrowSharpBoxExceptionBasedOnHttpErrorCode(request, (HttpStatusCode)statusCode,we);
             }
 
-	        string postResponse = srsp == null ? null : new StreamReader(srsp).ReadToEnd();
+	        string postResponse = responseStream == null ? null : new StreamReader(responseStream).ReadToEnd();
 
             JsonHelper jhelp = new JsonHelper();
             if (!jhelp.ParseJsonMessage(postResponse))
@@ -102,15 +102,15 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.BoxNet.Logic
 			BoxNetStorageProviderSession bSession = session as BoxNetStorageProviderSession;
 
 			// create a new signed web request
-			var webr = service.CreateWebRequest(url, "GET", null, null, bSession.Context, bSession.SessionToken as BoxNetToken, null);
-			var wrsp = service.GetWebResponse(webr);
-			var strm = service.GetResponseStream(wrsp);
+			var request = service.CreateWebRequest(url, "GET", null, null, bSession.Context, bSession.SessionToken as BoxNetToken, null);
+			var response = service.GetWebResponse(request);
+			var responseStream = service.GetResponseStream(response);
 			// create the stream
-			var dentry = new BaseFileEntryDownloadStream(strm, fileSystemEntry);
+			var downloadStream = new BaseFileEntryDownloadStream(responseStream, fileSystemEntry);
 			// push objects which have to be disposed when stream goes out of scope
-			dentry._DisposableObjects.Push(wrsp);
+			downloadStream._DisposableObjects.Push(response);
 			// return the stream
-			return dentry;
+			return downloadStream;
 		}
 
 		/// <summary>
@@ -169,19 +169,19 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.BoxNet.Logic
 
 		public override ICloudFileSystemEntry RequestResource (IStorageProviderSession session, String name, ICloudDirectoryEntry parent)
 		{
-            BaseFileEntry ufRoot;
+            BaseFileEntry root;
 
             // Only the root can be requested here. It always maps to the Box folder id "0".
             if (string.IsNullOrEmpty(name) || name.Equals("/"))
             {
-                ufRoot = (BaseFileEntry)GenericStorageProviderFactory.CreateDirectoryEntry(session, "/", null);
-                ufRoot.SetPropertyValue("id", "0");
+                root = (BaseFileEntry)GenericStorageProviderFactory.CreateDirectoryEntry(session, "/", null);
+                root.SetPropertyValue("id", "0");
             }
             else
             {
                 throw new NotImplementedException("Not a root request.");
             }
-            return UpdateEntry(ufRoot);
+            return UpdateEntry(root);
 
 		}
 
@@ -278,10 +278,10 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.BoxNet.Logic
 
 			WebException we;
 			WebHeaderCollection hDummy;
-			var sr = service.PerformWebRequest(request, null, postBody, out errorCode, out we, out hDummy);
+			var responseStream = service.PerformWebRequest(request, null, postBody, out errorCode, out we, out hDummy);
 
-			if (sr != null) {
-				return new StreamReader(sr).ReadToEnd();
+			if (responseStream != null) {
+				return new StreamReader(responseStream).ReadToEnd();
 			}
 			return null;
 		}
@@ -488,14 +488,14 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.BoxNet.Logic
 		/// <returns>Returns the directory object or null if not found.</returns>
 		public ICloudDirectoryEntry GetFolder(IStorageProviderSession session, string path, ICloudDirectoryEntry parent)
 		{
-            BaseFileEntry ufRoot;
+            BaseFileEntry folderEntry;
 
             // do the easy thing first
             if (parent == null)
             {
-                ufRoot = (BaseFileEntry)GenericStorageProviderFactory.CreateDirectoryEntry(session, path, null);
-                ufRoot.SetPropertyValue("id", "0");
-                return UpdateEntry(ufRoot) as ICloudDirectoryEntry;
+                folderEntry = (BaseFileEntry)GenericStorageProviderFactory.CreateDirectoryEntry(session, path, null);
+                folderEntry.SetPropertyValue("id", "0");
+                return UpdateEntry(folderEntry) as ICloudDirectoryEntry;
             }
 
 			// Only the last path segment is used. For "/a/b/" it becomes "b" and is looked up
@@ -505,9 +505,9 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.BoxNet.Logic
 			var name = segments[segments.Length - 1];
 
             // create working directory entry
-            ufRoot = (BaseFileEntry)GenericStorageProviderFactory.CreateDirectoryEntry(session, name, parent);
+            folderEntry = (BaseFileEntry)GenericStorageProviderFactory.CreateDirectoryEntry(session, name, parent);
 			// Its return value is discarded.
-			GenericHelper.GetResourcePath(ufRoot);
+			GenericHelper.GetResourcePath(folderEntry);
 
 			// we have to find the sub resource within its parent list
 			ICloudFileSystemEntry subResource = null;
@@ -529,13 +529,13 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.BoxNet.Logic
 
 			var entryId = subResource.GetPropertyValue("id");
 			var folder = _boxManager.GetFolder(entryId);
-			ufRoot.Name = folder.Name;
-			ufRoot.Length = (long)folder.Size;
-			ufRoot.Modified = folder.ModifiedAt.GetValueOrDefault();
-			ufRoot.SetPropertyValue("id", folder.Id);
-			(ufRoot as BaseDirectoryEntry).AddChilds(GetItemsFromCollection(folder.ItemCollection));
+			folderEntry.Name = folder.Name;
+			folderEntry.Length = (long)folder.Size;
+			folderEntry.Modified = folder.ModifiedAt.GetValueOrDefault();
+			folderEntry.SetPropertyValue("id", folder.Id);
+			(folderEntry as BaseDirectoryEntry).AddChilds(GetItemsFromCollection(folder.ItemCollection));
 
-			return ufRoot as ICloudDirectoryEntry;
+			return folderEntry as ICloudDirectoryEntry;
 		}
 		
 		/// <summary>
@@ -597,7 +597,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.BoxNet.Logic
 				return null;
 			}
 
-			var os = new OAuthService();
+			var service = new OAuthService();
 
 			// we have to check if there is a existing upload for the named entry
 			string url;
@@ -605,24 +605,24 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.BoxNet.Logic
 			var name= fileSystemEntry.Name;
 			// An existing child with the same name is updated as a new version through its id.
 			// Otherwise a new file is created in the parent folder given by folder_id.
-			var upn = fileSystemEntry.Parent.GetChild(name,false);
-			if (upn != null) {
-				url = string.Format ("https://api.box.com/2.0/files/{0}/content", upn.GetPropertyValue ("id"));
+			var existingFile = fileSystemEntry.Parent.GetChild(name,false);
+			if (existingFile != null) {
+				url = string.Format ("https://api.box.com/2.0/files/{0}/content", existingFile.GetPropertyValue ("id"));
 			} else {
 				url = "https://api.box.com/2.0/files/content";
 				webheaders = new Dictionary<string, string>{{ "folder_id",fileSystemEntry.Parent.GetPropertyValue ("id")}};
 			}
 			
 
-			var webr = os.CreateWebRequestMultiPartUpload(url, null);
-			SignRequest(webr);
+			var request = service.CreateWebRequestMultiPartUpload(url, null);
+			SignRequest(request);
 
-			var srs = os.GetRequestStreamMultiPartUpload (webr, name, uploadSize, webheaders);
+			var uploadStream = service.GetRequestStreamMultiPartUpload (request, name, uploadSize, webheaders);
 			// The commit runs only when the returned stream is disposed. The caller must dispose
 			// it for the upload to finish and the entry to refresh.
-			srs.PushPostDisposeOperation (CommitUploadStream, new object[] {os,webr,uploadSize,fileSystemEntry,srs});
+			uploadStream.PushPostDisposeOperation (CommitUploadStream, new object[] {service,request,uploadSize,fileSystemEntry,uploadStream});
 
-			return srs;
+			return uploadStream;
 		}
 
 		public override string GetShareLink (IStorageProviderSession session, ICloudFileSystemEntry fileSystemEntry)
