@@ -229,11 +229,9 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.BoxNet.Logic
 
             // Any type other than "file" becomes a directory entry. The name is a placeholder that
             // UpdateEntry overwrites.
-            BaseFileEntry res = type == "file" ?
+            return type == "file" ?
                 new BaseFileEntry("Name", 0, DateTime.MinValue, this, _session) :
                 new BaseDirectoryEntry("name", 0, DateTime.MinValue, this, _session);
-
-            return res;
         }
 
 		/// <summary>
@@ -628,8 +626,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.BoxNet.Logic
 		public override string GetShareLink (IStorageProviderSession session, ICloudFileSystemEntry fileSystemEntry)
 		{
 			var file = _boxManager.ShareFileLink(fileSystemEntry.GetPropertyValue("id"), new BoxApi.V2.Model.SharedLink());
-			var link = file.SharedLink.Url;
-			return link;
+			return file.SharedLink.Url;
 		}
 
 		#endregion
