@@ -180,7 +180,7 @@ namespace AppLimit.CloudComputing.SharpBox
         public override void RenameResource(IStorageProviderSession session, ICloudFileSystemEntry fsentry, string newName)
         {
             // The destination path is the entry's own folder plus the new name.
-            var coreResponse = _client.Move(GenericHelper.GetResourcePath(fsentry), Path.Combine(GenericHelper.GetResourcePath(fsentry.Parent), newName));
+            _client.Move(GenericHelper.GetResourcePath(fsentry), Path.Combine(GenericHelper.GetResourcePath(fsentry.Parent), newName));
             (fsentry as BaseFileEntry).Name = newName;
         }
 
@@ -195,7 +195,7 @@ namespace AppLimit.CloudComputing.SharpBox
         public override void MoveResource(IStorageProviderSession session, ICloudFileSystemEntry fsentry, ICloudDirectoryEntry newParent)
         {
             // The destination is the new parent's own path with the entry's name appended.
-            var coreResponse = _client.Move(GenericHelper.GetResourcePath(fsentry),
+            _client.Move(GenericHelper.GetResourcePath(fsentry),
                                             Path.Combine(GenericHelper.GetResourcePath(newParent), fsentry.Name));
             (fsentry.Parent as BaseDirectoryEntry).RemoveChild(fsentry as BaseFileEntry);
             (newParent as BaseDirectoryEntry).AddChild(fsentry as BaseFileEntry);
