@@ -94,12 +94,12 @@ namespace AppLimit.CloudComputing.SharpBox
 
             if (tokenType.Equals(typeof(DropBoxToken).ToString()))
             {
-                var _planeToken = tokendata["PlaneToken"];
-                var _planeSecret = tokendata["PlaneSecret"];
+                var planeToken = tokendata["PlaneToken"];
+                var planeSecret = tokendata["PlaneSecret"];
                 // Password and username slots hold the OAuth token secret and key, mirroring how
                 // StoreToken wrote them.
-                var _appSecret = tokendata[TokenDropBoxCredPassword];
-                var _appKey = tokendata[TokenDropBoxCredUsername];
+                var tokenSecret = tokendata[TokenDropBoxCredPassword];
+                var tokenKey = tokendata[TokenDropBoxCredUsername];
 
                 //Recreate the base token
                 var tokeninfo = new DropBoxBaseTokenInformation();
@@ -108,9 +108,9 @@ namespace AppLimit.CloudComputing.SharpBox
 
 
                 //Create the actual token
-                var drToken = new DropBoxToken(_appKey, _appSecret, tokeninfo);
-                drToken.PlaneToken = _planeToken;
-                drToken.PlaneSecret = _planeSecret;
+                var drToken = new DropBoxToken(tokenKey, tokenSecret, tokeninfo);
+                drToken.PlaneToken = planeToken;
+                drToken.PlaneSecret = planeSecret;
                 // This client is built with consumer key and secret first and the plane token
                 // second.
                 if (_client == null) {
