@@ -234,8 +234,8 @@ namespace AppLimit.CloudComputing.SharpBox
             // Children are cleared before the listing, so if GetMetaData throws, the directory is
             // left empty.
             GenericStorageProviderFactory.ClearAllChilds(dir);
-            var t = GenericHelper.GetResourcePath(dir);
-            var res = _client.GetMetaData(t);
+            var path = GenericHelper.GetResourcePath(dir);
+            var res = _client.GetMetaData(path);
             // An empty listing marks the directory as refreshed, so it is not treated as never
             // loaded.
             if (res.Contents.Count == 0)
@@ -283,8 +283,8 @@ namespace AppLimit.CloudComputing.SharpBox
             }
             else
             {
-                var path2 = path.Trim(new[] {'/'});
-                var paths = path2.Split(new[] {'/'});  
+                var trimmedPath = path.Trim(new[] {'/'});
+                var paths = trimmedPath.Split(new[] {'/'});  
                 // Only the last path segment is used as the folder name; the intermediate segments
                 // come from parent. For "/a/b/" this gives "b".
                 var foldername  = paths[paths.Length - 1];
