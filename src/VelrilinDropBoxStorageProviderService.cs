@@ -124,7 +124,7 @@ namespace AppLimit.CloudComputing.SharpBox
                 var appKey = tokendata[TokenDropBoxAppKey];
 
 
-                return new DropBoxRequestToken(new OAuthToken(appKey, appSecret)); ;
+                return new DropBoxRequestToken(new OAuthToken(appKey, appSecret));
             }
             else
             {
@@ -204,11 +204,10 @@ namespace AppLimit.CloudComputing.SharpBox
         
         public override Stream CreateDownloadStream(IStorageProviderSession session, ICloudFileSystemEntry fileSystemEntry)
         {
-            var core = _client.GetFile(GenericHelper.GetResourcePath(fileSystemEntry));
+            var content = _client.GetFile(GenericHelper.GetResourcePath(fileSystemEntry));
             // The whole file is buffered in memory before the stream is returned, so memory use
             // grows with file size.
-            Stream ms = new MemoryStream(core);
-            return ms;
+            return new MemoryStream(content);
         }
         
         public override Stream CreateUploadStream(IStorageProviderSession session, ICloudFileSystemEntry fileSystemEntry, long uploadSize)
@@ -342,8 +341,7 @@ namespace AppLimit.CloudComputing.SharpBox
             }
             // The returned URL must be opened by the user before GetAccessToken can succeed on
             // this same client.
-            string authUrl = _client.GetTokenAndBuildUrl("turboapp");
-            return authUrl;
+            return _client.GetTokenAndBuildUrl("turboapp");
             
         }
 
