@@ -213,8 +213,6 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.GoogleDrive
         {
             try
             {
-                var someProp = fsentry.GetPropertyValue(GoogleDriveContentProp.PropType);
-
                 // Files and folders are renamed with the same call; the entry is then refreshed
                 // from the returned model.
                 GoogleDriveContentModel resultModel = GoogleDriveContentHelper.RenameFolder(session, fsentry.ID, newName);
