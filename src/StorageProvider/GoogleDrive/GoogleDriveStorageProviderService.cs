@@ -483,7 +483,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.GoogleDrive
         {
             Dictionary<string, object> resultMetas = new Dictionary<string, object>();
             // Test wether the key is supported 
-            bool isAllAvailable = true;
+            bool noKeySupported = true;
             // Unsupported keys get an exception object as their value instead of failing the whole
             // call.
             foreach (var key in keys)
@@ -496,13 +496,13 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.GoogleDrive
                 }
                 else
                 {
-                    // The name is inverted: it stays true only when no requested key is supported,
-                    // and then no request is made.
-                    isAllAvailable = false;
+                    // noKeySupported stays true only when no requested key is supported, and then
+                    // no request is made.
+                    noKeySupported = false;
                 }
             }
 
-            if (isAllAvailable)
+            if (noKeySupported)
             {
                 return resultMetas;
             }
@@ -556,7 +556,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.GoogleDrive
         {
             Dictionary<string, object> resultMetas = new Dictionary<string, object>();
             // Test wether the key is supported 
-            bool isAllAvailable = true;
+            bool noKeySupported = true;
             foreach (var key in keys)
             {
                 if (!GetSupportedMetadataList(session, fileObject).Contains(key))
@@ -567,11 +567,11 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.GoogleDrive
                 }
                 else
                 {
-                    isAllAvailable = false;
+                    noKeySupported = false;
                 }
             }
 
-            if (isAllAvailable)
+            if (noKeySupported)
             {
                 return resultMetas;
             }
@@ -671,7 +671,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.GoogleDrive
             Dictionary<string, object> resultMetas = new Dictionary<string, object>();
             
             // Test wether the key is supported 
-            bool isAllAvailable = true;
+            bool noKeySupported = true;
             foreach (var key in keyvalueDict.Keys)
             {
                 if (!GetSupportedMetadataList(session, fileObject).Contains(key))
@@ -682,11 +682,11 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.GoogleDrive
                 }
                 else
                 {
-                    isAllAvailable = false;
+                    noKeySupported = false;
                 }
             }
 
-            if (isAllAvailable)
+            if (noKeySupported)
             {
                 return resultMetas;
             }
