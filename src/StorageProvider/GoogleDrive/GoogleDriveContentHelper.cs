@@ -102,10 +102,10 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.GoogleDrive
             return ParseJsonToContentModel(JObject.Parse(response.Content));
         }
 
-        public static BaseFileEntry CopyItem(IStorageProviderService service, IStorageProviderSession session, String folderId, String newParentId, String newName)
+        public static BaseFileEntry CopyItem(IStorageProviderService service, IStorageProviderSession session, String itemId, String newParentId, String newName)
         {
             GoogleDriveToken _sessionToken = session.SessionToken as GoogleDriveToken;
-            String resource = baseUrl + resourceUrl_Copy.Replace("{id}", folderId);
+            String resource = baseUrl + resourceUrl_Copy.Replace("{id}", itemId);
             oAuth2Request request = new oAuth2Request(resource, _sessionToken.AccessToken) { Method = Method.POST };
             JObject body = new JObject(); ;
             // The parent list is built by string concatenation, so a parent ID must not contain
@@ -122,11 +122,11 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.GoogleDrive
             return BuildFSEntryFromContentModel(ParseJsonToContentModel(JObject.Parse(response.Content)), service, session);
         }
 
-        public static Stream CreateDownloadStream(IStorageProviderSession session, string donwloadFileUrl)
+        public static Stream CreateDownloadStream(IStorageProviderSession session, string downloadFileUrl)
         {
             GoogleDriveToken _sessionToken = session.SessionToken as GoogleDriveToken;
 
-            oAuth2Request request = new oAuth2Request(donwloadFileUrl, _sessionToken.AccessToken) 
+            oAuth2Request request = new oAuth2Request(downloadFileUrl, _sessionToken.AccessToken) 
             { 
                Method = Method.GET,                
             };
