@@ -57,8 +57,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.GoogleDrive
             oAuth2Response response = oAuth2Client.Execute(request);
             if (response.InnerException != null)
                 throw response.InnerException;
-            JObject nodeToken =  JObject.Parse(response.Content);
-            return nodeToken;
+            return JObject.Parse(response.Content);
         }
 
                 
