@@ -1,7 +1,6 @@
 namespace AppLimit.CloudComputing.SharpBox.StorageProvider.OneDrive
 {
     using AppLimit.CloudComputing.SharpBox;
-    using AppLimit.CloudComputing.SharpBox.DataBinding;
     using AppLimit.CloudComputing.SharpBox.Exceptions;
     using AppLimit.CloudComputing.SharpBox.StorageProvider;
     using AppLimit.CloudComputing.SharpBox.StorageProvider.API;
