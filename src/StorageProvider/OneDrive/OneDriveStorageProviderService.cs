@@ -409,13 +409,13 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.OneDrive
 
         /// <summary>
         /// Unsupported keys get a SharpBoxException as their value instead of throwing.
-        /// allSupported stays true only when every key was rejected, and then no user request is
+        /// noKeySupported stays true only when every key was rejected, and then no user request is
         /// made.
         /// </summary>
         public override Dictionary<string, object> GetMetaData(IStorageProviderSession session, List<string> keys)
         {
             Dictionary<string, object> ret = new Dictionary<string, object>();
-            bool allSupported = true;
+            bool noKeySupported = true;
             foreach (string key in keys)
             {
                 if(!GetSupportedMetadataList(session).Contains(key))
@@ -423,9 +423,9 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.OneDrive
                     ret.Add(key, new SharpBoxException(SharpBoxErrorCodes.ErrorMetadataKeyNotSupport, new ArgumentException("Invalid metadata key"), key));
                     continue;
                 }
-                allSupported = false;
+                noKeySupported = false;
             }
-            if(allSupported)
+            if(noKeySupported)
             {
                 return ret;
             }
@@ -464,7 +464,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.OneDrive
         public override Dictionary<string, object> GetMetaData(IStorageProviderSession session, ICloudFileSystemEntry fileObject, List<string> keys)
         {
             Dictionary<string, object> ret = new Dictionary<string, object>();
-            bool allSupported = true;
+            bool noKeySupported = true;
             foreach (string key in keys)
             {
                 if (!GetSupportedMetadataList(session, fileObject).Contains(key))
@@ -472,9 +472,9 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.OneDrive
                     ret.Add(key, new SharpBoxException(SharpBoxErrorCodes.ErrorMetadataKeyNotSupport, new ArgumentException("Invalid metadata key"), key));
                     continue;
                 }
-                allSupported = false;
+                noKeySupported = false;
             }
-            if (allSupported)
+            if (noKeySupported)
             {
                 return ret;
             }
@@ -555,7 +555,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.OneDrive
         public override Dictionary<string, object> SetMetaData(IStorageProviderSession session, ICloudFileSystemEntry fileObject, Dictionary<string, string> keyvalueDict)
         {
             Dictionary<string, object> ret = new Dictionary<string, object>();
-            bool allSupported = true;
+            bool noKeySupported = true;
             foreach (string key in keyvalueDict.Keys)
             {
                 if (!GetSupportedMetadataList(session, fileObject).Contains(key))
@@ -563,9 +563,9 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.OneDrive
                     ret.Add(key, new SharpBoxException(SharpBoxErrorCodes.ErrorMetadataKeyNotSupport, new ArgumentException("Invalid metadata key"), key));
                     continue;
                 }
-                allSupported = false;
+                noKeySupported = false;
             }
-            if (allSupported)
+            if (noKeySupported)
             {
                 return ret;
             }
