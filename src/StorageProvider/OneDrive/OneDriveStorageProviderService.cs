@@ -374,8 +374,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.OneDrive
         /// </summary>
         public override List<string> GetSupportedMetadataList(IStorageProviderSession session)
         {
-            List<string> result = new List<string>() { "UserName", "UserID", "UserLanguage" };
-            return result;
+            return new List<string>() { "UserName", "UserID", "UserLanguage" };
         }
 
         /// <summary>
