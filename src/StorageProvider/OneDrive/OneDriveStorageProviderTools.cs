@@ -21,12 +21,12 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.OneDrive
         /// </summary>
         public static string GetLogoutUrl(OneDriveConfiguration configuration, string ClientID)
         {
-            NameValueCollection p = new NameValueCollection();
+            NameValueCollection query = new NameValueCollection();
 
-            p.Add("client_id", ClientID);
-            p.Add("redirect_uri", configuration.AuthorizationCallBack.ToString());
+            query.Add("client_id", ClientID);
+            query.Add("redirect_uri", configuration.AuthorizationCallBack.ToString());
 
-            return configuration.LogoutUrl + "?" + HttpUtilityEx.ConstructQueryString(p);
+            return configuration.LogoutUrl + "?" + HttpUtilityEx.ConstructQueryString(query);
         }
 
         /// <summary>
@@ -48,7 +48,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.OneDrive
         /// <returns></returns>
         public static string GetOneDriveAuthorizationUrl(OneDriveConfiguration configuration, string ClientID, string identify = "", string redirectUrl = "")
         {
-            NameValueCollection p = new NameValueCollection();
+            NameValueCollection query = new NameValueCollection();
 
             // An empty state falls back to "authenticated". The same value comes back on the
             // redirect.
@@ -57,18 +57,18 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.OneDrive
                 identify = "authenticated";
             }
 
-            p.Add("state", identify);
-            p.Add("response_type", "code");
-            p.Add("client_id", ClientID);
+            query.Add("state", identify);
+            query.Add("response_type", "code");
+            query.Add("client_id", ClientID);
             if (string.IsNullOrEmpty(redirectUrl))
             {
                 redirectUrl = configuration.AuthorizationCallBack.ToString();
             }
-            p.Add("redirect_uri", redirectUrl);
+            query.Add("redirect_uri", redirectUrl);
             // wl.offline_access is the scope that lets the token response carry a refresh token.
-            p.Add("scope", "wl.offline_access wl.skydrive wl.skydrive_update");
+            query.Add("scope", "wl.offline_access wl.skydrive wl.skydrive_update");
 
-            return configuration.AuthorizationCodeUrl + "?" + HttpUtilityEx.ConstructQueryString(p);
+            return configuration.AuthorizationCodeUrl + "?" + HttpUtilityEx.ConstructQueryString(query);
         }
 
         /// <summary>
