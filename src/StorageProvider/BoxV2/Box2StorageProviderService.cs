@@ -162,9 +162,9 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.BoxV2
                     progressCallback(this, args);
                 }
             }
-            catch (Exception x)
+            catch (Exception ex)
             {
-                throw ExceptionParser.GetSharpBoxException(x, "", "", "");
+                throw ExceptionParser.GetSharpBoxException(ex, "", "", "");
             }
         }
 
