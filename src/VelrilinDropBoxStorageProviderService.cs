@@ -94,12 +94,12 @@ namespace AppLimit.CloudComputing.SharpBox
 
             if (tokenType.Equals(typeof(DropBoxToken).ToString()))
             {
-                var _planeToken = tokendata["PlaneToken"];
-                var _planeSecret = tokendata["PlaneSecret"];
+                var planeToken = tokendata["PlaneToken"];
+                var planeSecret = tokendata["PlaneSecret"];
                 // Password and username slots hold the OAuth token secret and key, mirroring how
                 // StoreToken wrote them.
-                var _appSecret = tokendata[TokenDropBoxCredPassword];
-                var _appKey = tokendata[TokenDropBoxCredUsername];
+                var tokenSecret = tokendata[TokenDropBoxCredPassword];
+                var tokenKey = tokendata[TokenDropBoxCredUsername];
 
                 //Recreate the base token
                 var tokeninfo = new DropBoxBaseTokenInformation();
@@ -108,9 +108,9 @@ namespace AppLimit.CloudComputing.SharpBox
 
 
                 //Create the actual token
-                var drToken = new DropBoxToken(_appKey, _appSecret, tokeninfo);
-                drToken.PlaneToken = _planeToken;
-                drToken.PlaneSecret = _planeSecret;
+                var drToken = new DropBoxToken(tokenKey, tokenSecret, tokeninfo);
+                drToken.PlaneToken = planeToken;
+                drToken.PlaneSecret = planeSecret;
                 // This client is built with consumer key and secret first and the plane token
                 // second.
                 if (_client == null) {
@@ -124,7 +124,7 @@ namespace AppLimit.CloudComputing.SharpBox
                 var appKey = tokendata[TokenDropBoxAppKey];
 
 
-                return new DropBoxRequestToken(new OAuthToken(appKey, appSecret)); ;
+                return new DropBoxRequestToken(new OAuthToken(appKey, appSecret));
             }
             else
             {
@@ -180,7 +180,7 @@ namespace AppLimit.CloudComputing.SharpBox
         public override void RenameResource(IStorageProviderSession session, ICloudFileSystemEntry fsentry, string newName)
         {
             // The destination path is the entry's own folder plus the new name.
-            var coreResponse = _client.Move(GenericHelper.GetResourcePath(fsentry), Path.Combine(GenericHelper.GetResourcePath(fsentry.Parent), newName));
+            _client.Move(GenericHelper.GetResourcePath(fsentry), Path.Combine(GenericHelper.GetResourcePath(fsentry.Parent), newName));
             (fsentry as BaseFileEntry).Name = newName;
         }
 
@@ -195,7 +195,7 @@ namespace AppLimit.CloudComputing.SharpBox
         public override void MoveResource(IStorageProviderSession session, ICloudFileSystemEntry fsentry, ICloudDirectoryEntry newParent)
         {
             // The destination is the new parent's own path with the entry's name appended.
-            var coreResponse = _client.Move(GenericHelper.GetResourcePath(fsentry),
+            _client.Move(GenericHelper.GetResourcePath(fsentry),
                                             Path.Combine(GenericHelper.GetResourcePath(newParent), fsentry.Name));
             (fsentry.Parent as BaseDirectoryEntry).RemoveChild(fsentry as BaseFileEntry);
             (newParent as BaseDirectoryEntry).AddChild(fsentry as BaseFileEntry);
@@ -204,11 +204,10 @@ namespace AppLimit.CloudComputing.SharpBox
         
         public override Stream CreateDownloadStream(IStorageProviderSession session, ICloudFileSystemEntry fileSystemEntry)
         {
-            var core = _client.GetFile(GenericHelper.GetResourcePath(fileSystemEntry));
+            var content = _client.GetFile(GenericHelper.GetResourcePath(fileSystemEntry));
             // The whole file is buffered in memory before the stream is returned, so memory use
             // grows with file size.
-            Stream ms = new MemoryStream(core);
-            return ms;
+            return new MemoryStream(content);
         }
         
         public override Stream CreateUploadStream(IStorageProviderSession session, ICloudFileSystemEntry fileSystemEntry, long uploadSize)
@@ -234,8 +233,8 @@ namespace AppLimit.CloudComputing.SharpBox
             // Children are cleared before the listing, so if GetMetaData throws, the directory is
             // left empty.
             GenericStorageProviderFactory.ClearAllChilds(dir);
-            var t = GenericHelper.GetResourcePath(dir);
-            var res = _client.GetMetaData(t);
+            var path = GenericHelper.GetResourcePath(dir);
+            var res = _client.GetMetaData(path);
             // An empty listing marks the directory as refreshed, so it is not treated as never
             // loaded.
             if (res.Contents.Count == 0)
@@ -283,8 +282,8 @@ namespace AppLimit.CloudComputing.SharpBox
             }
             else
             {
-                var path2 = path.Trim(new[] {'/'});
-                var paths = path2.Split(new[] {'/'});  
+                var trimmedPath = path.Trim(new[] {'/'});
+                var paths = trimmedPath.Split(new[] {'/'});  
                 // Only the last path segment is used as the folder name; the intermediate segments
                 // come from parent. For "/a/b/" this gives "b".
                 var foldername  = paths[paths.Length - 1];
@@ -342,8 +341,7 @@ namespace AppLimit.CloudComputing.SharpBox
             }
             // The returned URL must be opened by the user before GetAccessToken can succeed on
             // this same client.
-            string authUrl = _client.GetTokenAndBuildUrl("turboapp");
-            return authUrl;
+            return _client.GetTokenAndBuildUrl("turboapp");
             
         }
 

@@ -115,15 +115,14 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.BoxV2
         {
             try
             {
-                var name = fileSystemEntry.Name;
                 // An entry without a parent is uploaded into the root folder "0".
                 var folderId = "0";
 
-                var parnt = fileSystemEntry.Parent;
-                if (parnt == null)
+                var parent = fileSystemEntry.Parent;
+                if (parent == null)
                     folderId = "0";
                 else
-                    folderId = parnt.GetPropertyValue(Box2ContentProp.PropId);
+                    folderId = parent.GetPropertyValue(Box2ContentProp.PropId);
                 
                 // Start time is taken before the upload so the final transfer rate covers the
                 // whole upload call.
@@ -163,9 +162,9 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.BoxV2
                     progressCallback(this, args);
                 }
             }
-            catch (Exception x)
+            catch (Exception ex)
             {
-                throw ExceptionParser.GetSharpBoxException(x, "", "", "");
+                throw ExceptionParser.GetSharpBoxException(ex, "", "", "");
             }
         }
 
@@ -420,11 +419,11 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.BoxV2
             // Tokens of other types are silently not stored.
             if (token is Box2Token)
             {
-                var LiveToken = token as Box2Token;
+                var boxToken = token as Box2Token;
 
                 // Dictionary.Add throws if these keys already exist in tokendata.
-                tokendata.Add(BoxAccessToken, LiveToken.AccessToken);
-                tokendata.Add(BoxRefreshToken, LiveToken.RefreshToken);
+                tokendata.Add(BoxAccessToken, boxToken.AccessToken);
+                tokendata.Add(BoxRefreshToken, boxToken.RefreshToken);
             }
         }
 
@@ -577,7 +576,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.BoxV2
             var retval = new Dictionary<string, object>();
             // Stays true only when every key is unsupported; then nothing is changed and only the
             // errors are returned.
-            bool unknowkey = true;
+            bool noKeySupported = true;
             foreach (var key in keyvalueDict.Keys)
             {
                 if (!GetSupportedMetadataList(session, fileObject).Contains(key))
@@ -586,10 +585,10 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.BoxV2
                             new ArgumentException("Invalid metadata key"), key));
                     continue;
                 }
-                unknowkey = false;
+                noKeySupported = false;
             }
 
-            if (unknowkey)
+            if (noKeySupported)
                 return retval;
             else
             {
@@ -637,8 +636,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.BoxV2
         private ICloudDirectoryEntry GetRootBySession(Box2StorageProviderSession session)
         {
             //get root
-            var folder = RequestResource(session, "/", null, false) as ICloudDirectoryEntry;
-            return folder;
+            return RequestResource(session, "/", null, false) as ICloudDirectoryEntry;
         }
             #endregion
     }

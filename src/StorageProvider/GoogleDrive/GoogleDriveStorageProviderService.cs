@@ -213,8 +213,6 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.GoogleDrive
         {
             try
             {
-                var someProp = fsentry.GetPropertyValue(GoogleDriveContentProp.PropType);
-
                 // Files and folders are renamed with the same call; the entry is then refreshed
                 // from the returned model.
                 GoogleDriveContentModel resultModel = GoogleDriveContentHelper.RenameFolder(session, fsentry.ID, newName);
@@ -485,7 +483,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.GoogleDrive
         {
             Dictionary<string, object> resultMetas = new Dictionary<string, object>();
             // Test wether the key is supported 
-            bool isAllAvailable = true;
+            bool noKeySupported = true;
             // Unsupported keys get an exception object as their value instead of failing the whole
             // call.
             foreach (var key in keys)
@@ -498,13 +496,13 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.GoogleDrive
                 }
                 else
                 {
-                    // The name is inverted: it stays true only when no requested key is supported,
-                    // and then no request is made.
-                    isAllAvailable = false;
+                    // noKeySupported stays true only when no requested key is supported, and then
+                    // no request is made.
+                    noKeySupported = false;
                 }
             }
 
-            if (isAllAvailable)
+            if (noKeySupported)
             {
                 return resultMetas;
             }
@@ -558,7 +556,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.GoogleDrive
         {
             Dictionary<string, object> resultMetas = new Dictionary<string, object>();
             // Test wether the key is supported 
-            bool isAllAvailable = true;
+            bool noKeySupported = true;
             foreach (var key in keys)
             {
                 if (!GetSupportedMetadataList(session, fileObject).Contains(key))
@@ -569,11 +567,11 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.GoogleDrive
                 }
                 else
                 {
-                    isAllAvailable = false;
+                    noKeySupported = false;
                 }
             }
 
-            if (isAllAvailable)
+            if (noKeySupported)
             {
                 return resultMetas;
             }
@@ -673,7 +671,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.GoogleDrive
             Dictionary<string, object> resultMetas = new Dictionary<string, object>();
             
             // Test wether the key is supported 
-            bool isAllAvailable = true;
+            bool noKeySupported = true;
             foreach (var key in keyvalueDict.Keys)
             {
                 if (!GetSupportedMetadataList(session, fileObject).Contains(key))
@@ -684,11 +682,11 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.GoogleDrive
                 }
                 else
                 {
-                    isAllAvailable = false;
+                    noKeySupported = false;
                 }
             }
 
-            if (isAllAvailable)
+            if (noKeySupported)
             {
                 return resultMetas;
             }

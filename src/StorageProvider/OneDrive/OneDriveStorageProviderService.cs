@@ -374,8 +374,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.OneDrive
         /// </summary>
         public override List<string> GetSupportedMetadataList(IStorageProviderSession session)
         {
-            List<string> result = new List<string>() { "UserName", "UserID", "UserLanguage" };
-            return result;
+            return new List<string>() { "UserName", "UserID", "UserLanguage" };
         }
 
         /// <summary>
@@ -409,13 +408,13 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.OneDrive
 
         /// <summary>
         /// Unsupported keys get a SharpBoxException as their value instead of throwing.
-        /// allSupported stays true only when every key was rejected, and then no user request is
+        /// noKeySupported stays true only when every key was rejected, and then no user request is
         /// made.
         /// </summary>
         public override Dictionary<string, object> GetMetaData(IStorageProviderSession session, List<string> keys)
         {
             Dictionary<string, object> ret = new Dictionary<string, object>();
-            bool allSupported = true;
+            bool noKeySupported = true;
             foreach (string key in keys)
             {
                 if(!GetSupportedMetadataList(session).Contains(key))
@@ -423,9 +422,9 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.OneDrive
                     ret.Add(key, new SharpBoxException(SharpBoxErrorCodes.ErrorMetadataKeyNotSupport, new ArgumentException("Invalid metadata key"), key));
                     continue;
                 }
-                allSupported = false;
+                noKeySupported = false;
             }
-            if(allSupported)
+            if(noKeySupported)
             {
                 return ret;
             }
@@ -464,7 +463,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.OneDrive
         public override Dictionary<string, object> GetMetaData(IStorageProviderSession session, ICloudFileSystemEntry fileObject, List<string> keys)
         {
             Dictionary<string, object> ret = new Dictionary<string, object>();
-            bool allSupported = true;
+            bool noKeySupported = true;
             foreach (string key in keys)
             {
                 if (!GetSupportedMetadataList(session, fileObject).Contains(key))
@@ -472,9 +471,9 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.OneDrive
                     ret.Add(key, new SharpBoxException(SharpBoxErrorCodes.ErrorMetadataKeyNotSupport, new ArgumentException("Invalid metadata key"), key));
                     continue;
                 }
-                allSupported = false;
+                noKeySupported = false;
             }
-            if (allSupported)
+            if (noKeySupported)
             {
                 return ret;
             }
@@ -555,7 +554,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.OneDrive
         public override Dictionary<string, object> SetMetaData(IStorageProviderSession session, ICloudFileSystemEntry fileObject, Dictionary<string, string> keyvalueDict)
         {
             Dictionary<string, object> ret = new Dictionary<string, object>();
-            bool allSupported = true;
+            bool noKeySupported = true;
             foreach (string key in keyvalueDict.Keys)
             {
                 if (!GetSupportedMetadataList(session, fileObject).Contains(key))
@@ -563,9 +562,9 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.OneDrive
                     ret.Add(key, new SharpBoxException(SharpBoxErrorCodes.ErrorMetadataKeyNotSupport, new ArgumentException("Invalid metadata key"), key));
                     continue;
                 }
-                allSupported = false;
+                noKeySupported = false;
             }
-            if (allSupported)
+            if (noKeySupported)
             {
                 return ret;
             }

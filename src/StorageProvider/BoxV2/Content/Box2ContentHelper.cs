@@ -160,7 +160,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.BoxV2.Content
 
             oAuth2Response response = oAuth2Client.Execute(request);
             Box2Response response2 = new Box2Response(response);
-            JObject result = JObject.Parse(response2.Content) as JObject;
+            JObject result = JObject.Parse(response2.Content);
 
             var uploadModelObj = (JObject)result["entries"][0];
 
@@ -203,8 +203,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.BoxV2.Content
             Box2Response response2 = new Box2Response(response);
             JObject result = JObject.Parse(response2.Content);
 
-            Box2ContentModel model = BuildContentModelFromJsonObj(result);
-            return model;
+            return BuildContentModelFromJsonObj(result);
         }
 
         public static Box2ContentModel BuildFolderModel(string Id, IStorageProviderService service, IStorageProviderSession session)
@@ -255,10 +254,10 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.BoxV2.Content
                     directory.SetPropertyValue(Box2ContentProp.PropJsonString, contentItem.JsonString);
 
                     directory.ClearChilds();
-                    foreach (var children in contentItem.Children)
+                    foreach (var child in contentItem.Children)
                     {
-                        BaseFileEntry cbfd = BuildFSEntryFromContentModel(children, service, session);
-                        directory.AddChild(cbfd);
+                        BaseFileEntry childEntry = BuildFSEntryFromContentModel(child, service, session);
+                        directory.AddChild(childEntry);
                     }
                 }
             }
@@ -277,10 +276,10 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.BoxV2.Content
                 var directory = new BaseDirectoryEntry(contentItem.Name, contentItem.Length, contentItem.LastModified, service, session);
                 directory.SetPropertyValue(Box2ContentProp.PropType, "folder");
                 directory.ClearChilds();
-                foreach (var children in contentItem.Children)
+                foreach (var child in contentItem.Children)
                 {
-                    BaseFileEntry cbfd = BuildFSEntryFromContentModel(children, service, session);
-                    directory.AddChild(cbfd);
+                    BaseFileEntry childEntry = BuildFSEntryFromContentModel(child, service, session);
+                    directory.AddChild(childEntry);
                 }
                 fileEntry = directory;
             }
