@@ -169,14 +169,13 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.FTP.Logic
                 {
                     // The full path is the parent's resource path plus the entry name; uploadSize
                     // and progressCallback are unused.
-                    var chadis = PathHelper.Combine(GenericHelper.GetResourcePath(fileSystemEntry.Parent), fileSystemEntry.Name);
+                    var remotePath = PathHelper.Combine(GenericHelper.GetResourcePath(fileSystemEntry.Parent), fileSystemEntry.Name);
 
-                    _ftpClient.PutFile(targetDataStream, chadis, FileAction.Create);
+                    _ftpClient.PutFile(targetDataStream, remotePath, FileAction.Create);
             
                 }
-                catch (global::System.Exception ex)
+                catch (global::System.Exception)
                 {
-                    var x = ex.Message;
                     // Rethrowing with a bare throw keeps the original stack trace.
                     throw;
                 }
