@@ -157,9 +157,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.FTP.Logic
 
                 // The file is downloaded fully into memory before the wrapper stream is returned.
                 _ftpClient.GetFile(GenericHelper.GetResourcePath(fileSystemEntry), MyTargetStream, true);
-                BaseFileEntryDownloadStream result = new BaseFileEntryDownloadStream(MyTargetStream,fileSystemEntry);
-                
-             return result;
+                return new BaseFileEntryDownloadStream(MyTargetStream,fileSystemEntry);
         }
 
         public override void UploadFile(FileOperationProgressChanged progressCallback, IStorageProviderSession session,ICloudFileSystemEntry  fileSystemEntry,Stream targetDataStream, long uploadSize)
@@ -215,8 +213,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.FTP.Logic
             _ftpClient.MakeDirectory(PathHelper.Combine(GenericHelper.GetResourcePath(parent), name));
             
             // return the new one
-            var res = GenericStorageProviderFactory.CreateDirectoryEntry(session, name, parent);
-            return res;
+            return GenericStorageProviderFactory.CreateDirectoryEntry(session, name, parent);
         }
 
         public override void RenameResource(IStorageProviderSession session, ICloudFileSystemEntry fsentry, string newName)
@@ -231,8 +228,6 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.FTP.Logic
             // drop all childs
             GenericStorageProviderFactory.ClearAllChilds(dir);
 
-            var conin = _ftpClient.IsLoggingOn;
-
             // get the current folder list
             var path = GenericHelper.GetResourcePath(dir);
             // Unknown item types abort the whole refresh with NotSupportedException, leaving a
@@ -245,7 +240,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.FTP.Logic
                 (dir as BaseDirectoryEntry).SetDirRefreshedInitially(true);
             }
 
-            // walk through all itmes
+            // walk through all items
             foreach (var folderItem in list)
             {
                 switch (folderItem.ItemType)
@@ -277,7 +272,6 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.FTP.Logic
         public ICloudDirectoryEntry GetFolder(IStorageProviderSession session,string path, ICloudDirectoryEntry parentParamEntry)
         {
 
-            var conin = _ftpClient.IsLoggingOn;
             var pathtofolder = string.Empty;
             var resourcePath = string.Empty;
             ICloudDirectoryEntry parent;
@@ -304,7 +298,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.FTP.Logic
                 return parent;
             }
 
-            // walk through all itmes
+            // walk through all items
             foreach (var folderItem in list)
             {
                 switch (folderItem.ItemType)
