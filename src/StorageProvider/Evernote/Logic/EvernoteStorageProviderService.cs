@@ -73,10 +73,10 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.Evernote.Logic
 
         public EvernoteStorageProviderService()
         {
-            InitilizeUrlAndUserStore();
+            InitializeUrlAndUserStore();
         }
 
-        private void InitilizeUrlAndUserStore()
+        private void InitializeUrlAndUserStore()
         { 
             try{
                 TProtocol userStoreProtocol = new TBinaryProtocol(new THttpClient(new Uri(EvernoteBaseUrl + "/edam/user")));
@@ -100,9 +100,9 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.Evernote.Logic
 
         public override IStorageProviderSession CreateSession(ICloudStorageAccessToken token, ICloudStorageConfiguration configuration)
         {
-            EvernoteToken ecloudStorageAccessToken = token as EvernoteToken;
-            EvernoteConfiguration eConfiguration = configuration as EvernoteConfiguration;
-            return Authorize(ecloudStorageAccessToken,eConfiguration);
+            EvernoteToken evernoteToken = token as EvernoteToken;
+            EvernoteConfiguration evernoteConfiguration = configuration as EvernoteConfiguration;
+            return Authorize(evernoteToken,evernoteConfiguration);
         }
 
         public override ICloudFileSystemEntry RequestResource(IStorageProviderSession session, string Name, ICloudDirectoryEntry parent, bool refreshChildren = false)
@@ -469,9 +469,9 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.Evernote.Logic
                     // it is a note, return the data of its first resource
                     if (enbookEntry.ENNote.Resources != null && enbookEntry.ENNote.Resources.Count > 0)
                     {
-                        String resguid = enbookEntry.ENNote.Resources[0].Guid;
+                        String resourceGuid = enbookEntry.ENNote.Resources[0].Guid;
                         // The whole resource is fetched into memory before the stream is returned.
-                        MemoryStream stream = new MemoryStream(noteStore.getResourceData(TokenKey, resguid));
+                        MemoryStream stream = new MemoryStream(noteStore.getResourceData(TokenKey, resourceGuid));
                         return stream;
                     }
                     else
@@ -621,7 +621,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.Evernote.Logic
             // call that follows.
             if(IsSandBox && !string.IsNullOrEmpty(developerToken))
             {
-                TokenKey = developerToken;//using developer Token to avoid limitation in developer sanbBox
+                TokenKey = developerToken;//using developer Token to avoid limitation in developer sandbox
             }
 
             User user = userStore.getUser(TokenKey);
@@ -680,7 +680,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.Evernote.Logic
             TokenKey = HttpUtility.UrlDecode(TokenKey);
             if (IsSandBox && !string.IsNullOrEmpty(developerToken))
             {
-                TokenKey = developerToken;//using developer Token to avoid limitation in developer sanbBox
+                TokenKey = developerToken;//using developer Token to avoid limitation in developer sandbox
             }
 
             User user = userStore.getUser(TokenKey);
@@ -812,7 +812,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.Evernote.Logic
                 LogManager.Log("Token obtained");
                 if (IsSandBox && !string.IsNullOrEmpty(developerToken))
                 {
-                    TokenKey = developerToken;//using developer Token to avoid limitation in developer sanbBox
+                    TokenKey = developerToken;//using developer Token to avoid limitation in developer sandbox
                     LogManager.Log("Use developer token");
                 }
 
@@ -857,10 +857,10 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.Evernote.Logic
 
 
             }
-            catch (SharpBoxException sbex)
+            catch (SharpBoxException sharpBoxEx)
             {
-                LogManager.Log(sbex);
-                throw sbex;
+                LogManager.Log(sharpBoxEx);
+                throw sharpBoxEx;
             }
             catch (HttpException webEx)
             {
@@ -982,10 +982,10 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.Evernote.Logic
 
                     // For example, the hash bytes 0A-1B become "0a1b".
                     string hashHex = BitConverter.ToString(hash).Replace("-", "").ToLower();
-                    string enmediaTag = "<?xml version=\"1.0\" encoding=\"UTF-8\"?><!DOCTYPE en-note SYSTEM \"http://xml.evernote.com/pub/enml2.dtd\"><en-note><en-media type=\""
+                    string noteContent = "<?xml version=\"1.0\" encoding=\"UTF-8\"?><!DOCTYPE en-note SYSTEM \"http://xml.evernote.com/pub/enml2.dtd\"><en-note><en-media type=\""
                         + resourceMimeType + "\" hash=\"" + hashHex + "\"/></en-note>";
 
-                    note.Content = enmediaTag;
+                    note.Content = noteContent;
                     DateTime start = DateTime.Now;
 
                     // register with the stream to get the progress callbacks
@@ -1025,10 +1025,10 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.Evernote.Logic
                         else
                             (fileSystemEntry as BaseFileEntry).ID = noteStore.createNote(TokenKey, note).Guid;
                     }
-                    catch (EDAMUserException userex)
+                    catch (EDAMUserException userException)
                     {
-                        LogManager.Log(userex);
-                        throw(ParseEvernoteCodeToSharpBoxException(userex));
+                        LogManager.Log(userException);
+                        throw(ParseEvernoteCodeToSharpBoxException(userException));
                     }
 
                     // stop the time measurement
@@ -1133,9 +1133,9 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.Evernote.Logic
                 throw e;
             else if (e is TTransportException)
             {
-                TTransportException ttDransportException = e as TTransportException;
-                LogManager.Log(string.Format("TTransportException occur:{0},type:{1}", ttDransportException.Message, ttDransportException.Type));
-                switch (ttDransportException.Type)
+                TTransportException transportException = e as TTransportException;
+                LogManager.Log(string.Format("TTransportException occur:{0},type:{1}", transportException.Message, transportException.Type));
+                switch (transportException.Type)
                 {
                     case TTransportException.ExceptionType.Unknown: 
                         // The connection failure is reported against the production URL even in
