@@ -109,10 +109,10 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.Evernote.Logic
         {
             try
             {
-                string[] arraycontents = Name.Split(new string[] { "/" }, StringSplitOptions.RemoveEmptyEntries);
+                string[] pathSegments = Name.Split(new string[] { "/" }, StringSplitOptions.RemoveEmptyEntries);
                 
                 Notebook nb = null;
-                string rnodename = "";
+                string noteTitle = "";
 
                 EvernoteNoteBookEntry nDirEntry = null;
                 // A null parent or the root entry means Name is a path from the top: the first
@@ -123,7 +123,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.Evernote.Logic
                     List<Notebook> notebookList = noteStore.listNotebooks(TokenKey);
                     // An empty path, such as "/", yields the root entry; GetRootBySession relies
                     // on this to build a session.
-                    if (arraycontents.Length == 0)
+                    if (pathSegments.Length == 0)
                     {
                         // if this is the request for !root!
                         nDirEntry = new EvernoteNoteBookEntry(this, session);
@@ -139,7 +139,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.Evernote.Logic
                     // it are unreachable by path.
                     foreach (Notebook enbook in notebookList)
                     {
-                        if (enbook.Name == arraycontents[0])
+                        if (enbook.Name == pathSegments[0])
                         {
                             nb = enbook;
 
@@ -150,7 +150,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.Evernote.Logic
                             // and set the parent node
                             nDirEntry.Parent = parent;
 
-                            if (arraycontents.Length == 1)
+                            if (pathSegments.Length == 1)
                             {
                                 return nDirEntry;
                             }
@@ -159,9 +159,9 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.Evernote.Logic
                         }
                     }
 
-                    if (arraycontents.Length > 1)
+                    if (pathSegments.Length > 1)
                     {
-                        rnodename = arraycontents[1];
+                        noteTitle = pathSegments[1];
                     }
                 }
                 else if (parent is EvernoteNoteBookEntry)
@@ -172,7 +172,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.Evernote.Logic
                     // Under a real notebook the first segment is taken as a note title. An empty
                     // Name leaves no segment and indexing it throws, which the catch below
                     // converts.
-                    rnodename = arraycontents[0];
+                    noteTitle = pathSegments[0];
                 }
 
                 if (nb == null)
@@ -188,7 +188,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.Evernote.Logic
                 {
                     // Titles compare exactly, and the first matching note is returned when titles
                     // repeat.
-                    if (en.Title == rnodename)
+                    if (en.Title == noteTitle)
                     {
                         EvernoteNoteEntry nEntry = new EvernoteNoteEntry(en, this, session);
                         nEntry.Parent = nDirEntry;
@@ -463,13 +463,13 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.Evernote.Logic
                 try
                 {
                     // An entry that UploadFile made is a plain file entry that holds its note's GUID.
-                    EvernoteNoteEntry enbookEntry = fileSystemEntry as EvernoteNoteEntry
+                    EvernoteNoteEntry noteEntry = fileSystemEntry as EvernoteNoteEntry
                         ?? new EvernoteNoteEntry(noteStore.getNote(TokenKey, fileSystemEntry.ID, false, false, false, false), this, session);
 
                     // it is a note, return the data of its first resource
-                    if (enbookEntry.ENNote.Resources != null && enbookEntry.ENNote.Resources.Count > 0)
+                    if (noteEntry.ENNote.Resources != null && noteEntry.ENNote.Resources.Count > 0)
                     {
-                        String resourceGuid = enbookEntry.ENNote.Resources[0].Guid;
+                        String resourceGuid = noteEntry.ENNote.Resources[0].Guid;
                         // The whole resource is fetched into memory before the stream is returned.
                         MemoryStream stream = new MemoryStream(noteStore.getResourceData(TokenKey, resourceGuid));
                         return stream;
@@ -502,12 +502,12 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.Evernote.Logic
             {
                 try
                 {
-                    EvernoteNoteEntry enbookEntry = fsentry as EvernoteNoteEntry;
-                    EvernoteNoteBookEntry newnEntry = newParent as EvernoteNoteBookEntry;
+                    EvernoteNoteEntry noteEntry = fsentry as EvernoteNoteEntry;
+                    EvernoteNoteBookEntry notebookEntry = newParent as EvernoteNoteBookEntry;
                     // The move only changes the note's notebook GUID; the entry's Parent and the
                     // old and new directory child lists are not updated here.
-                    enbookEntry.ENNote.NotebookGuid = newnEntry.NoteBook.Guid;
-                    Note newnote = noteStore.updateNote(TokenKey, enbookEntry.ENNote);
+                    noteEntry.ENNote.NotebookGuid = notebookEntry.NoteBook.Guid;
+                    Note newnote = noteStore.updateNote(TokenKey, noteEntry.ENNote);
                     if (newnote == null)
                         throw new Exception("Move note failed");
 
@@ -528,29 +528,29 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.Evernote.Logic
             {
                 try
                 {
-                    EvernoteNoteEntry enbookEntry = fsentry as EvernoteNoteEntry;
-                    EvernoteNoteBookEntry newnEntry = newParent as EvernoteNoteBookEntry;
+                    EvernoteNoteEntry noteEntry = fsentry as EvernoteNoteEntry;
+                    EvernoteNoteBookEntry notebookEntry = newParent as EvernoteNoteBookEntry;
 
                     // The service makes the copy server-side, so no content passes through this
                     // process.
-                    Note newnote = noteStore.copyNote(TokenKey, enbookEntry.ENNote.Guid, newnEntry.NoteBook.Guid);
+                    Note newnote = noteStore.copyNote(TokenKey, noteEntry.ENNote.Guid, notebookEntry.NoteBook.Guid);
                     if (newnote == null)
                         throw new SharpBoxException(SharpBoxErrorCodes.ErrorUnKnown, "Copy note failed");
 
 
-                    EvernoteNoteEntry newenbookEntry = new EvernoteNoteEntry(newnote, this, session);
+                    EvernoteNoteEntry copyEntry = new EvernoteNoteEntry(newnote, this, session);
 
                     // and add this entry to the container
                     if (newParent != null)
                     {
-                        (newParent as BaseDirectoryEntry).AddChild(newenbookEntry);
+                        (newParent as BaseDirectoryEntry).AddChild(copyEntry);
 
                         // update the parent pointer
-                        newenbookEntry.Parent = newParent;
+                        copyEntry.Parent = newParent;
 
                     }
 
-                    return newenbookEntry;
+                    return copyEntry;
 
                 }
                 catch (Exception e)
@@ -845,8 +845,8 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.Evernote.Logic
             try
             {
                 LogManager.Log("***Enter***");
-                ICloudDirectoryEntry mediaPath = GetRootBySession(session);
-                if (mediaPath == null)
+                ICloudDirectoryEntry rootEntry = GetRootBySession(session);
+                if (rootEntry == null)
                     throw new SharpBoxException(SharpBoxErrorCodes.ErrorUnKnown, new Exception("Create session failed"));
                 else
                 {
