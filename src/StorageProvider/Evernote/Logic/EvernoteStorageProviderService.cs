@@ -471,8 +471,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.Evernote.Logic
                     {
                         String resourceGuid = noteEntry.ENNote.Resources[0].Guid;
                         // The whole resource is fetched into memory before the stream is returned.
-                        MemoryStream stream = new MemoryStream(noteStore.getResourceData(TokenKey, resourceGuid));
-                        return stream;
+                        return new MemoryStream(noteStore.getResourceData(TokenKey, resourceGuid));
                     }
                     else
                         throw new SharpBoxException(SharpBoxErrorCodes.ErrorInvalidResource, new FileNotFoundException("Failed to get the resource in note"), fileSystemEntry.Name);
@@ -626,7 +625,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.Evernote.Logic
 
             User user = userStore.getUser(TokenKey);
 
-            PublicUserInfo userinfo2 = userStore.getPublicUserInfo(user.Username);
+            userStore.getPublicUserInfo(user.Username);
 
             
             foreach (string key in keys)
@@ -685,7 +684,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.Evernote.Logic
 
             User user = userStore.getUser(TokenKey);
 
-            PublicUserInfo userinfo2 = userStore.getPublicUserInfo(user.Username);
+            userStore.getPublicUserInfo(user.Username);
 
             EvernoteNoteBookEntry enbookEntry = fileObject as EvernoteNoteBookEntry;
             EvernoteNoteEntry ennoteEntry = fileObject as EvernoteNoteEntry;
@@ -1085,7 +1084,6 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.Evernote.Logic
                 // we limit the upload bandwith in y Evernote provider for free account. 
                 // Free users - limit per note
                 session.ServiceConfiguration.Limits.MaxUploadFileSize = uploadLimit;
-                long defaultUploadLimit = session.ServiceConfiguration.Limits.MaxUploadFileSize;
             }
             catch (Exception)
             {
@@ -1101,7 +1099,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.Evernote.Logic
             // case needs the dot to match.
             switch (Path.GetExtension(fileName).ToLower())
             {
-                case ".png": result = "image/png"; ; break;
+                case ".png": result = "image/png"; break;
                 case ".jpeg":
                 case ".jpg": result = "image/jpeg"; break;
                 case ".gif": result = "image/gif"; break;
