@@ -462,19 +462,18 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.SharepointOnline
                 Dictionary<string, object> result = new Dictionary<string, object>();
 
                 // validate metadata key support
-                bool allValid = true;
+                bool noKeySupported = true;
                 foreach (string sKey in keys)
                 {
-                    // The flag name is inverted. allValid stays true only when no key is
-                    // supported. That lets the method return early without asking the server for
-                    // the user.
+                    // noKeySupported stays true only when no key is supported. That lets the
+                    // method return early without asking the server for the user.
                     if (!GetSupportedMetadataList(session).Contains(sKey))
                         result.Add(sKey, new SharpBoxException(SharpBoxErrorCodes.ErrorMetadataKeyNotSupport, new ArgumentException("Invalid metadata key"), sKey));
                     else
-                        allValid = false;
+                        noKeySupported = false;
                 }
 
-                if (allValid)
+                if (noKeySupported)
                     return result;
                 
                 // The user data is fetched once for all keys. If this call fails, the exception
@@ -526,7 +525,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.SharepointOnline
             Dictionary<string, object> result = new Dictionary<string, object>();
 
             // validate metadata key support
-            bool allValid = true;
+            bool noKeySupported = true;
             foreach (string sKey in keys)
             {
                 // The supported list is read again for every key, and each read lists the
@@ -534,9 +533,9 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.SharepointOnline
                 if (!GetSupportedMetadataList(session, fileObject).Contains(sKey))
                     result.Add(sKey, new SharpBoxException(SharpBoxErrorCodes.ErrorMetadataKeyNotSupport, new ArgumentException("Invalid metadata key"), sKey));
                 else
-                    allValid = false;
+                    noKeySupported = false;
             }
-            if (allValid)
+            if (noKeySupported)
                 return result;
 
             foreach (string sKey in keys)
@@ -620,19 +619,19 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.SharepointOnline
         /// <returns>returns a  key value dictionary which contains a set of errors - if may be occured</returns>
         public override Dictionary<string, object> SetMetaData(IStorageProviderSession session, ICloudFileSystemEntry fileObject, Dictionary<string, string> keyvalueDict)
         {
-            // Same validation as in GetMetaData. allValid is true only if none of the keys is
-            // supported.
+            // Same validation as in GetMetaData. noKeySupported is true only if none of the keys
+            // is supported.
             Dictionary<string, object> result = new Dictionary<string, object>();
             // validate metadata key support
-            bool allValid = true;
+            bool noKeySupported = true;
             foreach (string sKey in keyvalueDict.Keys)
             {
                 if (!GetSupportedMetadataList(session, fileObject).Contains(sKey))
                     result.Add(sKey, new SharpBoxException(SharpBoxErrorCodes.ErrorMetadataKeyNotSupport, new ArgumentException("Invalid metadata key"), sKey));
                 else
-                    allValid = false;
+                    noKeySupported = false;
             }
-            if (allValid)
+            if (noKeySupported)
                 return result;
 
             foreach (string sKey in keyvalueDict.Keys)

@@ -596,20 +596,20 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.Evernote.Logic
         {
             Dictionary<string, object> result = new Dictionary<string, object>();
 
-            // testFlag stays true only when no requested key is supported; the service is then not
-            // contacted and only the error entries are returned. An empty key list also returns an
-            // empty result without a call.
-            bool testFlag = true;
+            // noKeySupported stays true only when no requested key is supported; the service is
+            // then not contacted and only the error entries are returned. An empty key list also
+            // returns an empty result without a call.
+            bool noKeySupported = true;
             
             foreach (string key in keys)
             {
                 if (!GetSupportedMetadataList(session).Contains(key))
                     result.Add(key, new SharpBoxException(SharpBoxErrorCodes.ErrorMetadataKeyNotSupport, new System.ArgumentException("Invalid metadata key"), key));
                 else
-                    testFlag = false;
+                    noKeySupported = false;
             }
 
-            if (testFlag)                    
+            if (noKeySupported)                    
                 return result;
 
             // TokenKey is taken again from the session, so metadata calls also reset the token
@@ -663,16 +663,16 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.Evernote.Logic
         {
             Dictionary<string, object> result = new Dictionary<string, object>();
 
-            bool testFlag = true;
+            bool noKeySupported = true;
 
             foreach (string key in keys)
             {
                 if (!GetSupportedMetadataList(session, fileObject).Contains(key))
                     result.Add(key, new SharpBoxException(SharpBoxErrorCodes.ErrorMetadataKeyNotSupport, new System.ArgumentException("Invalid metadata key"), key));
                 else
-                    testFlag = false;
+                    noKeySupported = false;
             }
-            if (testFlag)     
+            if (noKeySupported)     
                 return result;
 
             TokenKey = ((session.SessionToken) as OAuthToken).TokenKey;
@@ -750,16 +750,16 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.Evernote.Logic
 
             Dictionary<string, object> result = new Dictionary<string, object>();
 
-            bool testFlag = true;
+            bool noKeySupported = true;
 
             foreach (string key in keyvalueDict.Keys)
             {
                 if (!GetSupportedMetadataList(session, fileObject).Contains(key))
                     result.Add(key, new SharpBoxException(SharpBoxErrorCodes.ErrorMetadataKeyNotSupport, new System.ArgumentException("Invalid metadata key"), key));
                 else
-                    testFlag = false;
+                    noKeySupported = false;
             }
-            if (testFlag)
+            if (noKeySupported)
                 return result;
 
             foreach (string key in keyvalueDict.Keys)
