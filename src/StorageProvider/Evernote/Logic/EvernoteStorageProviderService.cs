@@ -17,7 +17,6 @@ using AppLimit.CloudComputing.SharpBox.Common;
 using AppLimit.CloudComputing.SharpBox.Exceptions;
 using AppLimit.CloudComputing.SharpBox.StorageProvider.BaseObjects;
 using AppLimit.CloudComputing.SharpBox.StorageProvider.API;
-using Security;
 using System.Security.Cryptography;
 
 namespace AppLimit.CloudComputing.SharpBox.StorageProvider.Evernote.Logic
