@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.IO;
 using AppLimit.CloudComputing.SharpBox.StorageProvider.API;
 using AppLimit.CloudComputing.SharpBox.StorageProvider.BaseObjects;
-using AppLimit.CloudComputing.SharpBox.StorageProvider.Helper;
 using System.Xml;
 using AppLimit.CloudComputing.SharpBox.Common.Net;
 

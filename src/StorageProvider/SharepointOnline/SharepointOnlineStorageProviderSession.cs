@@ -1,7 +1,5 @@
 using System.Linq;
 using AppLimit.CloudComputing.SharpBox.StorageProvider.API;
-using AppLimit.CloudComputing.SharpBox.StorageProvider.Helper;
-using AppLimit.CloudComputing.SharpBox.Common.Net.Web;
 using AppLimit.CloudComputing.SharpBox.StorageProvider.BaseObjects;
 using AppLimit.CloudComputing.SharpBox.Common.IO;
 using AppLimit.CloudComputing.SharpBox.Common.Net.Auth;
