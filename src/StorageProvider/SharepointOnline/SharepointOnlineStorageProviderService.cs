@@ -47,10 +47,10 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.SharepointOnline
                 // here.
                 SPService spService = new SPService(token,configuration);
                 GenericNetworkCredentials sharepointcredentials = token as GenericNetworkCredentials;
-                SharepointOnlineConfiguration spconfig = configuration as SharepointOnlineConfiguration;
+                SharepointOnlineConfiguration spConfig = configuration as SharepointOnlineConfiguration;
                 // The session is complete before the two checks that follow. The URL check and the
                 // root lookup both run through it.
-                SharepointOnlineStorageProviderSession session = new SharepointOnlineStorageProviderSession(sharepointcredentials, spconfig, this, spService);
+                SharepointOnlineStorageProviderSession session = new SharepointOnlineStorageProviderSession(sharepointcredentials, spConfig, this, spService);
                 //check if the Url is valid
                 session.SPSrv.GetListService();
 
@@ -91,13 +91,13 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.SharepointOnline
                 BaseFileEntry entry = null;
                 SharepointOnlineContentModel content;
                 ICloudFileSystemEntry listService;
-                SharepointOnlineConfiguration seb = session.ServiceConfiguration as SharepointOnlineConfiguration;
+                SharepointOnlineConfiguration spConfig = session.ServiceConfiguration as SharepointOnlineConfiguration;
                 //List the parent and try to get the resource by name
                 if (parent != null)
                 {
                     // The empty name makes this the path of the parent itself. Its children then
                     // come from the listing below.
-                    string path = SharepointOnlineContentHelper.GenerateRelativePath(parent, "", seb.IsOneDriveForBusinessSite);
+                    string path = SharepointOnlineContentHelper.GenerateRelativePath(parent, "", spConfig.IsOneDriveForBusinessSite);
                     listService = SharepointOnlineContentHelper.RetrieveContainerList(parent, session);
                     content = SharepointOnlineContentHelper.BuildContentModel(path, this, session, listService);
 
@@ -126,7 +126,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.SharepointOnline
 
                     // With a null parent, Name is taken as a path from the library root.
                     // CreateSession relies on this by passing "/".
-                    content = SharepointOnlineContentHelper.BuildContentModel(SharepointOnlineContentHelper.GenerateRelativePath(parent, Name, seb.IsOneDriveForBusinessSite), this, session, null);
+                    content = SharepointOnlineContentHelper.BuildContentModel(SharepointOnlineContentHelper.GenerateRelativePath(parent, Name, spConfig.IsOneDriveForBusinessSite), this, session, null);
                     entry = SharepointOnlineContentHelper.BuildFSEntryFromContentModel(content, this, session);
                     return entry;
                 }
@@ -154,8 +154,8 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.SharepointOnline
                     return;
                 }
                 ICloudFileSystemEntry listService;
-                SharepointOnlineConfiguration seb = session.ServiceConfiguration as SharepointOnlineConfiguration;
-                string path = SharepointOnlineContentHelper.GenerateRelativePath(resource, "", seb.IsOneDriveForBusinessSite);
+                SharepointOnlineConfiguration spConfig = session.ServiceConfiguration as SharepointOnlineConfiguration;
+                string path = SharepointOnlineContentHelper.GenerateRelativePath(resource, "", spConfig.IsOneDriveForBusinessSite);
                 listService = SharepointOnlineContentHelper.RetrieveContainerList(resource, session);
                 SharepointOnlineContentModel content = SharepointOnlineContentHelper.BuildContentModel(path, this, session, listService);
                 // The existing entry object is updated in place, so references the caller holds
@@ -674,13 +674,13 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.SharepointOnline
                                         }
                                     }
                                     SPTaxonomyColumn taxColumn = (thisColumn as SPTaxonomyColumn);
-                                    // The value is split on ";#". Dattab[1] is the second part, so
-                                    // a value with fewer than two parts throws here. That
+                                    // The value is split on ";#". valueParts[1] is the second part,
+                                    // so a value with fewer than two parts throws here. That
                                     // exception is stored as the result for this key.
-                                    string[] Dattab = value.Split(new string[] { ";#" }, StringSplitOptions.RemoveEmptyEntries);
+                                    string[] valueParts = value.Split(new string[] { ";#" }, StringSplitOptions.RemoveEmptyEntries);
                                     // If no "_0" column exists, hiddenColumn is null and this line
                                     // throws.
-                                    SharepointOnlineContentHelper.UpdateItem(fileObject, this, session, new object[] { HttpUtilityEx.SPXmlEncode(sKey), value, HttpUtilityEx.SPXmlEncode(hiddenColumn.ColumnName), taxColumn.GetValueForInternalField(Dattab[1]) });
+                                    SharepointOnlineContentHelper.UpdateItem(fileObject, this, session, new object[] { HttpUtilityEx.SPXmlEncode(sKey), value, HttpUtilityEx.SPXmlEncode(hiddenColumn.ColumnName), taxColumn.GetValueForInternalField(valueParts[1]) });
                                     break;
                                 }
                             }
