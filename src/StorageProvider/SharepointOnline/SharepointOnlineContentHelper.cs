@@ -740,14 +740,14 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.SharepointOnline
                     {
                         case SPColumnType.Number:
                             column = new SPNumberColumn();
-                            SPNumberColumn numcolumn = column as SPNumberColumn;
+                            SPNumberColumn numberColumn = column as SPNumberColumn;
                             if (field.Attributes["Max"] != null)
                             {
-                                numcolumn.Max = double.Parse(field.Attributes["Max"].Value);
+                                numberColumn.Max = double.Parse(field.Attributes["Max"].Value);
                             }
                             if (field.Attributes["Min"] != null)
                             {
-                                numcolumn.Min = double.Parse(field.Attributes["Min"].Value);
+                                numberColumn.Min = double.Parse(field.Attributes["Min"].Value);
                             }
                             break;
                         case SPColumnType.Choice:
@@ -757,54 +757,54 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.SharepointOnline
                             {
                                 column.SupportMultipleInput = true;
                             }
-                            SPColumnWithSupportedValues colvalues = column as SPColumnWithSupportedValues;
+                            SPColumnWithSupportedValues choiceColumn = column as SPColumnWithSupportedValues;
                             // Type is set to Choice here, but it is overwritten with the parsed
                             // type after the switch, so MultiChoice is kept.
-                            colvalues.Type = SPColumnType.Choice;
+                            choiceColumn.Type = SPColumnType.Choice;
                             foreach (XmlNode node in field)
                             {
                                 if (node.Name == "Default")
                                 {
-                                    colvalues.DefaultValue = node.InnerText;
+                                    choiceColumn.DefaultValue = node.InnerText;
                                 }
                                 else if (node.Name == "CHOICES")
                                 {
                                     foreach (XmlNode choicenode in node.ChildNodes)
                                     {
-                                        colvalues.SupportedValues.Add(choicenode.InnerText);
+                                        choiceColumn.SupportedValues.Add(choicenode.InnerText);
                                     }
                                 }
                             }
                             break;
                         case SPColumnType.Lookup:
                             column = new SPLookupColumn();
-                            SPLookupColumn spcol = column as SPLookupColumn;
-                            string cnname = field.Attributes["List"].Value;
-                            spcol.ListGuid = cnname;
+                            SPLookupColumn lookupColumn = column as SPLookupColumn;
+                            string lookupListGuid = field.Attributes["List"].Value;
+                            lookupColumn.ListGuid = lookupListGuid;
                             // Resolving a lookup builds the whole root model and reads every item
                             // of the target list on each call, so getting columns for a list with
                             // lookup fields costs extra service calls.
                             SharepointOnlineContentModel root = BuildRootModel(session);
                             foreach (SharepointOnlineContentModel item in root.Children)
                             {
-                                if (item.Id.ToUpper() == cnname.ToUpper())
+                                if (item.Id.ToUpper() == lookupListGuid.ToUpper())
                                 {
                                     List<SharepointOnlineContentModel> items = RetriveListItemFromSharepoint("", item, session, "", "", true);
-                                    foreach (SharepointOnlineContentModel ite in items)
+                                    foreach (SharepointOnlineContentModel lookupItem in items)
                                     {
                                         // Each supported value is formatted as "id;#label", for
                                         // example "7;#Report", using the title when it is set and
                                         // the file name otherwise.
-                                        string vstring = ite.Id + ";#";
-                                        if (!string.IsNullOrEmpty(ite.Title))
+                                        string supportedValue = lookupItem.Id + ";#";
+                                        if (!string.IsNullOrEmpty(lookupItem.Title))
                                         {
-                                            vstring += ite.Title;
+                                            supportedValue += lookupItem.Title;
                                         }
                                         else
                                         {
-                                            vstring += ite.Name;
+                                            supportedValue += lookupItem.Name;
                                         }
-                                        spcol.SupportedValues.Add(vstring);
+                                        lookupColumn.SupportedValues.Add(supportedValue);
                                     }
                                 }
                             }
@@ -815,10 +815,10 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.SharepointOnline
                         case SPColumnType.TaxonomyFieldType:
                         case SPColumnType.TaxonomyFieldTypeMulti:
                             column = new SPTaxonomyColumn();
-                            SPTaxonomyColumn sptmcolumn = column as SPTaxonomyColumn;
+                            SPTaxonomyColumn taxonomyColumn = column as SPTaxonomyColumn;
                             if (type == SPColumnType.TaxonomyFieldTypeMulti)
                             {
-                                sptmcolumn.SupportMultipleInput = true;
+                                taxonomyColumn.SupportMultipleInput = true;
                             }
                             XmlElement Customization = field["Customization"]["ArrayOfProperty"];
                             string termsetID = "";
@@ -858,8 +858,8 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.SharepointOnline
                             {
                                 rootterm = getTermStructure(session, taxonomyTermsDict, siteColId, System.Globalization.CultureInfo.CurrentCulture.LCID, termsetID, anchorID);
                             }
-                            sptmcolumn.RootTerm = rootterm;
-                            sptmcolumn.TermDict = taxonomyTermsDict;
+                            taxonomyColumn.RootTerm = rootterm;
+                            taxonomyColumn.TermDict = taxonomyTermsDict;
                             break;
                         case SPColumnType.Text:
                         case SPColumnType.URL:
@@ -1146,7 +1146,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.SharepointOnline
         private static string GeneratePathPrefix(string currentPath, bool IsOneDriveForBusinessSite = false)
         {
             string retVal = "";
-            //---/Documents when entering Onedirve for Business site
+            //---/Documents when entering OneDrive for Business site
             if (IsOneDriveForBusinessSite && !(currentPath.StartsWith("/Documents")))
             {
                 retVal = retVal + "/Documents";
