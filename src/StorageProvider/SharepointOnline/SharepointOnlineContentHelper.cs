@@ -1272,28 +1272,28 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.SharepointOnline
                 // The fallback rebuilds the library URL from the template path by dropping the
                 // segment after the last "/Forms/"; for example "/Docs/Forms/template.dotx" splits
                 // into ["/Docs", "template.dotx"] and yields prefix + "/Docs".
-                string[] temp = node.Attributes["DocTemplateUrl"].Value.Split(new string[] { "/Forms/" }, StringSplitOptions.RemoveEmptyEntries);
-                if (temp.Length > 0)
+                string[] templateUrlParts = node.Attributes["DocTemplateUrl"].Value.Split(new string[] { "/Forms/" }, StringSplitOptions.RemoveEmptyEntries);
+                if (templateUrlParts.Length > 0)
                 {
                     string siteUrlTarget = node.Attributes["WebFullUrl"].Value;
-                    string returnrul = baseUrl.ToString().Replace(siteUrlTarget, "").ToString().TrimEnd(new char[] { '/' });
+                    string libraryUrl = baseUrl.ToString().Replace(siteUrlTarget, "").TrimEnd(new char[] { '/' });
 
                     // On personal -my.sharepoint.com sites the prefix is reset to the bare host,
                     // because the template path there already holds the full /personal/... path.
                     if (baseUrl.DnsSafeHost.Contains("-my.sharepoint.com") && baseUrl.ToString().Contains("-my.sharepoint.com/personal/"))
                     {
-                        returnrul = "https://" + baseUrl.DnsSafeHost;
+                        libraryUrl = "https://" + baseUrl.DnsSafeHost;
                     }
 
-                    for (int i = 0; i < temp.Length - 1; i++)
+                    for (int i = 0; i < templateUrlParts.Length - 1; i++)
                     {
-                        returnrul += temp[i];
+                        libraryUrl += templateUrlParts[i];
                         // Inner "/Forms/" separators are put back so that a path containing
                         // several "/Forms/" segments only loses the last one.
-                        if (i != temp.Length - 2)
-                            returnrul += "/Forms/";
+                        if (i != templateUrlParts.Length - 2)
+                            libraryUrl += "/Forms/";
                     }
-                    model.Url = returnrul;
+                    model.Url = libraryUrl;
                 }
             }
             model.Xml = node;
@@ -1316,12 +1316,11 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.SharepointOnline
                 foreach (SPColumn column in listModel.ListColumns)
                 {
                     //get columns that item not have it. 
-                    string CNname = "ows_" + column.ColumnName;
-                    XmlAttribute att = node.Attributes[CNname];
+                    string attributeName = "ows_" + column.ColumnName;
+                    XmlAttribute att = node.Attributes[attributeName];
                     if (att == null)
                     {
-                        var x = node.OwnerDocument.CreateAttribute(CNname);
-                        node.Attributes.Append(x);
+                        node.Attributes.Append(node.OwnerDocument.CreateAttribute(attributeName));
                     }
                 }
             }
