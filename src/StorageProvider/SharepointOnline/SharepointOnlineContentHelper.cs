@@ -543,7 +543,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.SharepointOnline
         public static SharepointOnlineContentModel BuildSharepointOnlineItemModel(string itemname, string parentFolderpath, SharepointOnlineContentModel listModel, IStorageProviderService service, IStorageProviderSession session, bool retrievechildren = false)
         {
             SharepointOnlineContentModel itemModel = new SharepointOnlineContentModel();
-            List<SharepointOnlineContentModel> models = RetriveListItemFromSharepoint(parentFolderpath, listModel, session, itemname);
+            List<SharepointOnlineContentModel> models = RetrieveListItemFromSharepoint(parentFolderpath, listModel, session, itemname);
             SharepointOnlineContentModel model = null;
             foreach (SharepointOnlineContentModel item in models)
             {
@@ -789,7 +789,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.SharepointOnline
                             {
                                 if (item.Id.ToUpper() == lookupListGuid.ToUpper())
                                 {
-                                    List<SharepointOnlineContentModel> items = RetriveListItemFromSharepoint("", item, session, "", "", true);
+                                    List<SharepointOnlineContentModel> items = RetrieveListItemFromSharepoint("", item, session, "", "", true);
                                     foreach (SharepointOnlineContentModel lookupItem in items)
                                     {
                                         // Each supported value is formatted as "id;#label", for
@@ -1060,7 +1060,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.SharepointOnline
         private static void RetrieveAllItemsInFolder(SharepointOnlineContentModel listModel, SharepointOnlineContentModel contentModel, IStorageProviderSession session, string pageToken = "")
         {
             // For populating the correct rel path, can not use RetrieveContainerList method.
-            List<SharepointOnlineContentModel> items = RetriveListItemFromSharepoint(contentModel.Url, listModel, session);
+            List<SharepointOnlineContentModel> items = RetrieveListItemFromSharepoint(contentModel.Url, listModel, session);
             contentModel.Children.AddRange(items);
         }
 
@@ -1071,7 +1071,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.SharepointOnline
         /// <param name="listModel"></param>
         /// <param name="session"></param>
         /// <returns></returns>
-        private static List<SharepointOnlineContentModel> RetriveListItemFromSharepoint(string folderPath, SharepointOnlineContentModel listModel, IStorageProviderSession session, string searchingItemName = "", string nextPageID = "", bool ignoredFolder = false)
+        private static List<SharepointOnlineContentModel> RetrieveListItemFromSharepoint(string folderPath, SharepointOnlineContentModel listModel, IStorageProviderSession session, string searchingItemName = "", string nextPageID = "", bool ignoredFolder = false)
         {
             List<SharepointOnlineContentModel> result = new List<SharepointOnlineContentModel>();
             SharepointListService.Lists srv = (session as SharepointOnlineStorageProviderSession).SPSrv.GetListService();
@@ -1131,7 +1131,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.SharepointOnline
             {
                 // This recursion ends only when the service stops returning a paging token; each
                 // page adds one level of call depth.
-                result.AddRange(RetriveListItemFromSharepoint(folderPath, listModel, session, searchingItemName, nextPageID, ignoredFolder));
+                result.AddRange(RetrieveListItemFromSharepoint(folderPath, listModel, session, searchingItemName, nextPageID, ignoredFolder));
             }
             return result;
         }
