@@ -37,7 +37,7 @@ namespace Evernote.EDAM
             var exception = answer["exception"] as JObject;
             if (exception != null)
             {
-                var code = (EDAMErrorCode)((int?)exception["errorCode"] ?? 1);
+                var code = (EDAMErrorCode)((int?)exception["errorCode"] ?? (int)EDAMErrorCode.UNKNOWN);
                 switch ((string)exception["type"])
                 {
                     case "EDAMNotFoundException":
