@@ -439,9 +439,9 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.Evernote.Logic
             {
                 // For a request token the app key slot holds the token key and the app secret slot
                 // holds the token secret, matching the request branch of StoreToken.
-                string consumerkey = tokendata[TokenEvernoteAppSecret];
+                string requestTokenSecret = tokendata[TokenEvernoteAppSecret];
 
-                OAuthToken token = new OAuthToken(tokendata[TokenEvernoteAppKey], consumerkey);
+                OAuthToken token = new OAuthToken(tokendata[TokenEvernoteAppKey], requestTokenSecret);
 
                 return new EvernoteRequestToken(token);
             }
