@@ -543,7 +543,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.SharepointOnline
         public static SharepointOnlineContentModel BuildSharepointOnlineItemModel(string itemname, string parentFolderpath, SharepointOnlineContentModel listModel, IStorageProviderService service, IStorageProviderSession session, bool retrievechildren = false)
         {
             SharepointOnlineContentModel itemModel = new SharepointOnlineContentModel();
-            List<SharepointOnlineContentModel> models = RetriveListItemFromSharepoint(parentFolderpath, listModel, session, itemname);
+            List<SharepointOnlineContentModel> models = RetrieveListItemFromSharepoint(parentFolderpath, listModel, session, itemname);
             SharepointOnlineContentModel model = null;
             foreach (SharepointOnlineContentModel item in models)
             {
@@ -740,14 +740,14 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.SharepointOnline
                     {
                         case SPColumnType.Number:
                             column = new SPNumberColumn();
-                            SPNumberColumn numcolumn = column as SPNumberColumn;
+                            SPNumberColumn numberColumn = column as SPNumberColumn;
                             if (field.Attributes["Max"] != null)
                             {
-                                numcolumn.Max = double.Parse(field.Attributes["Max"].Value);
+                                numberColumn.Max = double.Parse(field.Attributes["Max"].Value);
                             }
                             if (field.Attributes["Min"] != null)
                             {
-                                numcolumn.Min = double.Parse(field.Attributes["Min"].Value);
+                                numberColumn.Min = double.Parse(field.Attributes["Min"].Value);
                             }
                             break;
                         case SPColumnType.Choice:
@@ -757,54 +757,54 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.SharepointOnline
                             {
                                 column.SupportMultipleInput = true;
                             }
-                            SPColumnWithSupportedValues colvalues = column as SPColumnWithSupportedValues;
+                            SPColumnWithSupportedValues choiceColumn = column as SPColumnWithSupportedValues;
                             // Type is set to Choice here, but it is overwritten with the parsed
                             // type after the switch, so MultiChoice is kept.
-                            colvalues.Type = SPColumnType.Choice;
+                            choiceColumn.Type = SPColumnType.Choice;
                             foreach (XmlNode node in field)
                             {
                                 if (node.Name == "Default")
                                 {
-                                    colvalues.DefaultValue = node.InnerText;
+                                    choiceColumn.DefaultValue = node.InnerText;
                                 }
                                 else if (node.Name == "CHOICES")
                                 {
                                     foreach (XmlNode choicenode in node.ChildNodes)
                                     {
-                                        colvalues.SupportedValues.Add(choicenode.InnerText);
+                                        choiceColumn.SupportedValues.Add(choicenode.InnerText);
                                     }
                                 }
                             }
                             break;
                         case SPColumnType.Lookup:
                             column = new SPLookupColumn();
-                            SPLookupColumn spcol = column as SPLookupColumn;
-                            string cnname = field.Attributes["List"].Value;
-                            spcol.ListGuid = cnname;
+                            SPLookupColumn lookupColumn = column as SPLookupColumn;
+                            string lookupListGuid = field.Attributes["List"].Value;
+                            lookupColumn.ListGuid = lookupListGuid;
                             // Resolving a lookup builds the whole root model and reads every item
                             // of the target list on each call, so getting columns for a list with
                             // lookup fields costs extra service calls.
                             SharepointOnlineContentModel root = BuildRootModel(session);
                             foreach (SharepointOnlineContentModel item in root.Children)
                             {
-                                if (item.Id.ToUpper() == cnname.ToUpper())
+                                if (item.Id.ToUpper() == lookupListGuid.ToUpper())
                                 {
-                                    List<SharepointOnlineContentModel> items = RetriveListItemFromSharepoint("", item, session, "", "", true);
-                                    foreach (SharepointOnlineContentModel ite in items)
+                                    List<SharepointOnlineContentModel> items = RetrieveListItemFromSharepoint("", item, session, "", "", true);
+                                    foreach (SharepointOnlineContentModel lookupItem in items)
                                     {
                                         // Each supported value is formatted as "id;#label", for
                                         // example "7;#Report", using the title when it is set and
                                         // the file name otherwise.
-                                        string vstring = ite.Id + ";#";
-                                        if (!string.IsNullOrEmpty(ite.Title))
+                                        string supportedValue = lookupItem.Id + ";#";
+                                        if (!string.IsNullOrEmpty(lookupItem.Title))
                                         {
-                                            vstring += ite.Title;
+                                            supportedValue += lookupItem.Title;
                                         }
                                         else
                                         {
-                                            vstring += ite.Name;
+                                            supportedValue += lookupItem.Name;
                                         }
-                                        spcol.SupportedValues.Add(vstring);
+                                        lookupColumn.SupportedValues.Add(supportedValue);
                                     }
                                 }
                             }
@@ -815,10 +815,10 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.SharepointOnline
                         case SPColumnType.TaxonomyFieldType:
                         case SPColumnType.TaxonomyFieldTypeMulti:
                             column = new SPTaxonomyColumn();
-                            SPTaxonomyColumn sptmcolumn = column as SPTaxonomyColumn;
+                            SPTaxonomyColumn taxonomyColumn = column as SPTaxonomyColumn;
                             if (type == SPColumnType.TaxonomyFieldTypeMulti)
                             {
-                                sptmcolumn.SupportMultipleInput = true;
+                                taxonomyColumn.SupportMultipleInput = true;
                             }
                             XmlElement Customization = field["Customization"]["ArrayOfProperty"];
                             string termsetID = "";
@@ -858,8 +858,8 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.SharepointOnline
                             {
                                 rootterm = getTermStructure(session, taxonomyTermsDict, siteColId, System.Globalization.CultureInfo.CurrentCulture.LCID, termsetID, anchorID);
                             }
-                            sptmcolumn.RootTerm = rootterm;
-                            sptmcolumn.TermDict = taxonomyTermsDict;
+                            taxonomyColumn.RootTerm = rootterm;
+                            taxonomyColumn.TermDict = taxonomyTermsDict;
                             break;
                         case SPColumnType.Text:
                         case SPColumnType.URL:
@@ -1060,7 +1060,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.SharepointOnline
         private static void RetrieveAllItemsInFolder(SharepointOnlineContentModel listModel, SharepointOnlineContentModel contentModel, IStorageProviderSession session, string pageToken = "")
         {
             // For populating the correct rel path, can not use RetrieveContainerList method.
-            List<SharepointOnlineContentModel> items = RetriveListItemFromSharepoint(contentModel.Url, listModel, session);
+            List<SharepointOnlineContentModel> items = RetrieveListItemFromSharepoint(contentModel.Url, listModel, session);
             contentModel.Children.AddRange(items);
         }
 
@@ -1071,7 +1071,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.SharepointOnline
         /// <param name="listModel"></param>
         /// <param name="session"></param>
         /// <returns></returns>
-        private static List<SharepointOnlineContentModel> RetriveListItemFromSharepoint(string folderPath, SharepointOnlineContentModel listModel, IStorageProviderSession session, string searchingItemName = "", string nextPageID = "", bool ignoredFolder = false)
+        private static List<SharepointOnlineContentModel> RetrieveListItemFromSharepoint(string folderPath, SharepointOnlineContentModel listModel, IStorageProviderSession session, string searchingItemName = "", string nextPageID = "", bool ignoredFolder = false)
         {
             List<SharepointOnlineContentModel> result = new List<SharepointOnlineContentModel>();
             SharepointListService.Lists srv = (session as SharepointOnlineStorageProviderSession).SPSrv.GetListService();
@@ -1131,7 +1131,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.SharepointOnline
             {
                 // This recursion ends only when the service stops returning a paging token; each
                 // page adds one level of call depth.
-                result.AddRange(RetriveListItemFromSharepoint(folderPath, listModel, session, searchingItemName, nextPageID, ignoredFolder));
+                result.AddRange(RetrieveListItemFromSharepoint(folderPath, listModel, session, searchingItemName, nextPageID, ignoredFolder));
             }
             return result;
         }
@@ -1146,7 +1146,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.SharepointOnline
         private static string GeneratePathPrefix(string currentPath, bool IsOneDriveForBusinessSite = false)
         {
             string retVal = "";
-            //---/Documents when entering Onedirve for Business site
+            //---/Documents when entering OneDrive for Business site
             if (IsOneDriveForBusinessSite && !(currentPath.StartsWith("/Documents")))
             {
                 retVal = retVal + "/Documents";
@@ -1272,28 +1272,28 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.SharepointOnline
                 // The fallback rebuilds the library URL from the template path by dropping the
                 // segment after the last "/Forms/"; for example "/Docs/Forms/template.dotx" splits
                 // into ["/Docs", "template.dotx"] and yields prefix + "/Docs".
-                string[] temp = node.Attributes["DocTemplateUrl"].Value.Split(new string[] { "/Forms/" }, StringSplitOptions.RemoveEmptyEntries);
-                if (temp.Length > 0)
+                string[] templateUrlParts = node.Attributes["DocTemplateUrl"].Value.Split(new string[] { "/Forms/" }, StringSplitOptions.RemoveEmptyEntries);
+                if (templateUrlParts.Length > 0)
                 {
                     string siteUrlTarget = node.Attributes["WebFullUrl"].Value;
-                    string returnrul = baseUrl.ToString().Replace(siteUrlTarget, "").ToString().TrimEnd(new char[] { '/' });
+                    string libraryUrl = baseUrl.ToString().Replace(siteUrlTarget, "").TrimEnd(new char[] { '/' });
 
                     // On personal -my.sharepoint.com sites the prefix is reset to the bare host,
                     // because the template path there already holds the full /personal/... path.
                     if (baseUrl.DnsSafeHost.Contains("-my.sharepoint.com") && baseUrl.ToString().Contains("-my.sharepoint.com/personal/"))
                     {
-                        returnrul = "https://" + baseUrl.DnsSafeHost;
+                        libraryUrl = "https://" + baseUrl.DnsSafeHost;
                     }
 
-                    for (int i = 0; i < temp.Length - 1; i++)
+                    for (int i = 0; i < templateUrlParts.Length - 1; i++)
                     {
-                        returnrul += temp[i];
+                        libraryUrl += templateUrlParts[i];
                         // Inner "/Forms/" separators are put back so that a path containing
                         // several "/Forms/" segments only loses the last one.
-                        if (i != temp.Length - 2)
-                            returnrul += "/Forms/";
+                        if (i != templateUrlParts.Length - 2)
+                            libraryUrl += "/Forms/";
                     }
-                    model.Url = returnrul;
+                    model.Url = libraryUrl;
                 }
             }
             model.Xml = node;
@@ -1316,12 +1316,11 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.SharepointOnline
                 foreach (SPColumn column in listModel.ListColumns)
                 {
                     //get columns that item not have it. 
-                    string CNname = "ows_" + column.ColumnName;
-                    XmlAttribute att = node.Attributes[CNname];
+                    string attributeName = "ows_" + column.ColumnName;
+                    XmlAttribute att = node.Attributes[attributeName];
                     if (att == null)
                     {
-                        var x = node.OwnerDocument.CreateAttribute(CNname);
-                        node.Attributes.Append(x);
+                        node.Attributes.Append(node.OwnerDocument.CreateAttribute(attributeName));
                     }
                 }
             }

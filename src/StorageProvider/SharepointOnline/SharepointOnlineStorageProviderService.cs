@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.IO;
 using AppLimit.CloudComputing.SharpBox.StorageProvider.API;
 using AppLimit.CloudComputing.SharpBox.StorageProvider.BaseObjects;
-using AppLimit.CloudComputing.SharpBox.StorageProvider.Helper;
 using System.Xml;
 using AppLimit.CloudComputing.SharpBox.Common.Net;
 
@@ -48,10 +47,10 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.SharepointOnline
                 // here.
                 SPService spService = new SPService(token,configuration);
                 GenericNetworkCredentials sharepointcredentials = token as GenericNetworkCredentials;
-                SharepointOnlineConfiguration spconfig = configuration as SharepointOnlineConfiguration;
+                SharepointOnlineConfiguration spConfig = configuration as SharepointOnlineConfiguration;
                 // The session is complete before the two checks that follow. The URL check and the
                 // root lookup both run through it.
-                SharepointOnlineStorageProviderSession session = new SharepointOnlineStorageProviderSession(sharepointcredentials, spconfig, this, spService);
+                SharepointOnlineStorageProviderSession session = new SharepointOnlineStorageProviderSession(sharepointcredentials, spConfig, this, spService);
                 //check if the Url is valid
                 session.SPSrv.GetListService();
 
@@ -92,13 +91,13 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.SharepointOnline
                 BaseFileEntry entry = null;
                 SharepointOnlineContentModel content;
                 ICloudFileSystemEntry listService;
-                SharepointOnlineConfiguration seb = session.ServiceConfiguration as SharepointOnlineConfiguration;
+                SharepointOnlineConfiguration spConfig = session.ServiceConfiguration as SharepointOnlineConfiguration;
                 //List the parent and try to get the resource by name
                 if (parent != null)
                 {
                     // The empty name makes this the path of the parent itself. Its children then
                     // come from the listing below.
-                    string path = SharepointOnlineContentHelper.GenerateRelativePath(parent, "", seb.IsOneDriveForBusinessSite);
+                    string path = SharepointOnlineContentHelper.GenerateRelativePath(parent, "", spConfig.IsOneDriveForBusinessSite);
                     listService = SharepointOnlineContentHelper.RetrieveContainerList(parent, session);
                     content = SharepointOnlineContentHelper.BuildContentModel(path, this, session, listService);
 
@@ -127,7 +126,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.SharepointOnline
 
                     // With a null parent, Name is taken as a path from the library root.
                     // CreateSession relies on this by passing "/".
-                    content = SharepointOnlineContentHelper.BuildContentModel(SharepointOnlineContentHelper.GenerateRelativePath(parent, Name, seb.IsOneDriveForBusinessSite), this, session, null);
+                    content = SharepointOnlineContentHelper.BuildContentModel(SharepointOnlineContentHelper.GenerateRelativePath(parent, Name, spConfig.IsOneDriveForBusinessSite), this, session, null);
                     entry = SharepointOnlineContentHelper.BuildFSEntryFromContentModel(content, this, session);
                     return entry;
                 }
@@ -155,8 +154,8 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.SharepointOnline
                     return;
                 }
                 ICloudFileSystemEntry listService;
-                SharepointOnlineConfiguration seb = session.ServiceConfiguration as SharepointOnlineConfiguration;
-                string path = SharepointOnlineContentHelper.GenerateRelativePath(resource, "", seb.IsOneDriveForBusinessSite);
+                SharepointOnlineConfiguration spConfig = session.ServiceConfiguration as SharepointOnlineConfiguration;
+                string path = SharepointOnlineContentHelper.GenerateRelativePath(resource, "", spConfig.IsOneDriveForBusinessSite);
                 listService = SharepointOnlineContentHelper.RetrieveContainerList(resource, session);
                 SharepointOnlineContentModel content = SharepointOnlineContentHelper.BuildContentModel(path, this, session, listService);
                 // The existing entry object is updated in place, so references the caller holds
@@ -462,19 +461,18 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.SharepointOnline
                 Dictionary<string, object> result = new Dictionary<string, object>();
 
                 // validate metadata key support
-                bool allValid = true;
+                bool noKeySupported = true;
                 foreach (string sKey in keys)
                 {
-                    // The flag name is inverted. allValid stays true only when no key is
-                    // supported. That lets the method return early without asking the server for
-                    // the user.
+                    // noKeySupported stays true only when no key is supported. That lets the
+                    // method return early without asking the server for the user.
                     if (!GetSupportedMetadataList(session).Contains(sKey))
                         result.Add(sKey, new SharpBoxException(SharpBoxErrorCodes.ErrorMetadataKeyNotSupport, new ArgumentException("Invalid metadata key"), sKey));
                     else
-                        allValid = false;
+                        noKeySupported = false;
                 }
 
-                if (allValid)
+                if (noKeySupported)
                     return result;
                 
                 // The user data is fetched once for all keys. If this call fails, the exception
@@ -526,7 +524,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.SharepointOnline
             Dictionary<string, object> result = new Dictionary<string, object>();
 
             // validate metadata key support
-            bool allValid = true;
+            bool noKeySupported = true;
             foreach (string sKey in keys)
             {
                 // The supported list is read again for every key, and each read lists the
@@ -534,9 +532,9 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.SharepointOnline
                 if (!GetSupportedMetadataList(session, fileObject).Contains(sKey))
                     result.Add(sKey, new SharpBoxException(SharpBoxErrorCodes.ErrorMetadataKeyNotSupport, new ArgumentException("Invalid metadata key"), sKey));
                 else
-                    allValid = false;
+                    noKeySupported = false;
             }
-            if (allValid)
+            if (noKeySupported)
                 return result;
 
             foreach (string sKey in keys)
@@ -620,19 +618,19 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.SharepointOnline
         /// <returns>returns a  key value dictionary which contains a set of errors - if may be occured</returns>
         public override Dictionary<string, object> SetMetaData(IStorageProviderSession session, ICloudFileSystemEntry fileObject, Dictionary<string, string> keyvalueDict)
         {
-            // Same validation as in GetMetaData. allValid is true only if none of the keys is
-            // supported.
+            // Same validation as in GetMetaData. noKeySupported is true only if none of the keys
+            // is supported.
             Dictionary<string, object> result = new Dictionary<string, object>();
             // validate metadata key support
-            bool allValid = true;
+            bool noKeySupported = true;
             foreach (string sKey in keyvalueDict.Keys)
             {
                 if (!GetSupportedMetadataList(session, fileObject).Contains(sKey))
                     result.Add(sKey, new SharpBoxException(SharpBoxErrorCodes.ErrorMetadataKeyNotSupport, new ArgumentException("Invalid metadata key"), sKey));
                 else
-                    allValid = false;
+                    noKeySupported = false;
             }
-            if (allValid)
+            if (noKeySupported)
                 return result;
 
             foreach (string sKey in keyvalueDict.Keys)
@@ -676,13 +674,13 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.SharepointOnline
                                         }
                                     }
                                     SPTaxonomyColumn taxColumn = (thisColumn as SPTaxonomyColumn);
-                                    // The value is split on ";#". Dattab[1] is the second part, so
-                                    // a value with fewer than two parts throws here. That
+                                    // The value is split on ";#". valueParts[1] is the second part,
+                                    // so a value with fewer than two parts throws here. That
                                     // exception is stored as the result for this key.
-                                    string[] Dattab = value.Split(new string[] { ";#" }, StringSplitOptions.RemoveEmptyEntries);
+                                    string[] valueParts = value.Split(new string[] { ";#" }, StringSplitOptions.RemoveEmptyEntries);
                                     // If no "_0" column exists, hiddenColumn is null and this line
                                     // throws.
-                                    SharepointOnlineContentHelper.UpdateItem(fileObject, this, session, new object[] { HttpUtilityEx.SPXmlEncode(sKey), value, HttpUtilityEx.SPXmlEncode(hiddenColumn.ColumnName), taxColumn.GetValueForInternalField(Dattab[1]) });
+                                    SharepointOnlineContentHelper.UpdateItem(fileObject, this, session, new object[] { HttpUtilityEx.SPXmlEncode(sKey), value, HttpUtilityEx.SPXmlEncode(hiddenColumn.ColumnName), taxColumn.GetValueForInternalField(valueParts[1]) });
                                     break;
                                 }
                             }

@@ -17,7 +17,6 @@ using AppLimit.CloudComputing.SharpBox.Common;
 using AppLimit.CloudComputing.SharpBox.Exceptions;
 using AppLimit.CloudComputing.SharpBox.StorageProvider.BaseObjects;
 using AppLimit.CloudComputing.SharpBox.StorageProvider.API;
-using Security;
 using System.Security.Cryptography;
 
 namespace AppLimit.CloudComputing.SharpBox.StorageProvider.Evernote.Logic
@@ -73,10 +72,10 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.Evernote.Logic
 
         public EvernoteStorageProviderService()
         {
-            InitilizeUrlAndUserStore();
+            InitializeUrlAndUserStore();
         }
 
-        private void InitilizeUrlAndUserStore()
+        private void InitializeUrlAndUserStore()
         { 
             try{
                 TProtocol userStoreProtocol = new TBinaryProtocol(new THttpClient(new Uri(EvernoteBaseUrl + "/edam/user")));
@@ -100,19 +99,19 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.Evernote.Logic
 
         public override IStorageProviderSession CreateSession(ICloudStorageAccessToken token, ICloudStorageConfiguration configuration)
         {
-            EvernoteToken ecloudStorageAccessToken = token as EvernoteToken;
-            EvernoteConfiguration eConfiguration = configuration as EvernoteConfiguration;
-            return Authorize(ecloudStorageAccessToken,eConfiguration);
+            EvernoteToken evernoteToken = token as EvernoteToken;
+            EvernoteConfiguration evernoteConfiguration = configuration as EvernoteConfiguration;
+            return Authorize(evernoteToken,evernoteConfiguration);
         }
 
         public override ICloudFileSystemEntry RequestResource(IStorageProviderSession session, string Name, ICloudDirectoryEntry parent, bool refreshChildren = false)
         {
             try
             {
-                string[] arraycontents = Name.Split(new string[] { "/" }, StringSplitOptions.RemoveEmptyEntries);
+                string[] pathSegments = Name.Split(new string[] { "/" }, StringSplitOptions.RemoveEmptyEntries);
                 
                 Notebook nb = null;
-                string rnodename = "";
+                string noteTitle = "";
 
                 EvernoteNoteBookEntry nDirEntry = null;
                 // A null parent or the root entry means Name is a path from the top: the first
@@ -123,7 +122,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.Evernote.Logic
                     List<Notebook> notebookList = noteStore.listNotebooks(TokenKey);
                     // An empty path, such as "/", yields the root entry; GetRootBySession relies
                     // on this to build a session.
-                    if (arraycontents.Length == 0)
+                    if (pathSegments.Length == 0)
                     {
                         // if this is the request for !root!
                         nDirEntry = new EvernoteNoteBookEntry(this, session);
@@ -139,7 +138,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.Evernote.Logic
                     // it are unreachable by path.
                     foreach (Notebook enbook in notebookList)
                     {
-                        if (enbook.Name == arraycontents[0])
+                        if (enbook.Name == pathSegments[0])
                         {
                             nb = enbook;
 
@@ -150,7 +149,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.Evernote.Logic
                             // and set the parent node
                             nDirEntry.Parent = parent;
 
-                            if (arraycontents.Length == 1)
+                            if (pathSegments.Length == 1)
                             {
                                 return nDirEntry;
                             }
@@ -159,9 +158,9 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.Evernote.Logic
                         }
                     }
 
-                    if (arraycontents.Length > 1)
+                    if (pathSegments.Length > 1)
                     {
-                        rnodename = arraycontents[1];
+                        noteTitle = pathSegments[1];
                     }
                 }
                 else if (parent is EvernoteNoteBookEntry)
@@ -172,7 +171,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.Evernote.Logic
                     // Under a real notebook the first segment is taken as a note title. An empty
                     // Name leaves no segment and indexing it throws, which the catch below
                     // converts.
-                    rnodename = arraycontents[0];
+                    noteTitle = pathSegments[0];
                 }
 
                 if (nb == null)
@@ -188,7 +187,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.Evernote.Logic
                 {
                     // Titles compare exactly, and the first matching note is returned when titles
                     // repeat.
-                    if (en.Title == rnodename)
+                    if (en.Title == noteTitle)
                     {
                         EvernoteNoteEntry nEntry = new EvernoteNoteEntry(en, this, session);
                         nEntry.Parent = nDirEntry;
@@ -440,9 +439,9 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.Evernote.Logic
             {
                 // For a request token the app key slot holds the token key and the app secret slot
                 // holds the token secret, matching the request branch of StoreToken.
-                string consumerkey = tokendata[TokenEvernoteAppSecret];
+                string requestTokenSecret = tokendata[TokenEvernoteAppSecret];
 
-                OAuthToken token = new OAuthToken(tokendata[TokenEvernoteAppKey], consumerkey);
+                OAuthToken token = new OAuthToken(tokendata[TokenEvernoteAppKey], requestTokenSecret);
 
                 return new EvernoteRequestToken(token);
             }
@@ -463,16 +462,15 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.Evernote.Logic
                 try
                 {
                     // An entry that UploadFile made is a plain file entry that holds its note's GUID.
-                    EvernoteNoteEntry enbookEntry = fileSystemEntry as EvernoteNoteEntry
+                    EvernoteNoteEntry noteEntry = fileSystemEntry as EvernoteNoteEntry
                         ?? new EvernoteNoteEntry(noteStore.getNote(TokenKey, fileSystemEntry.ID, false, false, false, false), this, session);
 
                     // it is a note, return the data of its first resource
-                    if (enbookEntry.ENNote.Resources != null && enbookEntry.ENNote.Resources.Count > 0)
+                    if (noteEntry.ENNote.Resources != null && noteEntry.ENNote.Resources.Count > 0)
                     {
-                        String resguid = enbookEntry.ENNote.Resources[0].Guid;
+                        String resourceGuid = noteEntry.ENNote.Resources[0].Guid;
                         // The whole resource is fetched into memory before the stream is returned.
-                        MemoryStream stream = new MemoryStream(noteStore.getResourceData(TokenKey, resguid));
-                        return stream;
+                        return new MemoryStream(noteStore.getResourceData(TokenKey, resourceGuid));
                     }
                     else
                         throw new SharpBoxException(SharpBoxErrorCodes.ErrorInvalidResource, new FileNotFoundException("Failed to get the resource in note"), fileSystemEntry.Name);
@@ -502,12 +500,12 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.Evernote.Logic
             {
                 try
                 {
-                    EvernoteNoteEntry enbookEntry = fsentry as EvernoteNoteEntry;
-                    EvernoteNoteBookEntry newnEntry = newParent as EvernoteNoteBookEntry;
+                    EvernoteNoteEntry noteEntry = fsentry as EvernoteNoteEntry;
+                    EvernoteNoteBookEntry notebookEntry = newParent as EvernoteNoteBookEntry;
                     // The move only changes the note's notebook GUID; the entry's Parent and the
                     // old and new directory child lists are not updated here.
-                    enbookEntry.ENNote.NotebookGuid = newnEntry.NoteBook.Guid;
-                    Note newnote = noteStore.updateNote(TokenKey, enbookEntry.ENNote);
+                    noteEntry.ENNote.NotebookGuid = notebookEntry.NoteBook.Guid;
+                    Note newnote = noteStore.updateNote(TokenKey, noteEntry.ENNote);
                     if (newnote == null)
                         throw new Exception("Move note failed");
 
@@ -528,29 +526,29 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.Evernote.Logic
             {
                 try
                 {
-                    EvernoteNoteEntry enbookEntry = fsentry as EvernoteNoteEntry;
-                    EvernoteNoteBookEntry newnEntry = newParent as EvernoteNoteBookEntry;
+                    EvernoteNoteEntry noteEntry = fsentry as EvernoteNoteEntry;
+                    EvernoteNoteBookEntry notebookEntry = newParent as EvernoteNoteBookEntry;
 
                     // The service makes the copy server-side, so no content passes through this
                     // process.
-                    Note newnote = noteStore.copyNote(TokenKey, enbookEntry.ENNote.Guid, newnEntry.NoteBook.Guid);
+                    Note newnote = noteStore.copyNote(TokenKey, noteEntry.ENNote.Guid, notebookEntry.NoteBook.Guid);
                     if (newnote == null)
                         throw new SharpBoxException(SharpBoxErrorCodes.ErrorUnKnown, "Copy note failed");
 
 
-                    EvernoteNoteEntry newenbookEntry = new EvernoteNoteEntry(newnote, this, session);
+                    EvernoteNoteEntry copyEntry = new EvernoteNoteEntry(newnote, this, session);
 
                     // and add this entry to the container
                     if (newParent != null)
                     {
-                        (newParent as BaseDirectoryEntry).AddChild(newenbookEntry);
+                        (newParent as BaseDirectoryEntry).AddChild(copyEntry);
 
                         // update the parent pointer
-                        newenbookEntry.Parent = newParent;
+                        copyEntry.Parent = newParent;
 
                     }
 
-                    return newenbookEntry;
+                    return copyEntry;
 
                 }
                 catch (Exception e)
@@ -597,20 +595,20 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.Evernote.Logic
         {
             Dictionary<string, object> result = new Dictionary<string, object>();
 
-            // testFlag stays true only when no requested key is supported; the service is then not
-            // contacted and only the error entries are returned. An empty key list also returns an
-            // empty result without a call.
-            bool testFlag = true;
+            // noKeySupported stays true only when no requested key is supported; the service is
+            // then not contacted and only the error entries are returned. An empty key list also
+            // returns an empty result without a call.
+            bool noKeySupported = true;
             
             foreach (string key in keys)
             {
                 if (!GetSupportedMetadataList(session).Contains(key))
                     result.Add(key, new SharpBoxException(SharpBoxErrorCodes.ErrorMetadataKeyNotSupport, new System.ArgumentException("Invalid metadata key"), key));
                 else
-                    testFlag = false;
+                    noKeySupported = false;
             }
 
-            if (testFlag)                    
+            if (noKeySupported)                    
                 return result;
 
             // TokenKey is taken again from the session, so metadata calls also reset the token
@@ -621,12 +619,12 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.Evernote.Logic
             // call that follows.
             if(IsSandBox && !string.IsNullOrEmpty(developerToken))
             {
-                TokenKey = developerToken;//using developer Token to avoid limitation in developer sanbBox
+                TokenKey = developerToken;//using developer Token to avoid limitation in developer sandbox
             }
 
             User user = userStore.getUser(TokenKey);
 
-            PublicUserInfo userinfo2 = userStore.getPublicUserInfo(user.Username);
+            userStore.getPublicUserInfo(user.Username);
 
             
             foreach (string key in keys)
@@ -664,28 +662,28 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.Evernote.Logic
         {
             Dictionary<string, object> result = new Dictionary<string, object>();
 
-            bool testFlag = true;
+            bool noKeySupported = true;
 
             foreach (string key in keys)
             {
                 if (!GetSupportedMetadataList(session, fileObject).Contains(key))
                     result.Add(key, new SharpBoxException(SharpBoxErrorCodes.ErrorMetadataKeyNotSupport, new System.ArgumentException("Invalid metadata key"), key));
                 else
-                    testFlag = false;
+                    noKeySupported = false;
             }
-            if (testFlag)     
+            if (noKeySupported)     
                 return result;
 
             TokenKey = ((session.SessionToken) as OAuthToken).TokenKey;
             TokenKey = HttpUtility.UrlDecode(TokenKey);
             if (IsSandBox && !string.IsNullOrEmpty(developerToken))
             {
-                TokenKey = developerToken;//using developer Token to avoid limitation in developer sanbBox
+                TokenKey = developerToken;//using developer Token to avoid limitation in developer sandbox
             }
 
             User user = userStore.getUser(TokenKey);
 
-            PublicUserInfo userinfo2 = userStore.getPublicUserInfo(user.Username);
+            userStore.getPublicUserInfo(user.Username);
 
             EvernoteNoteBookEntry enbookEntry = fileObject as EvernoteNoteBookEntry;
             EvernoteNoteEntry ennoteEntry = fileObject as EvernoteNoteEntry;
@@ -751,16 +749,16 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.Evernote.Logic
 
             Dictionary<string, object> result = new Dictionary<string, object>();
 
-            bool testFlag = true;
+            bool noKeySupported = true;
 
             foreach (string key in keyvalueDict.Keys)
             {
                 if (!GetSupportedMetadataList(session, fileObject).Contains(key))
                     result.Add(key, new SharpBoxException(SharpBoxErrorCodes.ErrorMetadataKeyNotSupport, new System.ArgumentException("Invalid metadata key"), key));
                 else
-                    testFlag = false;
+                    noKeySupported = false;
             }
-            if (testFlag)
+            if (noKeySupported)
                 return result;
 
             foreach (string key in keyvalueDict.Keys)
@@ -812,7 +810,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.Evernote.Logic
                 LogManager.Log("Token obtained");
                 if (IsSandBox && !string.IsNullOrEmpty(developerToken))
                 {
-                    TokenKey = developerToken;//using developer Token to avoid limitation in developer sanbBox
+                    TokenKey = developerToken;//using developer Token to avoid limitation in developer sandbox
                     LogManager.Log("Use developer token");
                 }
 
@@ -845,8 +843,8 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.Evernote.Logic
             try
             {
                 LogManager.Log("***Enter***");
-                ICloudDirectoryEntry mediaPath = GetRootBySession(session);
-                if (mediaPath == null)
+                ICloudDirectoryEntry rootEntry = GetRootBySession(session);
+                if (rootEntry == null)
                     throw new SharpBoxException(SharpBoxErrorCodes.ErrorUnKnown, new Exception("Create session failed"));
                 else
                 {
@@ -857,10 +855,10 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.Evernote.Logic
 
 
             }
-            catch (SharpBoxException sbex)
+            catch (SharpBoxException sharpBoxEx)
             {
-                LogManager.Log(sbex);
-                throw sbex;
+                LogManager.Log(sharpBoxEx);
+                throw sharpBoxEx;
             }
             catch (HttpException webEx)
             {
@@ -982,10 +980,10 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.Evernote.Logic
 
                     // For example, the hash bytes 0A-1B become "0a1b".
                     string hashHex = BitConverter.ToString(hash).Replace("-", "").ToLower();
-                    string enmediaTag = "<?xml version=\"1.0\" encoding=\"UTF-8\"?><!DOCTYPE en-note SYSTEM \"http://xml.evernote.com/pub/enml2.dtd\"><en-note><en-media type=\""
+                    string noteContent = "<?xml version=\"1.0\" encoding=\"UTF-8\"?><!DOCTYPE en-note SYSTEM \"http://xml.evernote.com/pub/enml2.dtd\"><en-note><en-media type=\""
                         + resourceMimeType + "\" hash=\"" + hashHex + "\"/></en-note>";
 
-                    note.Content = enmediaTag;
+                    note.Content = noteContent;
                     DateTime start = DateTime.Now;
 
                     // register with the stream to get the progress callbacks
@@ -1025,10 +1023,10 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.Evernote.Logic
                         else
                             (fileSystemEntry as BaseFileEntry).ID = noteStore.createNote(TokenKey, note).Guid;
                     }
-                    catch (EDAMUserException userex)
+                    catch (EDAMUserException userException)
                     {
-                        LogManager.Log(userex);
-                        throw(ParseEvernoteCodeToSharpBoxException(userex));
+                        LogManager.Log(userException);
+                        throw(ParseEvernoteCodeToSharpBoxException(userException));
                     }
 
                     // stop the time measurement
@@ -1085,7 +1083,6 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.Evernote.Logic
                 // we limit the upload bandwith in y Evernote provider for free account. 
                 // Free users - limit per note
                 session.ServiceConfiguration.Limits.MaxUploadFileSize = uploadLimit;
-                long defaultUploadLimit = session.ServiceConfiguration.Limits.MaxUploadFileSize;
             }
             catch (Exception)
             {
@@ -1101,7 +1098,7 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.Evernote.Logic
             // case needs the dot to match.
             switch (Path.GetExtension(fileName).ToLower())
             {
-                case ".png": result = "image/png"; ; break;
+                case ".png": result = "image/png"; break;
                 case ".jpeg":
                 case ".jpg": result = "image/jpeg"; break;
                 case ".gif": result = "image/gif"; break;
@@ -1133,9 +1130,9 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.Evernote.Logic
                 throw e;
             else if (e is TTransportException)
             {
-                TTransportException ttDransportException = e as TTransportException;
-                LogManager.Log(string.Format("TTransportException occur:{0},type:{1}", ttDransportException.Message, ttDransportException.Type));
-                switch (ttDransportException.Type)
+                TTransportException transportException = e as TTransportException;
+                LogManager.Log(string.Format("TTransportException occur:{0},type:{1}", transportException.Message, transportException.Type));
+                switch (transportException.Type)
                 {
                     case TTransportException.ExceptionType.Unknown: 
                         // The connection failure is reported against the production URL even in
