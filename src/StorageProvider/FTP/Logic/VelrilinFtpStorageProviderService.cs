@@ -25,10 +25,6 @@ namespace AppLimit.CloudComputing.SharpBox.StorageProvider.FTP.Logic
         // only a connection at one time and muliplex over this.
         readonly FtpClient _ftpClient = new FtpClient();
 
-        /// <summary>
-        /// _getFolderCallCount is never read or written in this class.
-        /// </summary>
-        private int _getFolderCallCount;
         private IStorageProviderSession _session;
         
 
